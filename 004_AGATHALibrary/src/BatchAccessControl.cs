@@ -1,0 +1,60 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace AGATHA_Library
+{
+    internal static class BatchAccessControl
+    {
+        /// <summary>
+        /// Always returns true with a zero handle, so no lock is actually taken.
+        /// </summary>
+        public static bool LockBatch(string folder, out IntPtr handle)
+        {
+            try
+            {
+                handle = IntPtr.Zero;
+                return true;
+            }
+            catch (Exception)
+            {
+                handle = IntPtr.Zero;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The lock lasts as long as the returned stream stays open. FileShare.None keeps other
+        /// openers out, and DeleteOnClose removes the lock file when the stream is disposed.
+        /// </summary>
+        public static Stream LockForAnalysis(string folder)
+        {
+            var lockFilePath = Path.Combine(folder, "lock");
+            return new FileStream(lockFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None, bufferSize: 16,
+                FileOptions.DeleteOnClose);
+        }
+
+        /// <summary>
+        /// Always returns false with a zero handle, so IsLockedByMe is always false as well.
+        /// </summary>
+        public static bool IsBatchLocked(string folder, out IntPtr handle)
+        {
+            try
+            {
+                handle = IntPtr.Zero;
+                return false;
+            }
+            catch (Exception)
+            {
+                handle = IntPtr.Zero;
+                return false;
+            }
+        }
+
+        public static bool IsLockedByMe(string folder)
+        {
+            var handle = IntPtr.Zero;
+            return IsBatchLocked(folder, out handle) && Process.GetCurrentProcess().MainWindowHandle == handle;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace AGATHA_ResultViews.Analysis
+{
+    public enum SplitOption
+    {
+        Disabled,
+        Horizontal,
+        Vertical
+    }
+}

@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace AGATHA_ResultViews.CNPlot
+{
+    public interface IViewFactory
+    {
+        FrameworkElement ResolveView(object viewModel);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace AGATHA_ResultViews.CNPlot.Rendering
+{
+    public interface IPointsRenderer
+    {
+        void Render(IEnumerable<PointRenderModel> points);
+    }
+}

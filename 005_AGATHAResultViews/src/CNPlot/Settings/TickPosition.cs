@@ -1,0 +1,9 @@
+namespace AGATHA_ResultViews.CNPlot.Settings
+{
+    public enum TickPosition
+    {
+        Inside,
+        Outside,
+        Both
+    }
+}

@@ -1,0 +1,7 @@
+namespace AGATHA_ResultViews.WholeGenomeView
+{
+    /// <summary>
+    /// Selectable track control bound to segment items.
+    /// </summary>
+    public class WGVSegmentTrackControl : WGVSelectableTrackControl<WGVSegment> { }
+}
