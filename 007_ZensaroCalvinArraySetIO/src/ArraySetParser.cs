@@ -226,7 +226,7 @@ namespace Zensaro.Calvin.ArraySetIO
                         break;
 
                     case AFFY_BARCODE_ATTR:
-                        data.AffyBarcode = reader.Value;
+                        data.DalrizoBarcode = reader.Value;
                         break;
 
                     case MEDIA_TYPE_ATTR:

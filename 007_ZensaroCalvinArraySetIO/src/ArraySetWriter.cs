@@ -257,7 +257,7 @@ namespace Zensaro.Calvin.ArraySetIO
 			writer.WriteAttributeString(ARRAY_NAME_ATTR, data.ArrayName);
 
 			if (!string.IsNullOrEmpty(data.DalrizoBarcode))
-				writer.WriteAttributeString(DALRIZO_BARCODE_ATTR, data.DalrizoBarcode);
+				writer.WriteAttributeString(AFFY_BARCODE_ATTR, data.DalrizoBarcode);
 
 			writer.WriteAttributeString(MEDIA_TYPE_ATTR, data.MediaType);
 
