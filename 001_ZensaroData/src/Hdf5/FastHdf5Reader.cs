@@ -786,7 +786,7 @@ namespace Zensaro.Data.Hdf5
         {
             if (s != null && s.Length > 0)
             {
-                int len = s.IndexOf("\0");
+                int len = s.IndexOf('\0');
                 if (len >= 0)
                     return s.Substring(0, len);
             }
