@@ -729,7 +729,7 @@ namespace AGATHA_AnalysisSetup
                     {
                         // A file not known to the library is read straight from the array folder.
                         // It is rejected if it cannot be read or belongs to another array type.
-                        if (!APTAnalysisXML.TryRead(Path.Combine(CurrentArrayType.Path, file.Value), ref analysisXml) || 
+                        if (!APTAnalysisXML.TryRead(Path.Combine(CurrentArrayType.Path, file.Value), out analysisXml) || 
                             !CurrentArrayType.ArrayTypeName.EqualsOrdinalIngnorCase(analysisXml.ArrayType))
                         {
                             analysisXml = null;
@@ -739,7 +739,7 @@ namespace AGATHA_AnalysisSetup
                     if (analysisXml == null)
                     {
                         _dialogService.ShowMessage("An error occurred while reading " + file.Value,
-                            button: DialogButtons.OK);
+                            buttons: DialogButtons.OK);
                     }
                     else
                     {
@@ -845,7 +845,7 @@ namespace AGATHA_AnalysisSetup
                 string message;
                 if (!Verify(out message))
                 {
-                    _dialogService.ShowMessage(message, button: DialogButtons.OK);
+                    _dialogService.ShowMessage(message, buttons: DialogButtons.OK);
                     return;
                 }
 
@@ -919,7 +919,7 @@ namespace AGATHA_AnalysisSetup
             catch (Exception ex)
             {
                 _dialogService.ShowMessage("An error occurred while saving configuration:\n" + ex.Message,
-                    button: DialogButtons.OK);
+                    buttons: DialogButtons.OK);
             }
             finally
             {

@@ -39,7 +39,7 @@ namespace AGATHA_AnalysisSetup
         private string _batchName;
         private bool _hasSampleAttributes;
         private ITextTableReader _reader;
-        private readonly List<TextFile.RowValidationEventArgs> _tableReaderErrors = new List<TextFile.RowValidationEventArgs>();
+        private readonly List<RowValidationEventArgs> _tableReaderErrors = new List<RowValidationEventArgs>();
         private string _outputPath;
         public ObservableCollection<InputFile> SamplesCollection { get; private set; }
         public ICommand AddFilesCommand { get; }
@@ -451,7 +451,7 @@ namespace AGATHA_AnalysisSetup
             }
         }
 
-        public void OnInvalidRow(TextFile.RowValidationEventArgs arg)
+        public void OnInvalidRow(RowValidationEventArgs arg)
         {
             if (arg == null) return;
             _tableReaderErrors.Add(arg);
@@ -849,7 +849,8 @@ namespace AGATHA_AnalysisSetup
                         return;
                     }
 
-                    if (FileLockInfo.Win32Processes.IsFileLocked(GetFinalOutputPath(), out var pid))
+                    var pid = IntPtr.Zero;
+                    if (FileLockInfo.Win32Processes.IsFileLocked(GetFinalOutputPath(), ref pid))
                     {
                         if (isReanalyze &&
                             _dialogService.ShowMessage("Error. A new batch name is needed when reanalyzing an existing batch.", "Batch exists"))

@@ -1,7 +1,7 @@
 using AGATHA_Resources;
 using DataAccess;
 using DataAccess.Services;
-using DataAccess.Utils;
+using static DataAccess.Utils;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

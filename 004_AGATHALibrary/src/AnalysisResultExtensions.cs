@@ -1,6 +1,5 @@
 using System;
 using DataAccess;
-using DataAccess.Exceptions;
 using DataAccess.Services;
 
 namespace AGATHA_Library
@@ -20,7 +19,7 @@ namespace AGATHA_Library
         /// <param name="category"></param>
         public static void SetSetting<T>(this IAnalysisResult analysisResult, string key, T value, string category = null)
         {
-            analysisResult.SetSetting(key, DataAccess.Utils.ConvertToString(value), category);
+            analysisResult.SetSetting(key, global::DataAccess.Utils.ConvertToString(value), category);
         }
 
         public static bool GetSetting<T>(this IAnalysisResult analysisResult, string key, out T value, string category = null)
@@ -31,7 +30,7 @@ namespace AGATHA_Library
             value = default(T);
             if (String.IsNullOrEmpty(strVal)) return false;
 
-            return DataAccess.Utils.TryParse(strVal, out value);
+            return global::DataAccess.Utils.TryParse(strVal, out value);
         }
 
 

@@ -35,6 +35,35 @@ namespace AGATHA_Library
         }
 
         /// <summary>
+        /// Whether the lock file of LockForAnalysis is held open: it exists and cannot be opened
+        /// exclusively. A lock file that nobody holds any more does not count.
+        /// </summary>
+        public static bool IsLockedForAnalysis(string folder)
+        {
+            var lockFilePath = Path.Combine(folder, "lock");
+            if (!File.Exists(lockFilePath)) return false;
+            try
+            {
+                using (new FileStream(lockFilePath, FileMode.Open, FileAccess.Read, FileShare.None))
+                {
+                    return false;
+                }
+            }
+            catch (FileNotFoundException)
+            {
+                return false;
+            }
+            catch (IOException)
+            {
+                return true;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return true;
+            }
+        }
+
+        /// <summary>
         /// Always returns false with a zero handle, so IsLockedByMe is always false as well.
         /// </summary>
         public static bool IsBatchLocked(string folder, out IntPtr handle)

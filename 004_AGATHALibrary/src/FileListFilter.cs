@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using DataAccess;
 using DataAccess.CommonEventArgs;
+using EventHandlers = DataAccess.CommonEventArgs.EventHandlers;
 
 namespace AGATHA_Library
 {

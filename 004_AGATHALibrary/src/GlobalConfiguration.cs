@@ -133,7 +133,7 @@ namespace AGATHA_Library
                 }
                 // The result is unused. The call exists only to throw when the folder cannot be
                 // reached or its ACL cannot be read.
-                var ac = Directory.GetAccessControl(folder);
+                var ac = new DirectoryInfo(folder).GetAccessControl();
                 return true;
             }
             catch (UnauthorizedAccessException)
@@ -270,7 +270,7 @@ namespace AGATHA_Library
             {
                 if (!File.Exists(file)) return false;
 
-                var ac = File.GetAccessControl(file);
+                var ac = new FileInfo(file).GetAccessControl();
                 return true;
             }
             catch (UnauthorizedAccessException)

@@ -145,7 +145,7 @@ namespace AGATHA_Services
                                                 + "'{2}'.",
                                                 Environment.NewLine, oldPath, _libraryPath);
 
-                    _dialogService.ShowMessage(message, caption: "Library Folder", button: DialogButtons.OK);
+                    _dialogService.ShowMessage(message, title: "Library Folder", buttons: DialogButtons.OK);
                 }
 
                 return _libraryPath;
@@ -199,7 +199,7 @@ namespace AGATHA_Services
                                                     + "'{2}'.",
                                                     Environment.NewLine, oldPath, _exportPath);
 
-                        _dialogService.ShowMessage(message, caption: "Export Folder", button: DialogButtons.OK);
+                        _dialogService.ShowMessage(message, title: "Export Folder", buttons: DialogButtons.OK);
                     }
                 }
 

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using DataAccess;
 using DataAccess.Services;
 using DataAccess.Interfaces;
-using DataAccess.Exceptions;
-using DataAccess.WorkflowCommands;
 using AxiomAPTAnalysisBL.AnalysisWorkflows;
 using AxiomAPTAnalysisBL;
 using AGATHA_Library;

@@ -1,5 +1,4 @@
 using AGATHA.Pipeline;
-using AGATHA.Pipeline.Utility;
 using DataAccess;
 using DataAccess.Interfaces;
 using DataAccess.Services;
@@ -216,7 +215,7 @@ namespace AxiomAPTAnalysisBL
             if (WorkflowHelper.GetThresholdVal("ctrl_min_concordance", thresholds, out thres1, out desiredValue1))
             {
                 JobOrderHelper.LogToFileCNcontrolSamplesDetails("#" + thres1.Display + thres1.Operand +
-                                                     desiredValue1.RoundFloatToStringEnglishCulture());
+                                                     Utils.RoundFloatToStringEnglishCulture(desiredValue1));
             }
             else
             {
@@ -231,7 +230,7 @@ namespace AxiomAPTAnalysisBL
             if (WorkflowHelper.GetThresholdVal("ctrl_min_snp_comparisons", thresholds, out thres2, out desiredValue2))
             {
                 JobOrderHelper.LogToFileCNcontrolSamplesDetails("#" + thres2.Display + thres2.Operand +
-                                                     desiredValue2.RoundFloatToStringEnglishCulture());
+                                                     Utils.RoundFloatToStringEnglishCulture(desiredValue2));
             }
             else
             {
@@ -351,7 +350,7 @@ namespace AxiomAPTAnalysisBL
 
                             JobOrderHelper.LogToFileCNcontrolSamplesDetails(string.Join("\t",
                                 RefSamples[i], sampleIds[j],
-                                (concordance*100).RoundFloatToStringEnglishCulture(),
+                                Utils.RoundFloatToStringEnglishCulture(concordance*100),
                                 comparisonCount[j],
                                 concordanceCount[j]));
 

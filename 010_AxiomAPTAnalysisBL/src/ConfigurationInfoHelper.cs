@@ -5,7 +5,6 @@ using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
 using DataAccess;
-using AGATHA.Utils;
 using AGATHA_Library;
 using AxiomAPTAnalysisBL.Properties;
 using DataAccess.Configuration;

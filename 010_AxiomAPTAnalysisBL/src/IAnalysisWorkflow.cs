@@ -1,5 +1,5 @@
 using DataAccess.Services;
-using DataAccess.Utils;
+using static DataAccess.Utils;
 using System;
 
 namespace AxiomAPTAnalysisBL

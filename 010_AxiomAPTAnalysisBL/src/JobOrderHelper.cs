@@ -287,7 +287,7 @@ namespace AxiomAPTAnalysisBL
         // persists on the mode object.
         if (workflow.WorkflowMode.DiskCleanup == null)
         {
-          workflow.WorkflowMode.DiskCleanup = Utils.ParseLine(Properties.Settings.Default.GenotypingCleanupFilesList);
+          workflow.WorkflowMode.DiskCleanup = Utils.ParseLine(Properties.Settings.Default.GenotypingCleanupFilesList, ',');
         }
       }
 
@@ -641,7 +641,7 @@ namespace AxiomAPTAnalysisBL
       errStr = string.Empty;
       try
       {
-        var parameterListToValidate = Utils.ParseLine(Properties.Settings.Default.ChkaptgenoqcParamsList);
+        var parameterListToValidate = Utils.ParseLine(Properties.Settings.Default.ChkaptgenoqcParamsList, ',');
         string xmlDirName = Path.GetDirectoryName(xmlFileName);
         var parameters = new List<Tuple<string, string>>();
 

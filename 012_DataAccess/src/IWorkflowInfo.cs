@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using DataAccess.BrSampleQc;
 using DataAccess.Configuration;
 using System.Collections.Concurrent;
 

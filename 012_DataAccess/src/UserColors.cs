@@ -285,7 +285,7 @@ namespace DataAccess
             {
                 Dictionary<string, string> headers;
                 // The line returned after the skipped headers must be the column header line.
-                var line = sr.SkipHeaders(out headers);
+                var line = Utils.SkipHeaders(sr, out headers);
                 // Header check 
                 var cols = line.Split('\t');
                 // There must be exactly two tab-separated columns, and the second must be named

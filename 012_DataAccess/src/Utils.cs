@@ -13,6 +13,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Media;
 using DataAccess.Hdf5;
+using Zensaro.Data.Hdf5;
 using DataAccess.Interfaces;
 
 namespace DataAccess
@@ -814,8 +815,12 @@ namespace DataAccess
         }
 
         // Color Utils
-        public static readonly Color[]
-            SupportedColors = new[] {
+        // Built on first use, so using Utils does not load WPF where it is not available.
+        private static Color[] _supportedColors;
+        private static Color[] _supportedTextColors;
+
+        public static Color[]
+            SupportedColors => _supportedColors ??= new[] {
                 Colors.Red, 
                 Colors.Gold, 
                 Colors.Blue, 
@@ -838,7 +843,7 @@ namespace DataAccess
         /// 14 entries, so IndexToTextColor wraps: index 15 maps to 1, YellowGreen. Negative indexes
         /// give Transparent.
         /// </summary>
-        public static readonly Color[] SupportedTextColors = new[]
+        public static Color[] SupportedTextColors => _supportedTextColors ??= new[]
                 {
                 Colors.Red, 
                 Colors.YellowGreen, 

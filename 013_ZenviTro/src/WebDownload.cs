@@ -1,10 +1,11 @@
 namespace ZenviTro
 {
+    using System;
     using System.Net;
 
     /// <summary>
-    /// Timeout and HeadOnly are only stored here; the parameterless constructor leaves Timeout at
-    /// 0.
+    /// Timeout and HeadOnly are applied to each request; the parameterless constructor leaves
+    /// Timeout at 0, which keeps the request's own timeout.
     /// </summary>
     public class WebDownload : WebClient
     {
@@ -17,6 +18,17 @@ namespace ZenviTro
         public WebDownload(int timeout)
         {
             this.Timeout = timeout;
+        }
+
+        protected override WebRequest GetWebRequest(Uri address)
+        {
+            var request = base.GetWebRequest(address);
+            if (request != null)
+            {
+                if (this.Timeout > 0) request.Timeout = this.Timeout;
+                if (this.HeadOnly) request.Method = "HEAD";
+            }
+            return request;
         }
     }
 }

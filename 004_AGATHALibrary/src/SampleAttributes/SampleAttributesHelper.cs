@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using DataAccess.Interfaces;
-using DataAccess.Tables;
 
 namespace AGATHA_Library.SampleAttributes
 {

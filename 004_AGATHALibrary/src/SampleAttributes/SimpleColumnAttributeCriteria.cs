@@ -1,5 +1,4 @@
 using DataAccess.Interfaces;
-using DataAccess.Tables;
 using System.Linq;
 
 namespace AGATHA_Library.SampleAttributes

@@ -6,13 +6,10 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using AGATHA_Resources.Helpers;
 using Zensaro.AnalysisInterop;
-using Zensaro.AnalysisInterop.MessageCallBackInterop;
-using Zensaro.AnalysisInterop.ProgressCallBackInterop;
-using Zensaro.AnalysisInterop.RunActions;
-using Zensaro.AnalysisInterop.RunActions.InputValues;
+using static Zensaro.AnalysisInterop.MessageCallBackInterop;
+using static Zensaro.AnalysisInterop.ProgressCallBackInterop;
 using AGATHA_Library;
 using DataAccess;
-using DataAccess.Resources;
 using DataAccess.Services;
 using AxiomAPTAnalysisBL.Properties;
 

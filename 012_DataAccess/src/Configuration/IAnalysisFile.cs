@@ -1,5 +1,4 @@
 using System;
-using DataAccess.StatsFile;
 
 namespace DataAccess.Configuration
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using DataAccess.KeyBoard;
 
 namespace DataAccess.Services
 {

@@ -9,7 +9,7 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows.AutomatedQc
     /// </summary>
     public abstract class AutomatedQcPipelineAction : PipelineActionBase<IAutomatedQcContext>
     {
-        protected AutomatedQcPipelineAction(IWorkflowInfo workflow, double stepWeight, Action<double> addProgress) : base(workflow, stepWeight, addProgress)
+        protected AutomatedQcPipelineAction(IWorkflowInfo workflow, double stepWeight, Action<double> addProgress = null) : base(workflow, stepWeight, addProgress)
         {
         }
     }

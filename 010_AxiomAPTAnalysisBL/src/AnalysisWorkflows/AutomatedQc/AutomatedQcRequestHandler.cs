@@ -1,4 +1,3 @@
-using AxiomAPTAnalysisBL.Common;
 using AGATHA.Pipeline;
 using AxiomAPTAnalysisBL.AnalysisWorkflows.AutomatedQc;
 using System.Diagnostics;

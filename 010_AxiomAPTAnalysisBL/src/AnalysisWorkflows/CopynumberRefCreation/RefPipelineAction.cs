@@ -10,7 +10,7 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation
     /// </summary>
     public abstract class RefPipelineAction : PipelineActionBase<ICopynumberRefCreationContext>
     {
-        protected RefPipelineAction(IWorkflowInfo workflow, double stepWeight, Action<double> addProgress) : base(workflow, stepWeight, addProgress)
+        protected RefPipelineAction(IWorkflowInfo workflow, double stepWeight, Action<double> addProgress = null) : base(workflow, stepWeight, addProgress)
         {
         }
     }

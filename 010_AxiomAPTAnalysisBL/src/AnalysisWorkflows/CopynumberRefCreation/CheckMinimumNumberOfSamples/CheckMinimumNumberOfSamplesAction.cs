@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.Infrastructure;
 using AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.QC;
-using AxiomAPTAnalysisBL.Common;
 using AGATHA.Pipeline;
 
 namespace AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.CheckMinimumNumberOfSamples

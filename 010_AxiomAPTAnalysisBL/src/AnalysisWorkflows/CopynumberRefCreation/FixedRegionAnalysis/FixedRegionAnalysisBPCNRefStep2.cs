@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using AxiomAPTAnalysisBL.AnalysisWorkflows.Common;
 using AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.RefCheckStep;
 using DataAccess;
 

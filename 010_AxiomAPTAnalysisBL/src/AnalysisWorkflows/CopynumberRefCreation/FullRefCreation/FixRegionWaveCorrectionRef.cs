@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using AxiomAPTAnalysisBL.AnalysisWorkflows.Common;
 using DataAccess;
 using DataAccess.Interfaces;
+using DataAccess.Services;
 
 namespace AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.FullRefCreation
 {

@@ -1,4 +1,3 @@
-using AxiomAPTAnalysisBL.Pipeline;
 using DataAccess;
 using DataAccess.Interfaces;
 using DataAccess.Services;

@@ -1,4 +1,3 @@
-using AxiomAPTAnalysisBL.Pipeline;
 using DataAccess;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
-using AxiomAPTAnalysisBL.AnalysisWorkflows.Common;
 using AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.FixedRegionAnalysis;
 using AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.FullRefCreation;
 using DataAccess;

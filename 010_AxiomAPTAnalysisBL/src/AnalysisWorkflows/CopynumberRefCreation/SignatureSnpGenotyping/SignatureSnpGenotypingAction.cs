@@ -3,8 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using AGATHA.Pipeline;
-using AxiomAPTAnalysisBL.Helpers;
-using AxiomAPTAnalysisBL.Helpers.AptFiles;
 using AxiomAPTAnalysisBL.Properties;
 using DataAccess;
 

@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace DataAccess.TextFile
+{
+    /// <summary>
+    /// Reads a library .specialSNPs file: tab separated, '#' comment lines, a header naming
+    /// probeset_id, chr, copy_male and copy_female, then one row per special probeset. A sex
+    /// chromosome is one whose male and female copy numbers differ (X, Y; Z, W on avian arrays).
+    /// </summary>
+    public class SpecialSNPReader
+    {
+        /// <summary>
+        /// Chromosome names, as written in the file, of the sex chromosomes.
+        /// </summary>
+        public static HashSet<string> readSexChromosomes(string filePath)
+        {
+            return new HashSet<string>(ReadRows(filePath).Where(IsOnSexChromosome).Select(r => r.chr));
+        }
+
+        /// <summary>
+        /// Probeset ids on the sex chromosomes, in file order.
+        /// </summary>
+        public static List<string> readProbeSetsOnSexChromosomes(string filePath)
+        {
+            return ReadRows(filePath).Where(IsOnSexChromosome).Select(r => r.probeset_id).ToList();
+        }
+
+        private static bool IsOnSexChromosome(SpecialSNPsData row)
+        {
+            return row.copy_male != row.copy_female;
+        }
+
+        private static IEnumerable<SpecialSNPsData> ReadRows(string filePath)
+        {
+            using (var reader = new StreamReader(filePath))
+            {
+                int idCol = -1, chrCol = -1, maleCol = -1, femaleCol = -1;
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    if (string.IsNullOrWhiteSpace(line) || line.StartsWith("#"))
+                        continue;
+                    var cols = line.Split('\t').Select(c => c.Trim()).ToArray();
+                    if (idCol < 0)
+                    {
+                        var header = cols.Select(c => c.ToLowerInvariant()).ToList();
+                        idCol = header.IndexOf("probeset_id");
+                        chrCol = header.IndexOf("chr");
+                        maleCol = header.IndexOf("copy_male");
+                        femaleCol = header.IndexOf("copy_female");
+                        if (idCol < 0 || chrCol < 0 || maleCol < 0 || femaleCol < 0)
+                            throw new InvalidDataException("The special SNPs file \"" + filePath + "\" lacks the probeset_id, chr, copy_male or copy_female column.");
+                        continue;
+                    }
+                    var last = new[] { idCol, chrCol, maleCol, femaleCol }.Max();
+                    if (cols.Length <= last)
+                        continue;
+                    yield return new SpecialSNPsData
+                    {
+                        probeset_id = cols[idCol],
+                        chr = cols[chrCol],
+                        copy_male = int.Parse(cols[maleCol], Utils.EnglishCulture),
+                        copy_female = int.Parse(cols[femaleCol], Utils.EnglishCulture)
+                    };
+                }
+            }
+        }
+    }
+}
