@@ -880,6 +880,7 @@ namespace AGATHA_AnalysisSetup
 
                     allConfigs.ConfigPath = configFile;
                     allConfigs.Name = CurrentConfiguration?.Name;
+                    allConfigs.IsDefault = false;
                     OnSave(allConfigs, configFile);
                     _configService.SetCurrentProfileSetting("last.analysis.config.file", configFile, CurrentArrayType.PackageName);
                 }

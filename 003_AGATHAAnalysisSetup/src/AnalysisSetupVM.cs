@@ -71,7 +71,7 @@ namespace AGATHA_AnalysisSetup
                 {
                     if (_dialogService.ShowMessage("Thresholds have been modified, do you want to save? If no, your changes will be lost.", "Threshold Settings Changed", DialogButtons.YesNo, false))
                     {
-                        Settings.Save(!Settings.CurrentConfiguration.IsDefault);
+                        Thresholds.Save(!Thresholds.CurrentThreshold.IsDefault);
                     }
                 }
                 Thresholds.IsReanalyze = IsSuitcaseLoaded;

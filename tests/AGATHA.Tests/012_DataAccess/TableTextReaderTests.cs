@@ -181,6 +181,28 @@ namespace AGATHA.Tests.DataAccessTests
         }
 
         [Fact]
+        public void PlateCNMetrics_CountsSamplesAndControlsPerPlate()
+        {
+            var report = new[]
+            {
+                "cel_files\tzensaro-plate-barcode\tcall_rate\tMAPD\tWavinessSD\tCN passes QC\tControl chosen\tNumber of controls for CN tuning\tCN tuned using controls",
+                "a.CEL\tP1\t99.5\t0.2\t0.1\tyes\tyes\t2\tyes",
+                "b.CEL\tP1\t98\t0.4\t0.1\tno\tyes\t2\tyes",
+                "c.CEL\tP2\t97\t0.3\t0.1\tno\tno\t0\tno"
+            };
+            var reader = new PlateSummaryCNMetricsTableReader();
+            reader.Initialize(Text(report), "0.35", null);
+            Assert.Equal(new[] { "P1", "P2" }, reader.Rows.Select(r => r.ID));
+            Assert.Equal(new object[] { 2, 1, 1, 2, 1, "2", "yes" }, reader.Rows[0].ColumnValues);
+            Assert.Equal("Number of samples failing CNQC", reader.Columns[1].DisplayName);
+
+            var withoutQcColumn = report.Select(l => string.Join("\t", l.Split('\t').Where((_, i) => i != 5))).ToArray();
+            reader.Initialize(Text(withoutQcColumn), "0.35", null);
+            Assert.Equal(new object[] { 1, 0, 1 }, reader.Rows[1].ColumnValues.Take(3));
+            Assert.Equal(new object[] { 2, 1, 1 }, reader.Rows[0].ColumnValues.Take(3));
+        }
+
+        [Fact]
         public void DuplicateColumnFilter_JoinsByIdAndDropsRepeatedColumns()
         {
             var plates = Read(new PlateSummaryFilteredCRTableReader(), "plate_barcode\tplate_qc_result", "P1\tPass");
