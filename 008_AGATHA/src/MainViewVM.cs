@@ -9,7 +9,6 @@ using System.Windows;
 using AGATHA_Resources;
 using AGATHA_Resources.Helpers;
 using AGATHA_Resources.MailSlot;
-using DataAccess.Entities;
 using DataAccess.Services;
 using AGATHA_AnalysisSetup;
 using AGATHA.Dashboard;

@@ -16,6 +16,15 @@ namespace DataAccess
     public static class AptCallConverter
     {
         /// <summary>
+        /// The text of a numeric call code: AA, AB, BB or NoCall; a code that is no AptCall is
+        /// written as its number.
+        /// </summary>
+        public static string Convert(int code)
+        {
+            return Enum.IsDefined(typeof(AptCall), code) ? ((AptCall)code).ToString() : code.ToString(Utils.EnglishCulture);
+        }
+
+        /// <summary>
         /// Parses a call given as its APT code ("-1", "0", "1", "2") or its name ("AA", "AB",
         /// "BB", "NoCall", ignoring case). Anything else gives false.
         /// </summary>

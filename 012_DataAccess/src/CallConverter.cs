@@ -63,6 +63,91 @@ namespace DataAccess
             }
         }
 
+        /// <summary>
+        /// The code stored for a call name (the CallMap key whose name it is).
+        /// </summary>
+        public static sbyte Convert(string call)
+        {
+            foreach (var entry in CallMap)
+            {
+                if (entry.Value.Item1 == call)
+                    return entry.Key;
+            }
+            throw new ArgumentException("Unknown call: " + call, nameof(call));
+        }
+
+        /// <summary>
+        /// The call names of the call map allowed for a probeset with that many alleles.
+        /// </summary>
+        public static List<string> GetCallsFromCallMap(int numAlleles)
+        {
+            if (NumAllelesCallMap != null && NumAllelesCallMap.TryGetValue(numAlleles, out var calls))
+                return calls.ToList();
+            return (CallMap ?? new Dictionary<sbyte, Tuple<string, sbyte>>()).Values.Select(v => v.Item1).Distinct().ToList();
+        }
+
+        /// <summary>
+        /// The allele pairs a probeset with that many alleles can be drawn by, each written
+        /// "second/first" with the later allele letter first: B/A, C/A, C/B, ...
+        /// </summary>
+        public static List<string> GetCallsFromCallMapWithFunctionalNaming(int numAlleles)
+        {
+            var pairs = new List<string>();
+            for (int second = 1; second < numAlleles; second++)
+            {
+                for (int first = 0; first < second; first++)
+                    pairs.Add((char)('A' + second) + "/" + (char)('A' + first));
+            }
+            return pairs;
+        }
+
+        /// <summary>
+        /// The first alleleCount allele letters: A, B, C, ...
+        /// </summary>
+        public static List<string> GetAlleleCharactersBasedOnAlleleCount(int alleleCount)
+        {
+            return Enumerable.Range(0, alleleCount).Select(i => ((char)('A' + i)).ToString()).ToList();
+        }
+
+        /// <summary>
+        /// Reads a call given as text: a number is the code itself, a name is looked up in the call
+        /// map. False when it is neither.
+        /// </summary>
+        public static bool TryParseCallString(string callString, out sbyte callCode)
+        {
+            callCode = 0;
+            if (string.IsNullOrWhiteSpace(callString))
+                return false;
+            if (sbyte.TryParse(callString.Trim(), System.Globalization.NumberStyles.Integer, Utils.EnglishCulture, out callCode))
+                return true;
+            foreach (var entry in CallMap ?? new Dictionary<sbyte, Tuple<string, sbyte>>())
+            {
+                if (string.Equals(entry.Value.Item1, callString.Trim(), StringComparison.OrdinalIgnoreCase))
+                {
+                    callCode = entry.Key;
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Checks a numeric call code for a probeset with that many alleles: it must be in the call
+        /// map, and its call must be one allowed for that allele count. On success callCode is set.
+        /// </summary>
+        public static bool ConvertFromAptCallCode(int aptCallCode, int numAlleles, ref sbyte callCode)
+        {
+            if (aptCallCode < sbyte.MinValue || aptCallCode > sbyte.MaxValue || CallMap == null)
+                return false;
+            Tuple<string, sbyte> call;
+            if (!CallMap.TryGetValue((sbyte)aptCallCode, out call))
+                return false;
+            if (!GetCallsFromCallMap(numAlleles).Contains(call.Item1))
+                return false;
+            callCode = (sbyte)aptCallCode;
+            return true;
+        }
+
         private static bool IsGenotype(string name)
         {
             return !string.IsNullOrEmpty(name) && name.Length <= 2 && name.All(c => c >= 'A' && c <= 'Z');

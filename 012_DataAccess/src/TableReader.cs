@@ -5,7 +5,7 @@ namespace DataAccess
 {
   public abstract class TableReader
   {
-    private PackageManager _packageManager = null;
+    private AGATHA_Library.DataAccess.PackageManager _packageManager = null;
 
     /// <summary>
     /// Shared by every reader and must be set before GetStreamByName, which otherwise fails the
@@ -21,7 +21,7 @@ namespace DataAccess
       // does not affect readers that already opened it.
       if (_packageManager == null)
       {
-        _packageManager = new PackageManager(SuitcaseFilePath, null);
+        _packageManager = new AGATHA_Library.DataAccess.PackageManager(SuitcaseFilePath, null);
       }
 
       return _packageManager.GetStreamByName(fileName, fileMode, fileAccess);

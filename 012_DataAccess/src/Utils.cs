@@ -536,7 +536,7 @@ namespace DataAccess
             return RoundDouble(value).ToString();
         }
 
-        public static string RoundFloatToString(float value)
+        public static string RoundFloatToString(this float value)
         {
             if (float.IsNaN(value)) 
                 return string.Empty;
@@ -553,7 +553,7 @@ namespace DataAccess
         /// Values below 1 in magnitude keep precision significant digits, others precision decimal
         /// places: 0.00012345 gives 0.000123 and 12.34567 gives 12.346.
         /// </summary>
-        public static float RoundFloat(float value, int precision = Utils.PRECISION)
+        public static float RoundFloat(this float value, int precision = Utils.PRECISION)
         {
             if (Math.Abs(value) < 1)
             {

@@ -56,6 +56,11 @@ namespace AGATHA_Resources
                     buttonPanel.Children.Add(CreateButton("Yes", true));
                     buttonPanel.Children.Add(CreateButton("No", false));
                     break;
+                case DialogButtons.YesNoCancel:
+                    buttonPanel.Children.Add(CreateButton("Yes", true));
+                    buttonPanel.Children.Add(CreateButton("No", false));
+                    buttonPanel.Children.Add(CreateButton("Cancel", false));
+                    break;
             }
             if (buttonPanel.Children.Count > 0)
             {

@@ -521,7 +521,7 @@ namespace AGATHA_ResultViews.AlleleTranslation
             string outputFolderPath = Path.Combine(OutputFolder, OutputName);
             string jobOrderFile = Path.Combine(outputFolderPath, "Temp", "AlleleTranslation.APT2Input"); 
 
-            var execStatus = ExecutionStatus.process_failed;
+            var execStatus = ExecutionStatus.Failed;
 
             try
             {
@@ -627,15 +627,15 @@ namespace AGATHA_ResultViews.AlleleTranslation
                 execStatus = handler.RunApt2Exe(executableName, cmdLine, true);
 
                 // Statuses other than these three show no message.
-                if (execStatus == ExecutionStatus.process_failed)
+                if (execStatus == ExecutionStatus.Failed)
                 {
                     _dialogService.ShowMessage("Allele translation failed. Please review log files.", "Allele Translation", DialogButtons.Ok);
                 }
-                else if (execStatus == ExecutionStatus.cancelled)
+                else if (execStatus == ExecutionStatus.CanceledByUser)
                 {
                     _dialogService.ShowMessage("Allele translation cancelled by user.", "Allele Translation", DialogButtons.Ok);
                 }
-                else if (execStatus == ExecutionStatus.terminated)
+                else if (execStatus == ExecutionStatus.TerminatedUnexpectedly)
                 {
                     _dialogService.ShowMessage("Allele translation was terminated unexpectedly.", "Allele Translation", DialogButtons.Ok);
                 }
@@ -675,7 +675,7 @@ namespace AGATHA_ResultViews.AlleleTranslation
                         Directory.Delete(tempOutputFolder, true);
                     }
                 }
-                if (execStatus != ExecutionStatus.failed) //allow to keep extra folder levels for debugging errors in APT
+                if (execStatus != ExecutionStatus.Failed) //allow to keep extra folder levels for debugging errors in APT
                 {
 
                     if (string.IsNullOrEmpty(keepTemp) || Boolean.Parse(keepTemp))

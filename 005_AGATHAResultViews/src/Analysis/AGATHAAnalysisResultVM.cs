@@ -1299,7 +1299,7 @@ namespace AGATHA_ResultViews.Analysis
 
         string GetSelectedRegion()
         {
-            var table = _cnRegionQcTab?.IsActive ?? false ? _cnRegionQcTab.Table : _cnSummaryTab.Table;
+            TableVM table = _cnRegionQcTab?.IsActive ?? false ? _cnRegionQcTab.Table : _cnSummaryTab.Table;
 
             // Selecting the first row here is a side effect, so the plot always has a region when
             // the table has rows.

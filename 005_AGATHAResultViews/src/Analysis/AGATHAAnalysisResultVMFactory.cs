@@ -1,7 +1,3 @@
-using AGATHA_ResultViews.Analysis.Expression;
-using AGATHA_ResultViews.Analysis.Genotype;
-using AGATHA_ResultViews.Analysis.ProbeInterrogationPlot;
-using AGATHA_ResultViews.Analysis.SNP;
 using DataAccess.Interfaces;
 using DataAccess.Services;
 

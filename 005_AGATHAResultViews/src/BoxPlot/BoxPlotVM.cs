@@ -3,6 +3,7 @@ using AGATHA_ResultViews.GroupManager;
 using AGATHA_ResultViews.Table;
 using AGATHA_ResultViews.Table.Column;
 using AGATHA_ResultViews.Thresholds;
+using DataAccess;
 using DataAccess.Services;
 using System;
 using System.Collections.Generic;
@@ -98,11 +99,11 @@ namespace AGATHA_ResultViews.BoxPlot
             GroupManagerVM vm = null;
             if (ColumnX.ColumnKey == ZensaroScanDateConst)
             {
-                vm = new TimeGroupManagerVM(ColumnX, Table.Collection, null, 50);
+                vm = new TimeGroupManagerVM(ColumnX, Table.Collection.ToList(), null, 50);
             }
             else
             {
-                vm = new NormalGroupManagerVM(ColumnX, Table.Collection, null, 50);
+                vm = new NormalGroupManagerVM(ColumnX, Table.Collection.ToList(), null, 50);
             }
 
             return vm;

@@ -13,7 +13,6 @@ using AGATHA_ResultViews.Table;
 using AGATHA_ResultViews.Table.Column;
 using AGATHA_ResultViews.Table.Row;
 using AGATHA_ResultViews.Thresholds;
-using AGATHA_ResultViews.Utils;
 using AGATHA_Resources;
 using Zensaro.Data.Hdf5;
 using System.Data;
@@ -243,7 +242,7 @@ namespace AGATHA_ResultViews.CNPlot
 
         public CNPlotVM(IViewFactory viewFactory, ITableVM samplesTable, ITableVM table,
             SimpleTable referenceNormal, ColumnVM columnX, ColumnVM columnY, ShapePickerVM shapePicker, ColorPickerVM colorPicker)
-            : base("CN Region Plot", table, columnX, columnY, shapePicker, colorPicker, isInteger: false)
+            : base("CN Region Plot", table, columnX, columnY, shapePicker, colorPicker, isDefault: false)
         {
             _viewFactory = viewFactory;
             _plateBarcodes = Enumerable.Empty<string>();
@@ -295,7 +294,7 @@ namespace AGATHA_ResultViews.CNPlot
         /// are unusable on this instance.
         /// </summary>
         public CNPlotVM(IViewFactory viewFactory, ShapePickerVM shapePicker, ColorPickerVM colorPicker)
-            : base("CN Region Plot", null, null, null, shapePicker, colorPicker, isInteger: false)
+            : base("CN Region Plot", null, null, null, shapePicker, colorPicker, isDefault: false)
         {
             _viewFactory = viewFactory;
             _plateBarcodes = Enumerable.Empty<string>();

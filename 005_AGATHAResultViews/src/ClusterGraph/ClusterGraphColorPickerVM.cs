@@ -1,5 +1,4 @@
 using AGATHA_ResultViews.ColorManager;
-using AGATHA_ResultViews.Options;
 using AGATHA_ResultViews.Table;
 using AGATHA_ResultViews.Table.Row;
 using AGATHA_Resources;

@@ -10,13 +10,10 @@ using Color = System.Windows.Media.Color;
 using Point = System.Drawing.Point;
 using Pen = System.Windows.Media.Pen;
 using AGATHA_ResultViews.Table.Row;
-using AGATHA_ResultViews.Options;
 using AGATHA_ResultViews.ColorManager;
 using AGATHA_ResultViews.ShapeManager;
 using AGATHA_Resources;
 using AGATHA_ResultViews.Graph;
-using AGATHA_ResultViews.AlgorithmSetup;
-using AGATHA_ResultViews.Session;
 
 namespace AGATHA_ResultViews.ClusterGraph
 {

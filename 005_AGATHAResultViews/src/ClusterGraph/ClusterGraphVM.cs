@@ -13,12 +13,9 @@ using AGATHA_ResultViews.Table;
 using AGATHA_ResultViews.Table.Column;
 using AGATHA_ResultViews.Table.Row;
 using System.Windows.Threading;
-using AGATHA_ResultViews.Misc;
 using AGATHA_Resources;
-using AxiomAPTAnalysisBL.Concrete.ViewModel;
 using System.Text;
 using System.Windows.Input;
-using Common.LogUtility;
 using AffxMath;
 
 namespace AGATHA_ResultViews.ClusterGraph
@@ -885,7 +882,7 @@ namespace AGATHA_ResultViews.ClusterGraph
             if (selectedData.All(d => d.Data.CallByte == newCallByte))
                 return;
 
-            _dialogService.BeginProcess(isCancelable: false);
+            _dialogService.BeginProcess(false);
 
             try
             {
@@ -926,7 +923,7 @@ namespace AGATHA_ResultViews.ClusterGraph
             if (CurrentSNP == null || DataCollection == null || _snpDataReader == null || !HasChanged)
                 return;
 
-            _dialogService.BeginProcess(isCancelable: false);
+            _dialogService.BeginProcess(false);
 
             string snpId = CurrentSNP;
 

@@ -165,7 +165,7 @@ namespace AGATHA_ResultViews.ColorManager
         {
             //build color by list
             List<Tuple<string, ColumnVM>> lstColumns = table.AllColumns
-                .Where(c => c.ColumnType != ColumnVM.ColumnTypes.None)
+                .Where(c => c.ColumnType != ColumnType.Other)
                 .OrderBy(c => c.ColumnName).ThenBy(c => !c.IsVisible)
                 .Select(c => new Tuple<string, ColumnVM>(c.ColumnName, c)).ToList();
 
@@ -218,7 +218,7 @@ namespace AGATHA_ResultViews.ColorManager
 
         protected virtual void RefreshColorManager()
         {
-            ColorManager.Update(Table.Collection);
+            ColorManager.Update(Table.Collection.ToList());
         }
 
         public void Initialize()
@@ -279,7 +279,7 @@ namespace AGATHA_ResultViews.ColorManager
         protected NormalGroupManagerVM CreateGroupManager(ColumnVM column)
         {
             // Groups are built from the current rows, filtered by IsRowValid.
-            return new NormalGroupManagerVM(column, Table.Collection, IsRowValid, 11);
+            return new NormalGroupManagerVM(column, Table.Collection.ToList(), IsRowValid, 11);
         }
 
         private void LoadDefaultColumnColorSettings()

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
+using AGATHA_ResultViews.Common;
 using AGATHA_ResultViews.Graph;
 using AGATHA_ResultViews.Scaling;
 using AGATHA_ResultViews.Table;

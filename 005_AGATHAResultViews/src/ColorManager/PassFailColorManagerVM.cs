@@ -13,7 +13,7 @@ namespace AGATHA_ResultViews.ColorManager
         private static readonly Color _passColor = (Color)ColorConverter.ConvertFromString("#FF99E999");
         private static readonly Color _failColor = (Color)ColorConverter.ConvertFromString("#FFFFC4C4");
         private static readonly Color _unknownColor = Colors.DimGray;
-        public PassFailColorManagerVM(GroupManagerVM groupManager) : base(groupManager: groupManager, colorSessionKey: null)
+        public PassFailColorManagerVM(GroupManagerVM groupManager) : base(groupManager: groupManager, supportedColors: null)
         {
         }
 

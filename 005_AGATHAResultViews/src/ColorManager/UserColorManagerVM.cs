@@ -13,7 +13,7 @@ namespace AGATHA_ResultViews.ColorManager
     {
         private static readonly Color UnknownColor = Colors.White;
         private const string Unknown = "N/A";
-        public UserColorManagerVM(GroupManagerVM groupManager) : base(groupManager: groupManager, colorSessionKey: null)
+        public UserColorManagerVM(GroupManagerVM groupManager) : base(groupManager: groupManager, supportedColors: null)
         {
         }
 

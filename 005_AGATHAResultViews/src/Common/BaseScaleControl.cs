@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using AGATHA_ResultViews.Graph;
 
 namespace AGATHA_ResultViews.Common {
     /// <summary>

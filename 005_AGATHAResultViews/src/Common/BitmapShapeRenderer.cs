@@ -159,7 +159,7 @@ namespace AGATHA_ResultViews.Common
             // The Bezier calls take a start point followed by cubic segments of three points each:
             // 1 + 4 × 3 = 13. Repeated points give sharper corners at the lower sides.
             const int points = 12 + 1;
-            int[] pts = new int[points * 2] {
+            int[] pts = new int[] {
                 bounds.X + bounds.Width / 2, (int)(bounds.Y + bounds.Height * 0.25),
                 (int)(bounds.X + bounds.Width / 2 + bounds.Width * 0.1), (int)((int)(bounds.Y + bounds.Height * 0.25) - bounds.Height * 0.3),
                 (int)(bounds.X + bounds.Width / 2 + bounds.Width * 0.6 +.5), bounds.Y,

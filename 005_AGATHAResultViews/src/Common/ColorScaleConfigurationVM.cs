@@ -2,7 +2,9 @@ using System;
 using System.Windows.Input;
 using System.Windows.Media;
 using AGATHA_Library;
+using DataAccess;
 using AGATHA_Resources;
+using AGATHA_ResultViews.ColorManager;
 
 namespace AGATHA_ResultViews.Common
 {

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Controls;
 using AGATHA_ResultViews.Table;
-using DataAccess.Models;
 using AGATHA_ResultViews.Table.Column;
 
 namespace AGATHA_ResultViews.Common

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Media;
-using AGATHA_ResultViews.Graph.PostProcessing;
 
 namespace AGATHA_ResultViews.CommonEventArgs {
   /// <summary>

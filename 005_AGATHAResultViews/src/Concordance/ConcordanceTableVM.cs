@@ -35,7 +35,7 @@ namespace AGATHA_ResultViews.Concordance
             tableViewSetting.ColumnSettings.AddRange(this.AllColumns
                 .Where(column => Array.IndexOf(DefaultColumns, column.ColumnKey) >= 0)
                 .Select(column => new ColumnSetting(column.ColumnKey, column.ColumnOrderIndex,
-                    DesiredWidth(column))));
+                    DesiredWidth(column), true, ColumnSortDirection.None, ColumnFilterMode.Or)));
             yield return tableViewSetting;
         }
 

@@ -31,6 +31,14 @@ namespace AGATHA_ResultViews.Concordance
 
         public override ColumnType ColumnType => ColumnType.Normal;
 
+        /// <summary>
+        /// The copy shares the rating of this column, so both follow the same thresholds.
+        /// </summary>
+        public override ColumnVM Clone()
+        {
+            return (ColumnVM)MemberwiseClone();
+        }
+
         public override IValueRetriever<string> GetStringValueRetriever()
         {
             return _concordanceResultRetriever;

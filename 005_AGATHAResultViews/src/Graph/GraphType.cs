@@ -56,6 +56,11 @@ namespace AGATHA_ResultViews.Graph
         /// <summary>
         /// heat map
         /// </summary>
-        HeatMap
+        HeatMap,
+
+        /// <summary>
+        /// The cluster graph's data shown as a table; its settings go to the cluster graph tab.
+        /// </summary>
+        Table
     }
 }

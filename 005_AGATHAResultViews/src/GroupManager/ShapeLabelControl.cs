@@ -38,9 +38,9 @@ namespace AGATHA_ResultViews.GroupManager
             // to 15.
             var dataPointBounds = new System.Drawing.Rectangle(x: 0, y: (int)((height / 2.0) - 5), width: 10, height: 10);
             GraphControl<object>.DrawDataPoint(
-                            bmp: wb,
+                            bitmap: wb,
                             bounds: dataPointBounds,
-                            fillColor: Colors.Transparent,
+                            color: Colors.Transparent,
                             borderColor: Colors.Black,
                             shape: shapeManager.GetShape(group));
             // The bitmap is stretched to the control's full render size, which matches its pixel

@@ -34,7 +34,7 @@ namespace AGATHA_ResultViews.GroupManager
 
         public override void UpdateGroups(List<RowVM> collection)
         {
-            if (_column.ValueType == TableValueType.Timestamp)
+            if (_column.ValueType == SupportedColumnValueType.Time)
             {
                 Groups = GroupByTime(collection);
             }

@@ -4,7 +4,6 @@ using System.Linq;
 using AGATHA_ResultViews.Graph;
 using AGATHA_ResultViews.Table;
 using AGATHA_ResultViews.ColorManager;
-using AGATHA_ResultViews.Figure;
 using System.Windows;
 
 using DataAccess.Services;
@@ -14,11 +13,7 @@ using AGATHA_ResultViews.Table.Column;
 using DataAccess;
 using AGATHA_Library.Comparers;
 using HDF5DotNet;
-using AGATHA_ResultViews.ValueRetrieval;
 using AGATHA_Library;
-using DataAccess.Utilities;
-using static DataAccess.Utilities.AnalysisSetupHelpers;
-using DataAccess.TableReaders;
 
 namespace AGATHA_ResultViews.HeatMap
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Controls;
 using System.Windows;
-using AGATHA_ResultViews.Services;
 using DataAccess.Services;
 using System.Drawing;
 using System.Windows.Media.Imaging;

@@ -1,5 +1,4 @@
 using AGATHA_ResultViews.Graph;
-using AGATHA_ResultViews.Services;
 using System.Windows.Controls;
 
 namespace AGATHA_ResultViews.PcaGraph

@@ -180,7 +180,7 @@ namespace AGATHA_ResultViews.PlateView
             if (PlateBarcodeColumn != null && WellColumn != null)
             {
                 // Group the rows by Plate Barcode
-                var groupManager = new NormalGroupManagerVM(PlateBarcodeColumn, Table.Collection, null, int.MaxValue);
+                var groupManager = new NormalGroupManagerVM(PlateBarcodeColumn, Table.Collection.ToList(), null, int.MaxValue);
                 var wellRetriever = WellColumn.GetStringValueRetriever();
                 IValueRetriever<string> plateNameRetriever = null;
                 if (_usePlateName)

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Media;
 using DataAccess;
 using AGATHA_Resources;
+using AGATHA_ResultViews.Common;
 
 namespace AGATHA_ResultViews.Scaling
 {

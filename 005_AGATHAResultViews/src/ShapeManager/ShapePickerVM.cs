@@ -99,7 +99,7 @@ namespace AGATHA_ResultViews.ShapeManager {
     protected NormalGroupManagerVM CreateGroupManager(ColumnVM column) {
       // The group manager gets the current IsRowValid, so set the predicate before choosing a
       // column.
-      return new NormalGroupManagerVM(column, _table.Collection, IsRowValid, 11);
+      return new NormalGroupManagerVM(column, _table.Collection.ToList(), IsRowValid, 11);
     }
 
     private void Table_CurrentColumnsChanged(object sender, EventArgs e) {
@@ -165,7 +165,7 @@ namespace AGATHA_ResultViews.ShapeManager {
       // the manager is created.
       if(_table == null || ShapeManager == null)
         return;
-      ShapeManager.GroupManager.UpdateGroups(_table.Collection);
+      ShapeManager.GroupManager.UpdateGroups(_table.Collection.ToList());
     }
 
     protected override void OnDispose() {

@@ -10,18 +10,11 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Xml;
-using AGATHA_Library.DataAccess.DataObjects.Annotations;
-using AGATHA_Library.DataAccess.Interfaces;
 using AGATHA_ResultViews.Document;
-using AGATHA_ResultViews.Plots.Plots;
-using AGATHA_ResultViews.Syndicate;
 using AGATHA_ResultViews.Table;
 using AGATHA_ResultViews.Table.Column;
-using AGATHA_ResultViews.Table.Filters;
-using AGATHA_ResultViews.Table.Sort;
 using AGATHA_Resources;
 using AGATHA_Resources.Helpers;
-using AGATHA_Services.Messaging;
 using DataAccess;
 using DataAccess.Hdf5;
 using DataAccess.Interfaces;
@@ -62,10 +55,10 @@ namespace AGATHA_ResultViews.Summary
                 return;
             using (var reader = new StreamReader(thresholdReportPath))
             {
-                // TryLoad fills _thresholdConfig by ref. If loading fails, the field keeps
+                // TryLoad fills _thresholdConfig through out. If loading fails, the field keeps
                 // whatever TryLoad leaves there, which CreateThresholds treats as "no thresholds"
                 // when it is null.
-                ThresholdConfiguration.TryLoad(reader.BaseStream, ref _thresholdConfig);
+                ThresholdConfiguration.TryLoad(reader.BaseStream, out _thresholdConfig);
             }
         }
 
@@ -719,7 +712,7 @@ namespace AGATHA_ResultViews.Summary
                     {
                         // Threshold values here are parsed with float.Parse, so they follow the
                         // current culture.
-                        var cnQcMetricFlag = new CellBackgroundConverter.FloatThresholdChecker(float.Parse(item.Value), item.Operand);
+                        var cnQcMetricFlag = new Table.CellBackgroundConverter.FloatThresholdChecker(float.Parse(item.Value), item.Operand);
                         var thresholdPasses = cnQcMetricFlag.PassThreshold(metricValue);
                         // A null result from PassThreshold is not treated as a failure.
                         if (thresholdPasses != null && thresholdPasses == false)

@@ -12,20 +12,23 @@ using AGATHA_ResultViews.Table.SampleTable;
 using AGATHA_ResultViews.Table.SNPSummary;
 using AGATHA_Resources;
 using DataAccess.Services;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
-using Color = MigraDoc.DocumentObjectModel.Color;
-using Font = MigraDoc.DocumentObjectModel.Font;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
+using Color = MigraDocCore.DocumentObjectModel.Color;
+using Font = MigraDocCore.DocumentObjectModel.Font;
 using Paragraph = System.Windows.Documents.Paragraph;
-using Section = MigraDoc.DocumentObjectModel.Section;
-using Style = MigraDoc.DocumentObjectModel.Style;
+using Section = MigraDocCore.DocumentObjectModel.Section;
+using Style = MigraDocCore.DocumentObjectModel.Style;
 using Table = System.Windows.Documents.Table;
-using Underline = MigraDoc.DocumentObjectModel.Underline;
+using Underline = MigraDocCore.DocumentObjectModel.Underline;
 
 namespace AGATHA_ResultViews.Summary
 {
+    using Document = MigraDocCore.DocumentObjectModel.Document;
+    using Table = System.Windows.Documents.Table;
+
     /// <summary>
     /// Summary tab that renders the batch summary as a FlowDocument and exports the same content to
     /// a landscape A4 PDF through MigraDoc. It reloads whenever the SNP summary tab regenerates its
@@ -139,7 +142,7 @@ namespace AGATHA_ResultViews.Summary
                 if (block is Paragraph)
                 {
                     Paragraph fParagraph = block as Paragraph;
-                    MigraDoc.DocumentObjectModel.Paragraph mParagraph = new MigraDoc.DocumentObjectModel.Paragraph();
+                    MigraDocCore.DocumentObjectModel.Paragraph mParagraph = new MigraDocCore.DocumentObjectModel.Paragraph();
 
                     //Add Space between headers and tables 
 
@@ -177,7 +180,7 @@ namespace AGATHA_ResultViews.Summary
                 if (block is Table)
                 {
                     Table fTable = block as Table;
-                    MigraDoc.DocumentObjectModel.Tables.Table mTable = section.AddTable();
+                    MigraDocCore.DocumentObjectModel.Tables.Table mTable = section.AddTable();
 
                     //Easier to apply a border around the whole table than build the first/last vertical and horizontal cell borders independently. 
                     mTable.Borders.Bottom.Width = 1;
@@ -216,7 +219,7 @@ namespace AGATHA_ResultViews.Summary
                             for (var i = 0; i < row.Cells.Count; i++)
                             {
                                 //Add a paragraph to the table cell
-                                MigraDoc.DocumentObjectModel.Paragraph mCell1 = mRow.Cells[i].AddParagraph();
+                                MigraDocCore.DocumentObjectModel.Paragraph mCell1 = mRow.Cells[i].AddParagraph();
 
                                 //Set the font for the text in the cell
                                 Font font = new Font
@@ -281,7 +284,7 @@ namespace AGATHA_ResultViews.Summary
                     foreach (ListItem item in fList.ListItems)
                     {
                         //Add a paragraph for the list item
-                        MigraDoc.DocumentObjectModel.Paragraph mParagraph = new MigraDoc.DocumentObjectModel.Paragraph();
+                        MigraDocCore.DocumentObjectModel.Paragraph mParagraph = new MigraDocCore.DocumentObjectModel.Paragraph();
 
                         //List Properties to bullet point the paragraph
                         ListInfo info = new ListInfo

@@ -3,8 +3,9 @@ using System.Globalization;
 using System.Windows.Data;
 using System.Windows.Media;
 using AGATHA_Resources.Helpers;
+using AGATHA_ResultViews.Table.Row;
 
-namespace AGATHA_ResultViews.Table
+namespace AGATHA_ResultViews.Table.CellBackgroundConverter
 {
     /// <summary>
     /// Base for cell background converters; the bound value must be a RowVM, otherwise the result

@@ -1,11 +1,12 @@
 using System.Windows.Media;
+using AGATHA_ResultViews.Table.Row;
 
 namespace AGATHA_ResultViews.Table
 {
     /// <summary>
     /// Greys out cells whose float value is missing or NaN; all others get the default background.
     /// </summary>
-    public class EmptyValueHighlightConverter : CellBackgroundConverter
+    public class EmptyValueHighlightConverter : CellBackgroundConverter.CellBackgroundConverter
     {
         private readonly IValueRetriever<float> _valueRetriever;
 

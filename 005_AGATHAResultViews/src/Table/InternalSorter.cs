@@ -3,14 +3,6 @@ using System.Collections.Generic;
 
 namespace AGATHA_ResultViews.Table
 {
-    /// <summary>
-    /// Returns false when the row has no value for the column being sorted.
-    /// </summary>
-    interface IValueRetriever<T>
-    {
-        bool TryGetValue(RowVM row, out T value);
-    }
-
     class ProbesetIDSorter_ASC : IComparer<RowVM>
     {
         public int Compare(RowVM x, RowVM y)

@@ -50,6 +50,20 @@ public class SNPChangedColumnVM : ColumnVM
             return new ColumnValueRetrieverWithConverter<string, bool>(GetBoolValueRetriever(), new ColumnStringConverter());
         }
 
+        /// <summary>
+        /// A copy shares the probeset indices resolved for this column.
+        /// </summary>
+        public override ColumnVM Clone()
+        {
+            return new SNPChangedColumnVM(_dialogService, _analysisResult, _indices);
+        }
+
+        private SNPChangedColumnVM(IDialogService dialogService, IAnalysisResult analysisResult, int[] indices)
+            : base("ChangedCall", "Call Modified", SupportedColumnValueType.Bool, dialogService, analysisResult)
+        {
+            _indices = indices;
+        }
+
         #region SNPChangedRetriever
 
         private class SNPChangedRetriever : IValueRetriever<bool>

@@ -1,11 +1,16 @@
-using AGATHA_Library;
-using AGATHA_Library.DataAccess;
 using AGATHA_Resources;
 using AGATHA_Resources.Helpers;
 using AGATHA_ResultViews.AlleleTranslation;
-using AGATHA_ResultViews.FormatResults;
-using AGATHA_ResultViews.Interfaces;
+using AGATHA_ResultViews.FormatResults.GenotypeExport;
 using AGATHA_ResultViews.Table.Annotation;
+using AGATHA_ResultViews.Table.Column;
+using AGATHA_ResultViews.Table.Filter;
+using AGATHA_ResultViews.Table.SampleTable;
+using AGATHA_ResultViews.Table.SNPListDialog;
+using DataAccess;
+using DataAccess.CommonEventArgs;
+using DataAccess.Interfaces;
+using DataAccess.Services;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,19 +18,21 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 
-namespace AGATHA_ResultViews.Table
+namespace AGATHA_ResultViews.Table.SNPSummary
 {
 	/// <summary>
 	/// View model for the probe set summary tab; builds the table on construction and hosts the
 	/// list, annotation, export and allele translation commands.
 	/// </summary>
-	public class SNPSummaryTabVM : TabVM
+	public class SNPSummaryTabVM : TableTabVM
 	{
 		private readonly IDialogService _dialogService;
 		private readonly IConfigurationService _configurationService;
 		private readonly IAnalysisResult _analysisResult;
 		private readonly ILibraryService _libraryService;
 		private readonly ILoggingService _loggingService;
+		private readonly IDirectoryService _directoryService;
+		private readonly IFileService _fileService;
 
 		// Used in Export SNP List
 		private string _exportFileName;
@@ -34,7 +41,7 @@ namespace AGATHA_ResultViews.Table
 		// Used in Import SNP List
 		private string _snpListFileName;
 
-		private readonly SampleTableTabVM _sampleTableTabVM;
+		private readonly ISampleTableTabVM _sampleTableTabVM;
 
 		public SNPSummaryTableVM Table { get; private set; }
 
@@ -56,23 +63,33 @@ namespace AGATHA_ResultViews.Table
 
 		public ICommand ATACommand { get; internal set; }
 
+		public ICommand ImportAlternateProbesetIdCommand { get; private set; }
+
 		public event EventHandler SNPMetricsRegenerated;
 
-		public SNPSummaryTabVM(IAnalysisResult analysisResult, IDialogService dialogService, IConfigurationService configurationService, ILibraryService libraryService, ILoggingService logService, SampleTableTabVM sampleTableTabVM)
-			: base("ProbeSet Summary Table")
+		/// <summary>
+		/// Raised once alternate probeset IDs are imported into the table.
+		/// </summary>
+		public event EventHandler AlternateProbesetIdImported;
+
+		public SNPSummaryTabVM(IAnalysisResult analysisResult, IDialogService dialogService, IConfigurationService configurationService, ILibraryService libraryService, ILoggingService logService,
+			IDirectoryService directoryService, IFileService fileService, ISampleTableTabVM sampleTableTabVM)
+			: base("ProbeSet Summary Table", analysisResult, dialogService, configurationService, libraryService, logService, directoryService, fileService)
 		{
 			_analysisResult = analysisResult;
 			_dialogService = dialogService;
 			_configurationService = configurationService;
 			_libraryService = libraryService;
             _loggingService = logService;
+			_directoryService = directoryService;
+			_fileService = fileService;
 
 			_sampleTableTabVM = sampleTableTabVM;
 
 			// The loading message is shown only while the table is built and initialized, then
 			// cleared.
 			_dialogService.Message = "Loading Probe Set Summary Table";
-			Table = new SNPSummaryTableVM(analysisResult, dialogService, configurationService, libraryService);
+			Table = new SNPSummaryTableVM(analysisResult, dialogService, configurationService, libraryService, directoryService, fileService);
 			Table.Initialize(true);
 			_dialogService.Message = null;
 
@@ -82,6 +99,7 @@ namespace AGATHA_ResultViews.Table
 			ImportSNPListCommand = new GenericCommand(ImportSNPList, true);
 			SaveCurrentSNPListCommand = new GenericCommand(SaveSNPList, true);
 			RemoveSNPListCommand = new GenericCommand(RemoveSNPList, true);
+			ImportAlternateProbesetIdCommand = new GenericCommand(ImportAlternateProbesetIds, true);
 
 			// The signature SNP export is offered only when this calls file exists in the result,
 			// since ExportSignatureSNPs reads it directly.
@@ -166,9 +184,9 @@ namespace AGATHA_ResultViews.Table
 		{
 			if (Table == null) return;
 
-			var view = new FormatResultsView
+			var view = new FormatResultsView(_dialogService, _directoryService, _fileService)
 			{
-				DataContext = new FormatResultsVM(_dialogService, _configurationService, _libraryService, _loggingService, Table, _analysisResult, _sampleTableTabVM)
+				DataContext = new FormatResultsVM(_dialogService, _configurationService, _libraryService, _loggingService, Table, _analysisResult, _sampleTableTabVM, _directoryService, _fileService)
 			};
 
 			if (_dialogService.ShowDialog("Export Genotyping Data", view, DialogButtons.Ok_Cancel, 805, 670))
@@ -333,7 +351,7 @@ namespace AGATHA_ResultViews.Table
 						_analysisResult.SetSetting("Viewer.LastUsedSNPList", snpListName);
 						// Refilter only when the saved list is used by an active filter, so the
 						// table shows its new contents.
-						if (Table.IsSNPListInUse(snpListName))
+						if (Table.IsSNPListInUseAsFilter(snpListName))
 						{
 							Table.UpdateFilterAndSort();
 						}
@@ -486,7 +504,7 @@ namespace AGATHA_ResultViews.Table
 								return;
 							}
 
-							if (Table.IsSNPListInUse(snpListName))
+							if (Table.IsSNPListInUseAsFilter(snpListName))
 							{
 								Table.UpdateFilterAndSort();
 								return;
@@ -558,6 +576,41 @@ namespace AGATHA_ResultViews.Table
 			{
 				_dialogService.ShowMessage(ex.Message);
 			}
+		}
+
+		/// <summary>
+		/// Adds the alternate probeset IDs of a text file (columns probeset_id and the alternate
+		/// IDs) to the table, in place of those imported before.
+		/// </summary>
+		private void ImportAlternateProbesetIds()
+		{
+			if (Table == null) return;
+			if (!_dialogService.ShowSelectFileDialog("Import Alternate ProbeSet IDs", new[] { "*.txt" }, out var fileName) || string.IsNullOrEmpty(fileName))
+				return;
+
+			try
+			{
+				var reader = Bootstrapper.Resolve<IAlternateProbesetIdTextTableReader>();
+				reader.Initialize(File.OpenRead(fileName));
+				Table.AddOrReplaceColumns(reader, true, StringComparison.OrdinalIgnoreCase);
+				AlternateProbesetIdImported?.Invoke(this, EventArgs.Empty);
+			}
+			catch (Exception ex)
+			{
+				_dialogService.ShowMessage(ex.Message, "Import Alternate ProbeSet IDs");
+			}
+		}
+
+		/// <summary>
+		/// Reads the batch's B-allele frequency test results again into the table's columns.
+		/// </summary>
+		public void ReloadBAlleleFrequencyTestColumn()
+		{
+			if (Table == null || !_analysisResult.PartExists("QC\\BAC_test.txt")) return;
+
+			var reader = Bootstrapper.Resolve<IBAlleleFrequencyTestTextTableReader>();
+			reader.Initialize(_analysisResult.GetStreamByName("QC\\BAC_test.txt", FileMode.Open, FileAccess.Read));
+			Table.AddOrReplaceColumns(reader, false, StringComparison.OrdinalIgnoreCase);
 		}
 
 		protected override FrameworkElement CreateView()

@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Threading;
-using AGATHA_Library.Util.Wpf;
 using AGATHA_ResultViews.Table.Column;
 using AGATHA_ResultViews.Table.Row;
 using AGATHA_Resources;
@@ -65,6 +64,15 @@ namespace AGATHA_ResultViews.Table
         }
 
         #region -- Event Handlers --
+
+        /// <summary>
+        /// Follows the scroll requests of the table shown.
+        /// </summary>
+        private void TableView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (e.OldValue is TableVM oldTable) oldTable.ScrollToRowRequested -= OnScrollToRow;
+            if (e.NewValue is TableVM newTable) newTable.ScrollToRowRequested += OnScrollToRow;
+        }
 
         public void OnScrollToRow(object sender, DatabindableEventArgs e)
         {

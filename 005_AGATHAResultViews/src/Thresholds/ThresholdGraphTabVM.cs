@@ -7,7 +7,6 @@ using AGATHA_ResultViews.ShapeManager;
 using AGATHA_ResultViews.Table;
 using AGATHA_ResultViews.Table.Column;
 using AGATHA_ResultViews.Table.Row;
-using AGATHA_ResultViews.Volcano;
 using AGATHA_Resources;
 using Prism;
 

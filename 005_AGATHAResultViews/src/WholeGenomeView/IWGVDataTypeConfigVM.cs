@@ -1,4 +1,4 @@
-using AGATHA_ResultViews.Scaling.ScaleSettingDialog;
+using static AGATHA_ResultViews.Scaling.ScaleSettingDialog;
 using AGATHA_ResultViews.WholeGenomeView.Lib.VM;
 using System.Collections.Generic;
 using System.Windows.Input;

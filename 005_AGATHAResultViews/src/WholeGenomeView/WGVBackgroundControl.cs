@@ -173,8 +173,8 @@ namespace AGATHA_ResultViews.WholeGenomeView
             }
 
             // For example, start 1,500, window start 1,000 and scaleX 0.01 give x = 5.
-            var x1 = DataAccess.Utils.FastRound((start - currentLocation.Start) * scaleX);
-            var x2 = DataAccess.Utils.FastRound((stop - currentLocation.Start) * scaleX);
+            double x1 = DataAccess.Utils.FastRound((start - currentLocation.Start) * scaleX);
+            double x2 = DataAccess.Utils.FastRound((stop - currentLocation.Start) * scaleX);
 
             var y1 = 0.0;
 

@@ -215,7 +215,7 @@ namespace AGATHA_ResultViews.WholeGenomeView
 					{
 						return;
 					}
-					if (col.TryGetValue<string>(anno.Row, ref v) && !String.IsNullOrEmpty(v) && searchPredicate(v))
+					if (col.TryGetValue<string>(anno.Row, out v) && !String.IsNullOrEmpty(v) && searchPredicate(v))
 					{
 						MyAddSearchResult(v, searchCategoryName, anno.ChrKey, anno.Location, duplicationCheckList);
 					}

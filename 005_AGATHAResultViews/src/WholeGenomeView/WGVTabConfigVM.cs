@@ -182,7 +182,7 @@ namespace AGATHA_ResultViews.WholeGenomeView
 			// Each group is ordered by DisplayIndex, so list position and DisplayIndex start out
 			// in step, which MoveDataType relies on.
 			this.HistogramDataTypeCollection = new ObservableCollection<WGVDataTypeVM>(tab.DataTypes.OrderBy(d => d.DisplayIndex).Where(d => d.DataType == WGVDataType.Histogram).Select(d => d.Clone()).ToList());
-			this.SampleDataTypeCollection = new ObservableCollection<WGVDataTypeVM>(tab.DataTypes.OrderBy(d => d.DisplayIndex).Where(d => d.DataType == WGVDataType.Segment || d.DataType == WGVDataType.Marker || d.DataType == WGVDataType.ReproSeqTiles).Select(d => d.Clone()).ToList());
+			this.SampleDataTypeCollection = new ObservableCollection<WGVDataTypeVM>(tab.DataTypes.OrderBy(d => d.DisplayIndex).Where(d => d.DataType == WGVDataType.Segment || d.DataType == WGVDataType.Probeset || d.DataType == WGVDataType.ReproSeqTiles).Select(d => d.Clone()).ToList());
 			this.RegionFileDataTypeCollection = new ObservableCollection<WGVDataTypeVM>(tab.DataTypes.OrderBy(d => d.DisplayIndex).Where(d => d.DataType == WGVDataType.Region).Select(d => d.Clone()).ToList());
 			this.AnnotationDataTypeCollection = new ObservableCollection<WGVDataTypeVM>(tab.DataTypes.OrderBy(d => d.DisplayIndex).Where(d => d.DataType == WGVDataType.Annotation).Select(d => d.Clone()).ToList());
 

@@ -27,7 +27,7 @@ namespace AGATHA_ResultViews.WholeGenomeView
 		protected static readonly Brush _scaleBackgroundBrush = ResourcesUtils.ToBrush( ResourcesUtils.GetAlphaColor(Colors.White, 0.75) );
 		protected static readonly Brush _scaleBackgroundBrush2 = ResourcesUtils.ToBrush( Color.FromArgb(200, 239, 249, 255) );
 
-		GenomicLocation _lastLocation = null;
+		GenomicLocation? _lastLocation = null;
 		BitmapSource _cachedBitmap = null;
 		static readonly Pen DashedPen;
 		static readonly Pen BlackPen;

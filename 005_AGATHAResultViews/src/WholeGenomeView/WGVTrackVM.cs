@@ -5,7 +5,6 @@ using DataAccess;
 using AGATHA_ResultViews.Graph;
 using AGATHA_Resources;
 using AGATHA_ResultViews.WholeGenomeView.Lib;
-using AGATHA_ResultViews.WholeGenomeView.ViewModel;
 
 namespace AGATHA_ResultViews.WholeGenomeView
 {

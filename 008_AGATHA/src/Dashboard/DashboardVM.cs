@@ -189,10 +189,11 @@ namespace AGATHA.Dashboard
             }
 
             // Temp files receive the sample attributes and pair data. An empty one is deleted and
-            // passed on as null.
+            // passed on as null. The ARR zip is kept as a zip (not extracted), as CreateWorkflow
+            // takes it.
             string _rerunAttribFile = (Path.GetTempFileName());
             string _rerunPairFile = (Path.GetTempFileName());
-            workflow.Workflow.SampleAttributesFileSaveTo(_rerunAttribFile, _rerunPairFile);
+            workflow.Workflow.SampleAttributesFileSaveTo(_rerunAttribFile, _rerunPairFile, false);
             DeleteAndNullZeroByteFile(ref _rerunAttribFile);
             DeleteAndNullZeroByteFile(ref _rerunPairFile);
 
@@ -250,7 +251,7 @@ namespace AGATHA.Dashboard
             }
 
             if (_dialogService.ShowSelectFolderDialog(title: "Select Existing Analysis Result Folder",
-                                                      selectedPath: out _foldername,
+                                                      directoryPath: out _foldername,
                                                       initialDirectory: _browseOpenPath))
             {
                 OpenResult(_foldername);

@@ -24,5 +24,20 @@ namespace DataAccess.Services
         /// The message box displays Yes and No buttons.
         /// </summary>
         YesNo = 3,
+
+        /// <summary>
+        /// The message box displays Yes, No and Cancel buttons; only Yes answers true.
+        /// </summary>
+        YesNoCancel = 4,
+
+        /// <summary>
+        /// The other spellings of these button sets that the callers use.
+        /// </summary>
+        Ok = OK,
+        Okay = OK,
+        OkCancel = OKCancel,
+        Ok_Cancel = OKCancel,
+        OK_Cancel = OKCancel,
+        Yes_No = YesNo,
     }
 }

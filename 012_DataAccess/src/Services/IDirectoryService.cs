@@ -9,6 +9,11 @@ namespace DataAccess.Services
     /// </summary>
     public interface IDirectoryService
     {
+        /// <summary>
+        /// Gets the folder of the running program, where its executables sit.
+        /// </summary>
+        string BaseDirectory => System.AppDomain.CurrentDomain.BaseDirectory;
+
         bool Exists(string path);
 
         void CreateDirectory(string path);

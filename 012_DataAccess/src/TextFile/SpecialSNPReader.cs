@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -12,6 +13,78 @@ namespace DataAccess.TextFile
     /// </summary>
     public class SpecialSNPReader
     {
+        private readonly Dictionary<string, SpecialSNPsData> _rowsById;
+
+        /// <summary>
+        /// Reads the whole file; a probeset listed twice keeps its last row.
+        /// </summary>
+        public SpecialSNPReader(string filePath)
+        {
+            FilePath = filePath;
+            _rowsById = new Dictionary<string, SpecialSNPsData>();
+            foreach (var row in ReadRows(filePath))
+                _rowsById[row.probeset_id] = row;
+        }
+
+        public string FilePath { get; }
+
+        /// <summary>
+        /// The row of a special probeset; false for a probeset the file does not list.
+        /// </summary>
+        public bool TryGetSpecialSNP(string probesetId, out SpecialSNPsData data)
+        {
+            return _rowsById.TryGetValue(probesetId, out data);
+        }
+
+        /// <summary>
+        /// The special probesets keyed by (chromosome, position) as the annotation file places
+        /// them. The annotation file is tab or comma separated with '#' comment lines and a header
+        /// naming the probeset id ("probeset_id" or "Probe Set ID"), the chromosome ("chr",
+        /// "chromosome") and the position ("position", "start", "Physical Position") columns;
+        /// special probesets the annotation does not place are left out.
+        /// </summary>
+        public static Dictionary<Tuple<string, int>, SpecialSNPsData> ReadSpecialSNPsFileData(string specialSNPsFile, string annotationFile)
+        {
+            var special = new SpecialSNPReader(specialSNPsFile);
+            var result = new Dictionary<Tuple<string, int>, SpecialSNPsData>();
+            using (var reader = new StreamReader(annotationFile))
+            {
+                int idCol = -1, chrCol = -1, posCol = -1;
+                char separator = '\t';
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    if (string.IsNullOrWhiteSpace(line) || line.StartsWith("#"))
+                        continue;
+                    if (idCol < 0)
+                    {
+                        separator = line.Contains("\t") ? '\t' : ',';
+                        var header = SplitAnnotationLine(line, separator).Select(c => c.ToLowerInvariant()).ToList();
+                        idCol = header.FindIndex(c => c == "probeset_id" || c == "probe set id");
+                        chrCol = header.FindIndex(c => c == "chr" || c == "chromosome");
+                        posCol = header.FindIndex(c => c == "position" || c == "start" || c == "physical position");
+                        if (idCol < 0 || chrCol < 0 || posCol < 0)
+                            throw new InvalidDataException("The annotation file \"" + annotationFile + "\" lacks the probeset id, chromosome or position column.");
+                        continue;
+                    }
+                    var cols = SplitAnnotationLine(line, separator);
+                    if (cols.Length <= Math.Max(idCol, Math.Max(chrCol, posCol)))
+                        continue;
+                    if (!special.TryGetSpecialSNP(cols[idCol], out var data))
+                        continue;
+                    if (!int.TryParse(cols[posCol], NumberStyles.Integer, Utils.EnglishCulture, out int position))
+                        continue;
+                    result[new Tuple<string, int>(cols[chrCol], position)] = data;
+                }
+            }
+            return result;
+        }
+
+        private static string[] SplitAnnotationLine(string line, char separator)
+        {
+            return line.Split(separator).Select(c => c.Trim().Trim('"')).ToArray();
+        }
+
         /// <summary>
         /// Chromosome names, as written in the file, of the sex chromosomes.
         /// </summary>

@@ -144,7 +144,8 @@ namespace AGATHA_ResultViews.CNPlot.MegaRegion
                             pngImage,
                             rect,
                             nonFilteredColor,
-                            shape: GetShape(row, shapeMRU));
+                            null,
+                            GetShape(row, shapeMRU));
 
                     Locations.Add(
                             new Tuple<RowVM, Rectangle, DrawingPoint>(

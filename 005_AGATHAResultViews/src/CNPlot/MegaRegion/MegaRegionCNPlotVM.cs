@@ -13,7 +13,6 @@ using AGATHA_ResultViews.Table.Filter;
 using AGATHA_ResultViews.Table.Row;
 using AGATHA_ResultViews.Thresholds;
 using DataAccess;
-using DataAccess.CustomExceptions;
 using DataAccess.Services;
 
 

@@ -10,7 +10,6 @@ using AGATHA_Library;
 
 using HelixToolkit.Wpf;
 
-using AffxMath.GAMTC;
 
 
 namespace AGATHA_ResultViews.CNPlot.MegaRegion

@@ -126,7 +126,7 @@ namespace AGATHA_ResultViews.ClusterGraph.ClusterCommands
             }
             using (var reader = new StreamReader(Path.Combine(_analysisResult.DirectoryPath, PosteriorsFileName)))
             {
-                var data = PosteriorFileHelper.CacheAllSNPs(reader.BaseStream);
+                var data = PosteriorFileHelper.CacheAllSNPs(reader.BaseStream, true);
                 using (var stream = new FileStream(Path.Combine(_analysisResult.DirectoryPath, PosteriorsCacheFileName), FileMode.Create, FileAccess.Write))
                 {
                     PosteriorFileHelper.WriteCache(data, stream);

@@ -8,16 +8,16 @@ namespace AGATHA_ResultViews.FormatResults.GenotypeExport
         /// </summary>
         public static bool IsValid(this FileFormat fileFormat)
         {
-            return fileFormat == FileFormat.Csv ||
+            return fileFormat == FileFormat.Txt ||
                    fileFormat == FileFormat.Plink ||
-                   fileFormat == FileFormat.PlinkBinary ||
+                   fileFormat == FileFormat.Plink_T ||
                    fileFormat == FileFormat.Vcf;
         }
 
         public static bool IsPlink(this FileFormat fileFormat)
         {
             return fileFormat == FileFormat.Plink ||
-                   fileFormat == FileFormat.PlinkBinary;
+                   fileFormat == FileFormat.Plink_T;
         }
     }
 }

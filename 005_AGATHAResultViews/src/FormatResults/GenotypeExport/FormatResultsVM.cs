@@ -8,13 +8,11 @@ using AGATHA_ResultViews.Table.Annotation;
 using AGATHA_Resources;
 using AGATHA_Resources.Helpers;
 using DataAccess;
-using DataAccess.FileService.AGATHADAT;
 using DataAccess.Services;
 using DataAccess.TextFile;
 using AGATHA_ResultViews.Table.SampleTable;
 using AGATHA_ResultViews.Table.Column;
 using AGATHA_ResultViews.Table.Row;
-using AGATHA_ResultViews.Table.Interfaces;
 
 namespace AGATHA_ResultViews.FormatResults.GenotypeExport
 {
@@ -1324,23 +1322,23 @@ namespace AGATHA_ResultViews.FormatResults.GenotypeExport
             _dialogService.Progress = 0;
         }
 
-        private void OnProgressStart(object sender, CommonEventArgs.ProgressStartEventArgs e)
+        private void OnProgressStart(object sender, DataAccess.CommonEventArgs.ProgressStartEventArgs e)
         {
             _dialogService.Progress = 0;
         }
 
-        private void OnProgressChanged(object sender, CommonEventArgs.ProgressEventArgs e)
+        private void OnProgressChanged(object sender, DataAccess.CommonEventArgs.ProgressEventArgs e)
         {
             _dialogService.Progress = e.Progress;
             _dialogService.Message = e.Status;
         }
 
-        private void OnGuiStatusMessages(object sender, CommonEventArgs.GuiStatusMessageEventArgs e)
+        private void OnGuiStatusMessages(object sender, DataAccess.CommonEventArgs.GuiStatusMessageEventArgs e)
         {
             _dialogService.Message = e.Message;
         }
 
-        private void OnErrorStatusmessage(object sender, CommonEventArgs.ErrorStatusMessageEventArgs e)
+        private void OnErrorStatusmessage(object sender, DataAccess.CommonEventArgs.ErrorStatusMessageEventArgs e)
         {
             try
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Input;
-using AGATHA_ResultViews.EventArgsConverters;
 using AGATHA_ResultViews.Table.Column;
 using AGATHA_ResultViews.Table.Row;
 using AGATHA_ResultViews.Table.SampleTable;

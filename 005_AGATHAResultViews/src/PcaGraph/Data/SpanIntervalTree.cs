@@ -5,26 +5,6 @@ using System.Text;
 
 namespace AGATHA_ResultViews.PcaGraph.Data
 {
-    //Interface for a single span
-    public interface ISpan
-    {
-        /// <summary>
-        /// Max and Min are inclusive or exclusive as each implementation decides; the tree only
-        /// compares them with the median.
-        /// </summary>
-        int Max { get; }
-        int Min { get; }
-        
-        //Return true if the given span is contained in this one
-        bool Contains(ISpan s);
-        
-        //Return true if the span represented by min max and max overlaps this span
-        bool IsOverlapMinMax(int min, int max);
-        
-        //Return true if the location is overlapping this span
-        bool IsOverlapPoint(int location);
-    }
-
     //A node in an interval tree; contains a median along with
     //spans that overlap that median with references to spans that fall
     //left or right of the median

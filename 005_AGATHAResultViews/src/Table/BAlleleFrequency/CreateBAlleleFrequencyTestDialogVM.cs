@@ -242,8 +242,8 @@ namespace AGATHA_ResultViews.Table.BAlleleFrequency
                 _dialogService.Message = "Calling ps-bac ...";
                 _dialogService.Progress = 0;
 
-                ExecutionStatus status = aptHandler.RunApt2Exe(exeFilename, processCmd, true);
-                if (status == ExecutionStatus.Failed)
+                DataAccess.ExecutionStatus status = aptHandler.RunApt2Exe(exeFilename, processCmd, true);
+                if (status == DataAccess.ExecutionStatus.Failed)
                 {
                     string file = Path.Combine(OutputFolder, OUTPUT_NAME);
                     _fileService.Delete(file);

@@ -1,6 +1,7 @@
 using AGATHA_ResultViews.Table.SampleTable;
 using AGATHA_Resources;
 using DataAccess;
+using DataAccess.Interfaces;
 using DataAccess.Services;
 using System.Windows;
 

@@ -142,6 +142,14 @@ namespace AGATHA_ResultViews.Table.CNSummary
             }
         }
 
+        /// <summary>
+        /// Pixels per device-independent unit of the main window, 1 when there is none.
+        /// </summary>
+        private static double GetPixelsPerDip()
+        {
+            return Application.Current?.MainWindow?.GetPixelsPerDip() ?? 1d;
+        }
+
         private void UpdateAllViewsWithNewDefaultWidth(ColumnVM idColumn, int maxContentWidth)
         {
             foreach (TableViewSettingVM view in Table.ViewSettings)

@@ -7,7 +7,9 @@ namespace AGATHA_ResultViews.Table.Column
     {
         ID,
         Normal,
-        Hyperlink
+        Hyperlink,
+        Pathway,
+        Other
     }
 
     /// <summary>
@@ -20,6 +22,7 @@ namespace AGATHA_ResultViews.Table.Column
         Double,
         Bool,
         Int,
-        Long
+        Long,
+        Time
     }
 }

@@ -77,6 +77,15 @@ namespace AGATHA_ResultViews.Table.Column
         }
 
         /// <summary>
+        /// For columns built from their own value retriever, with no dialog service or analysis
+        /// result behind them.
+        /// </summary>
+        public ColumnVM(string columnKey, string columnName, SupportedColumnValueType valueType)
+            : this(columnKey, columnName, valueType, null, null)
+        {
+        }
+
+        /// <summary>
         /// Gets or sets a value indicating whether the column represents an annotation.
         /// </summary>
         public bool IsAnnotation { get; set; }

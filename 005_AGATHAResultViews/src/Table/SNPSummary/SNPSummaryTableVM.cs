@@ -467,8 +467,8 @@ namespace AGATHA_ResultViews.Table.SNPSummary
                 snpListName = null;
                 return false;
             }
-            var dialog = new ChooseSNPListDialog(isEditable, AnalysisResult.GetSetting("Viewer.LastUsedSNPList"), AnalysisResult.SNPListManager.GetAllSNPListNames());
-            if (DialogService.ShowDialog(title, dialog, DialogButtons.OkCancel, width: 275, height: height))
+            var dialog = new ChooseSNPListDialog(isEditable, AnalysisResult.GetSetting("Viewer.LastUsedSNPList"), AnalysisResult.SNPListManager.GetAllSNPListNames(null));
+            if (DialogService.ShowDialog(title, dialog, DialogButtons.OkCancel, initialWidth: 275, initialHeight: height))
             {
                 snpListName = dialog.SNPListName;
 

@@ -1,15 +1,9 @@
 using AGATHA_Resources;
-using AGATHA_ResultViews.Utility;
 using System.Windows.Input;
-using AGATHA_ResultViews.Wizards;
 using AGATHA_ResultViews.Graph;
-using AGATHA_Services.ConcordanceToBAF;
 
 namespace AGATHA_ResultViews.Table.SampleTable
 {
-    using AGATHA_ResultViews.AnalysisReportCommands;
-    using AGATHA_Services.AVCFile;
-    using AGATHA_Services.BAM;
 
     /// <summary>
     /// Sample table tab with its import, analysis and graph commands.

@@ -1,5 +1,4 @@
 using DataAccess.Services;
-using DataAccess.ViewModels;
 using System;
 using System.Windows;
 using System.Windows.Controls;

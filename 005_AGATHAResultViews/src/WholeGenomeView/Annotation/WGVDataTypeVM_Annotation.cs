@@ -85,7 +85,7 @@ namespace AGATHA_ResultViews.WholeGenomeView.Annotation {
 
             cancelToken.ThrowIfCancellationRequested();
 
-            using (ITableReader reader = Bootstrapper.Resolve<INAGAAnnotationTableReader>()) {
+            using (INAGAAnnotationTableReader reader = Bootstrapper.Resolve<INAGAAnnotationTableReader>()) {
                 // Initialization is serialized across all instances through the static lock, so
                 // only one reader at a time opens a table here, even for different tracks.
                 lock (_globalSyncLock) {

@@ -1,7 +1,6 @@
 using AGATHA_ResultViews.Graph;
 using AGATHA_ResultViews.WholeGenomeView.Lib;
 using AGATHA_ResultViews.WholeGenomeView.Lib.Graph;
-using AGATHA_ResultViews.WholeGenomeView.Track_Selectable;
 using AGATHA_Resources;
 using DataAccess;
 using DataAccess.Interfaces;

@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using AGATHA_ResultViews.WholeGenomeView.Lib.View;
 using AGATHA_ResultViews.Table.WholeGenomeView;
 
 using DataAccess;

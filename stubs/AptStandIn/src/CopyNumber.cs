@@ -1,0 +1,280 @@
+// Part of the stand-in for the analysis executables (see Program.cs): the copy-number programs
+// apt-copynumber-axiom-{safer,cnvmix,hmm} (copy-number calls, regions and segments),
+// apt-copynumber-axiom-ref (reference creation) and apt-copynumber-axiom-cnvmix-util (region
+// metrics).
+
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace AptStandIn
+{
+    internal static class CopyNumber
+    {
+        /// <summary>The program's analysis name, the prefix of its output files.</summary>
+        private static string AnalysisName(Run run)
+        {
+            string name = Path.GetFileNameWithoutExtension(run.ProgramName).ToLowerInvariant();
+            return run.Job.Get("analysis-name") ?? (name.EndsWith("cnvmix") ? "AxiomCNVMix" : name.EndsWith("hmm") ? "AxiomHMM" : "AxiomCN");
+        }
+
+        /// <summary>
+        /// The copy-number signal of every probeset and sample: the total allele signal A + B
+        /// (the single atom's signal for a copy-number probeset), from the summary that the
+        /// genotyping step wrote (summary-file; a .a5 name is read from the text summary beside
+        /// it, the stand-in writes summaries as text) or else from the CEL files.
+        /// </summary>
+        private static (List<string> Probesets, List<string> Samples, double[,] Signal) Signals(Run run)
+        {
+            JobOrder job = run.Job;
+            string summary = job.Get("summary-file");
+            if (!string.IsNullOrEmpty(summary) && summary.EndsWith(".a5", StringComparison.OrdinalIgnoreCase))
+                summary = summary.Substring(0, summary.Length - 3) + ".txt";
+            if (!string.IsNullOrEmpty(summary) && File.Exists(summary))
+            {
+                var table = TextTable.Read(summary);
+                var samples = table.Columns.Skip(1).ToList();
+                var ids = new List<string>();
+                var sums = new Dictionary<string, double[]>();
+                foreach (var row in table.Rows)
+                {
+                    string id = row[0].EndsWith("-A") || row[0].EndsWith("-B") ? row[0].Substring(0, row[0].Length - 2) : row[0];
+                    if (!sums.TryGetValue(id, out var values))
+                    {
+                        ids.Add(id);
+                        sums[id] = values = new double[samples.Count];
+                    }
+                    for (int s = 0; s < samples.Count; s++)
+                        values[s] += TextTable.Number(row[s + 1]);
+                }
+                var signal = new double[ids.Count, samples.Count];
+                for (int p = 0; p < ids.Count; p++)
+                    for (int s = 0; s < samples.Count; s++)
+                        signal[p, s] = sums[ids[p]][s];
+                return (ids, samples, signal);
+            }
+
+            var design = Design.Read(job);
+            var cels = CelFile.ReadAll(run, job.CelFiles());
+            var probesets = design.Probesets.Where(p => !p.Type.Equals("dqc", StringComparison.OrdinalIgnoreCase)).ToList();
+            var result = new double[probesets.Count, cels.Count];
+            for (int p = 0; p < probesets.Count; p++)
+                for (int s = 0; s < cels.Count; s++)
+                    result[p, s] = probesets[p].Atoms.Sum(a => cels[s].Mean(a));
+            return (probesets.Select(p => p.Id).ToList(), cels.Select(c => c.Name).ToList(), result);
+        }
+
+        /// <summary>
+        /// The reference signal of each probeset: from reference-file where it is a reference
+        /// that apt-copynumber-axiom-ref (this stand-in) wrote, else (no reference given, or a
+        /// library reference model, which the stand-in does not read) the median over the samples.
+        /// </summary>
+        private static double[] Reference(JobOrder job, List<string> probesets, double[,] signal)
+        {
+            string given = job.Get("reference-file");
+            string file = job.LibraryFile(given);
+            if (!string.IsNullOrEmpty(given) && file == null)
+                throw new StandInException("The reference file \"" + given + "\" does not exist.");
+            Dictionary<string, double> stored = null;
+            if (file != null && File.ReadLines(file).FirstOrDefault() == "#%cn-reference=1")
+                stored = TextTable.Read(file).Rows.ToDictionary(r => r[0], r => TextTable.Number(r[1]));
+            int ns = signal.GetLength(1);
+            return probesets.Select((id, p) => stored != null && stored.TryGetValue(id, out double v)
+                ? v
+                : Median(Enumerable.Range(0, ns).Select(s => signal[p, s]))).ToArray();
+        }
+
+        private static double Median(IEnumerable<double> values)
+        {
+            var sorted = values.OrderBy(v => v).ToList();
+            return sorted.Count == 0 ? double.NaN : sorted.Count % 2 == 1 ? sorted[sorted.Count / 2] : (sorted[sorted.Count / 2 - 1] + sorted[sorted.Count / 2]) / 2;
+        }
+
+        /// <summary>log2 ratios to the reference; MAPD (median absolute difference of neighbouring
+        /// probesets' ratios) and waviness (standard deviation of the ratios) per sample.</summary>
+        private static (double[,] Lr, double[] Mapd, double[] Waviness) Ratios(double[,] signal, double[] reference)
+        {
+            int np = signal.GetLength(0), ns = signal.GetLength(1);
+            var lr = new double[np, ns];
+            var mapd = new double[ns];
+            var wav = new double[ns];
+            for (int s = 0; s < ns; s++)
+            {
+                for (int p = 0; p < np; p++)
+                    lr[p, s] = Math.Log(Math.Max(signal[p, s], 1) / Math.Max(reference[p], 1), 2);
+                mapd[s] = np < 2 ? 0 : Median(Enumerable.Range(1, np - 1).Select(p => Math.Abs(lr[p, s] - lr[p - 1, s])));
+                double mean = Enumerable.Range(0, np).Average(p => lr[p, s]);
+                wav[s] = Math.Sqrt(Enumerable.Range(0, np).Average(p => (lr[p, s] - mean) * (lr[p, s] - mean)));
+            }
+            return (lr, mapd, wav);
+        }
+
+        /// <summary>The copy number of a log2 ratio: 2 * 2^ratio, rounded, 0 to 4.</summary>
+        private static int State(double lr) => Math.Max(0, Math.Min(4, (int)Math.Round(2 * Math.Pow(2, lr))));
+
+        /// <summary>
+        /// Copy-number calls: per sample MAPD and waviness in the report (passing where they are
+        /// within mapd-max and waviness-sd-max), per probeset and sample the copy number, and
+        /// per sample and region (the fixed regions of the region file where the job names one,
+        /// else the runs of probesets with the same copy number, as segments) the call.
+        /// </summary>
+        public static void Run(Run run)
+        {
+            JobOrder job = run.Job;
+            run.Stages(3);
+            run.Stage("reading");
+            string outDir = job.Get("out-dir") ?? job.Require("output-dir");
+            string name = AnalysisName(run);
+            var (probesets, samples, signal) = Signals(run);
+            run.Stage("copy-number");
+            var reference = Reference(job, probesets, signal);
+            var (lr, mapd, wav) = Ratios(signal, reference);
+            double mapdMax = job.Number("mapd-max", double.MaxValue), wavMax = job.Number("waviness-sd-max", double.MaxValue);
+            int np = probesets.Count, ns = samples.Count;
+            var headers = Outputs.Headers(run, ("analysis-name", name));
+
+            run.Stage("writing");
+            Outputs.Table(Outputs.In(outDir, name + ".report.txt"), headers, new[] { "cel_files", "MAPD", "WavinessSd", "CN passes QC" },
+                Enumerable.Range(0, ns).Select(s => new[]
+                {
+                    samples[s], Outputs.Format(mapd[s]), Outputs.Format(wav[s]), mapd[s] <= mapdMax && wav[s] <= wavMax ? "yes" : "no"
+                }));
+            Outputs.Table(Outputs.In(outDir, name + ".cnpscalls.txt"), headers, new[] { "probeset_id" }.Concat(samples),
+                Enumerable.Range(0, np).Select(p => new[] { probesets[p] }.Concat(Enumerable.Range(0, ns).Select(s => State(lr[p, s]).ToString()))));
+
+            var regions = Regions(job, probesets);
+            var calls = new List<string[]>();
+            for (int s = 0; s < ns; s++)
+            {
+                foreach (var region in regions)
+                {
+                    double mean = region.Members.Average(p => lr[p, s]);
+                    calls.Add(new[] { samples[s], region.Name, State(mean).ToString(), Outputs.Format(mean), region.Members.Count.ToString() });
+                }
+            }
+            Outputs.Table(Outputs.In(outDir, name + ".cnregioncalls.txt"), headers, new[] { "sample_name", "cn_region", "call", "mean_log2ratio", "num_probesets" }, calls);
+            Outputs.Table(Outputs.In(outDir, name + ".cnregions.summary.txt"), headers, new[] { "cn_region" }.Concat(samples),
+                regions.Select(r => new[] { r.Name }.Concat(Enumerable.Range(0, ns).Select(s => State(r.Members.Average(p => lr[p, s])).ToString()))));
+
+            // Segments: runs of neighbouring probesets with the same copy number.
+            var segments = new List<string[]>();
+            for (int s = 0; s < ns; s++)
+            {
+                int start = 0;
+                for (int p = 1; p <= np; p++)
+                {
+                    if (p == np || State(lr[p, s]) != State(lr[start, s]))
+                    {
+                        segments.Add(new[] { samples[s], probesets[start], probesets[p - 1], State(lr[start, s]).ToString(), (p - start).ToString() });
+                        start = p;
+                    }
+                }
+            }
+            Outputs.Table(Outputs.In(outDir, name + ".cnsegments.txt"), headers, new[] { "sample_name", "start_probeset", "end_probeset", "cn_state", "num_probesets" }, segments);
+            run.Message("Called copy number of " + ns + " samples over " + regions.Count + " regions.");
+        }
+
+        private class Region
+        {
+            public string Name;
+            public List<int> Members = new List<int>();
+        }
+
+        /// <summary>
+        /// The regions of the region file that the job names (cn-region-file: columns cn_region
+        /// and probeset_id), else one region a
+        /// chromosome (chrX from the special SNPs, the rest as autosomes).
+        /// </summary>
+        private static List<Region> Regions(JobOrder job, List<string> probesets)
+        {
+            var index = probesets.Select((id, i) => (id, i)).ToDictionary(x => x.id, x => x.i);
+            string file = job.LibraryFileOf("cn-region-file");
+            var regions = new List<Region>();
+            if (file != null)
+            {
+                var table = TextTable.Read(file);
+                int r = table.RequireColumn("cn_region", file), id = table.RequireColumn("probeset_id", file);
+                foreach (var group in table.Rows.GroupBy(row => row[r]))
+                {
+                    var region = new Region { Name = group.Key };
+                    region.Members.AddRange(group.Where(row => index.ContainsKey(row[id])).Select(row => index[row[id]]));
+                    if (region.Members.Count > 0)
+                        regions.Add(region);
+                }
+                return regions;
+            }
+            var special = SpecialSnps.Read(job);
+            foreach (var group in Enumerable.Range(0, probesets.Count).GroupBy(i => special.IsX(probesets[i]) ? "chrX" : special.IsY(probesets[i]) ? "chrY" : "autosomes"))
+            {
+                var region = new Region { Name = group.Key };
+                region.Members.AddRange(group);
+                regions.Add(region);
+            }
+            return regions;
+        }
+
+        /// <summary>
+        /// Reference creation: per probeset the median signal over the samples (the stand-in's
+        /// own reference format: "#%cn-reference=1", probeset_id, median_signal), written to
+        /// new-reference-file; with a report of each sample's MAPD and waviness against it.
+        /// </summary>
+        public static void RunReference(Run run)
+        {
+            JobOrder job = run.Job;
+            run.Stages(3);
+            run.Stage("reading");
+            string referenceFile = job.Get("new-reference-file") ?? job.Require("reference-file");
+            var (probesets, samples, signal) = Signals(run);
+            run.Stage("reference");
+            int ns = samples.Count;
+            var medians = probesets.Select((id, p) => Median(Enumerable.Range(0, ns).Select(s => signal[p, s]))).ToArray();
+            var (_, mapd, wav) = Ratios(signal, medians);
+            run.Stage("writing");
+            Outputs.Write(referenceFile, w =>
+            {
+                w.WriteLine("#%cn-reference=1");
+                w.WriteLine("#%num-samples=" + ns);
+                w.WriteLine("probeset_id\tmedian_signal");
+                for (int p = 0; p < probesets.Count; p++)
+                    w.WriteLine(probesets[p] + "\t" + Outputs.Format(medians[p]));
+            });
+            string outDir = job.Get("out-dir") ?? Path.GetDirectoryName(referenceFile);
+            string stem = Path.GetFileNameWithoutExtension(referenceFile);
+            Outputs.Table(Outputs.In(outDir, stem + ".cnref_qc_report.txt"), Outputs.Headers(run), new[] { "cel_files", "MAPD", "WavinessSd" },
+                Enumerable.Range(0, ns).Select(s => new[] { samples[s], Outputs.Format(mapd[s]), Outputs.Format(wav[s]) }));
+            run.Message("Made a copy-number reference of " + ns + " samples.");
+        }
+
+        /// <summary>
+        /// Region metrics: per region of the region calls (fixed-cn-region-calls-file) the
+        /// number of samples and the share of them called at copy number 2. With a batch folder
+        /// (the best-practices reference workflow) it also writes the reference normals, one row
+        /// per sample and region, as the HDF5 table CN_reference_normal (cel_files, CN_Region,
+        /// normal_cn TRUE where the call is 2, normal_cn_state) into the batch's data folder.
+        /// </summary>
+        public static void RunRegionMetrics(Run run)
+        {
+            JobOrder job = run.Job;
+            run.Stages(2);
+            run.Stage("reading");
+            string outDir = job.Require("out-dir");
+            string calls = job.Require("fixed-cn-region-calls-file");
+            var table = TextTable.Read(calls);
+            int sample = table.RequireColumn("sample_name", calls), region = table.RequireColumn("cn_region", calls), call = table.RequireColumn("call", calls);
+            run.Stage("writing");
+            string name = job.Get("analysis-name") ?? "CNVmixUtil";
+            Outputs.Table(Outputs.In(outDir, name + ".cnregions.qc.txt"), Outputs.Headers(run), new[] { "cn_region", "num_samples", "normal_rate" },
+                table.Rows.GroupBy(r => r[region]).Select(g => new[] { g.Key, g.Count().ToString(), Outputs.Format(100.0 * g.Count(r => r[call] == "2") / g.Count()) }));
+            string batch = job.Get("batch-folder");
+            if (!string.IsNullOrEmpty(batch))
+            {
+                string normals = Path.Combine(batch, job.Get("batch-folder-data-dir") ?? "AxiomAnalysisSuiteData", "CN_reference_normal.a5");
+                Hdf5Table.Write(normals, "CN_reference_normal",
+                    new[] { ("cel_files", 256), ("CN_Region", 64), ("normal_cn", 8), ("normal_cn_state", 0) },
+                    table.Rows.Select(r => new object[] { r[sample], r[region], r[call] == "2" ? "TRUE" : "FALSE", int.TryParse(r[call], out int c) ? c : -1 }));
+            }
+            run.Message("Region metrics written.");
+        }
+    }
+}
