@@ -26,8 +26,6 @@ using Prism.Ioc;
 using Prism.Unity;
 using AGATHA_Library.DataAccess.Binary;
 using DataAccess.Interfaces;
-using AGATHA_Library.DataAccess.TextFile;
-using AGATHA_Library.DataAccess.Interfaces;
 using System.Linq;
 
 namespace AGATHA_Viewer
@@ -276,7 +274,7 @@ namespace AGATHA_Viewer
                     var openDirectory = GetViewerOpenDirectory();
                     // The dialog writes the chosen folder into _filePath. Cancelling ends the
                     // application before any window is shown.
-                    if (!_dialogService.ShowSelectFolderDialog("Select Existing Analysis Result Folder", ref _filePath, openDirectory))
+                    if (!_dialogService.ShowSelectFolderDialog("Select Existing Analysis Result Folder", out _filePath, openDirectory))
                     {
                         Application.Current.Shutdown();
                         return;

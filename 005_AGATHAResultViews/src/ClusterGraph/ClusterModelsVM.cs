@@ -46,6 +46,7 @@ namespace AGATHA_ResultViews.ClusterGraph
             _factory = new ClusterModelsBuilderFactory();
 
             PosteriorCommands = new PosteriorCommandsVM(dialogService, analysisResult, _factory, this);
+            PosteriorCommands.SetAllowedFileFormats(new[] { ".txt" });
             PriorCommands = new PriorCommandsVM(dialogService, configurationService, libraryService, analysisResult, this);
             SpecialSnpsCommands = new SpecialSnpsCommandsVM(dialogService, new ConfigurationReader(analysisResult, libraryService),
                 configurationService, analysisResult, libraryService, this);

@@ -106,31 +106,46 @@ namespace AGATHA_ResultViews.Concordance
         }
 
         /// <summary>
-        /// Reads the calls of the given samples from the batch's SNP data, for the given probesets
-        /// (all when null) in the reader's order.
+        /// Reads the calls of the given samples from the batch's SNP data, probeset by probeset, for
+        /// the given probesets (all when null) in the reader's order.
         /// </summary>
         public static SampleCalls ReadBatchCalls(IRawDataReader reader, IList<string> samples, ICollection<string> probesetIds, Action<double> progress = null, Func<bool> isCancelling = null)
         {
-            string[] allIds = reader.ProbesetIDs;
             var wanted = probesetIds == null ? null : new HashSet<string>(probesetIds);
-            int[] indices = Enumerable.Range(0, allIds.Length).Where(i => wanted == null || wanted.Contains(allIds[i])).ToArray();
-            string[] ids = indices.Select(i => allIds[i]).ToArray();
+            int[] sampleIndices = samples.Select(id =>
+            {
+                int index = reader.GetSampleIndex(id);
+                if (index < 0)
+                    throw new InvalidDataException("The sample \"" + id + "\" is not in the batch.");
+                return index;
+            }).ToArray();
+
+            var ids = new List<string>();
+            var rows = new List<string[]>();
+            int total = reader.ProbesetCount;
+            using (IProbesetRowReader rowReader = reader.GetProbesetRowReader())
+            {
+                while (rowReader.MoveNext())
+                {
+                    if (isCancelling != null && isCancelling())
+                        break;
+                    ProbesetRow row = rowReader.Current;
+                    if (wanted == null || wanted.Contains(row.ID))
+                    {
+                        ids.Add(row.ID);
+                        rows.Add(sampleIndices.Select(i => NormalizeCall(CallName(row.Samples[i]))).ToArray());
+                    }
+                    if (total > 0)
+                        progress?.Invoke(Math.Min(1.0, (row.RowIndex + 1) / (double)total));
+                }
+            }
 
             var calls = new Dictionary<string, string[]>();
             for (int s = 0; s < samples.Count; s++)
             {
-                if (isCancelling != null && isCancelling())
-                    break;
-                SampleColumn column = reader.GetSampleByID(samples[s]);
-                var sampleCalls = new string[indices.Length];
-                for (int i = 0; i < indices.Length; i++)
-                {
-                    sampleCalls[i] = NormalizeCall(CallName(column.Probesets[indices[i]]));
-                }
-                calls[samples[s]] = sampleCalls;
-                progress?.Invoke((s + 1) / (double)samples.Count);
+                calls[samples[s]] = rows.Select(r => r[s]).ToArray();
             }
-            return new SampleCalls(ids, calls, samples.ToList());
+            return new SampleCalls(ids.ToArray(), calls, samples.ToList());
         }
 
         private static string CallName(RawData data)

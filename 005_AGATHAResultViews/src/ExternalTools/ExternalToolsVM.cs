@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Documents;
@@ -59,32 +57,9 @@ namespace AGATHA_ResultViews.ExternalTools
             ExternalToolDefinition tool = Tools.FirstOrDefault(t => string.Equals(t.Name, name, StringComparison.Ordinal));
             if (tool == null)
                 return;
-            try
-            {
-                var startInfo = new ProcessStartInfo(tool.AssemblyFile, GetArguments(tool))
-                {
-                    UseShellExecute = false,
-                    WorkingDirectory = Path.GetDirectoryName(tool.AssemblyFile) ?? string.Empty
-                };
-                Process.Start(startInfo)?.Dispose();
-            }
-            catch (Exception ex)
-            {
-                _dialogService.ShowMessage("The external tool \"" + tool.Name + "\" could not be started: " + ex.Message, "External Tools", DialogButtons.Ok);
-            }
-        }
-
-        /// <summary>
-        /// The command line of a tool: the quoted batch file when it takes the input file,
-        /// otherwise the quoted batch folder when it takes the input directory, otherwise nothing.
-        /// </summary>
-        internal string GetArguments(ExternalToolDefinition tool)
-        {
-            if (tool.PassInputFile)
-                return "\"" + _analysisResult.FilePath + "\"";
-            if (tool.PassInputDirectory)
-                return "\"" + _analysisResult.DirectoryPath + "\"";
-            return string.Empty;
+            string error;
+            if (!ExternalToolLauncher.Start(tool, _analysisResult, out error))
+                _dialogService.ShowMessage("The external tool \"" + tool.Name + "\" could not be started: " + error, "External Tools", DialogButtons.Ok);
         }
 
         protected override FrameworkElement CreateView()

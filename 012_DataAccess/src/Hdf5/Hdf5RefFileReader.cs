@@ -5,16 +5,17 @@ using Zensaro.Data.Hdf5;
 namespace DataAccess.Hdf5
 {
     /// <summary>
-    /// Reads the HDF5 files of a batch's copy-number reference: any HDF5 file opens (the reference
-    /// normals file has no file type of its own), its tables are read with ReadDataTableToSimpleTable,
-    /// and the parameters of a group are its "key=value" text cells.
+    /// Reads the HDF5 files of a batch's copy-number data and reference: any HDF5 file opens (the
+    /// reference normals file has no file type of its own), its tables are read with
+    /// ReadDataTableToSimpleTable, and the parameters of a group are the key/val rows of its
+    /// tables (the "_&amp;keyvals" tables of a result file) or, in a table without those columns,
+    /// its "key=value" text cells.
     /// </summary>
     public class Hdf5RefFileReader : Hdf5Reader
     {
         /// <summary>
-        /// The parameters held in the named dataset, or in the datasets of the named group: each text
-        /// cell of the form "key=value" (leading and trailing '#' and '%' removed) gives one
-        /// parameter, in file order. A missing group gives an empty list.
+        /// The parameters held in the named dataset, or in the datasets of the named group, in file
+        /// order. A missing group gives an empty list.
         /// </summary>
         public override List<KeyValuePair<string, string>> GetAllParameters(string groupName = "")
         {
@@ -56,6 +57,14 @@ namespace DataAccess.Hdf5
         {
             if (table == null)
                 return;
+            if (table.Columns.Contains("key") && table.Columns.Contains("val"))
+            {
+                foreach (DataRow row in table.Rows)
+                    parameters.Add(new KeyValuePair<string, string>(row["key"]?.ToString() ?? string.Empty, row["val"]?.ToString() ?? string.Empty));
+                return;
+            }
+            // Each text cell of the form "key=value" (leading and trailing '#' and '%' removed)
+            // gives one parameter.
             foreach (DataRow row in table.Rows)
             {
                 foreach (object cell in row.ItemArray)

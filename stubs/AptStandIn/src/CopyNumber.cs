@@ -217,7 +217,8 @@ namespace AptStandIn
         /// <summary>
         /// Reference creation: per probeset the median signal over the samples (the stand-in's
         /// own reference format: "#%cn-reference=1", probeset_id, median_signal), written to
-        /// new-reference-file; with a report of each sample's MAPD and waviness against it.
+        /// new-reference-file; with a report (qc-results-file) of each sample's MAPD and waviness
+        /// against it and whether they are within mapd-max and waviness-sd-max.
         /// </summary>
         public static void RunReference(Run run)
         {
@@ -239,10 +240,14 @@ namespace AptStandIn
                 for (int p = 0; p < probesets.Count; p++)
                     w.WriteLine(probesets[p] + "\t" + Outputs.Format(medians[p]));
             });
-            string outDir = job.Get("out-dir") ?? Path.GetDirectoryName(referenceFile);
-            string stem = Path.GetFileNameWithoutExtension(referenceFile);
-            Outputs.Table(Outputs.In(outDir, stem + ".cnref_qc_report.txt"), Outputs.Headers(run), new[] { "cel_files", "MAPD", "WavinessSd" },
-                Enumerable.Range(0, ns).Select(s => new[] { samples[s], Outputs.Format(mapd[s]), Outputs.Format(wav[s]) }));
+            string report = job.Get("qc-results-file")
+                ?? Outputs.In(job.Get("out-dir") ?? Path.GetDirectoryName(referenceFile), Path.GetFileNameWithoutExtension(referenceFile) + ".cnref_qc_report.txt");
+            double mapdMax = job.Number("mapd-max", double.MaxValue), wavMax = job.Number("waviness-sd-max", double.MaxValue);
+            Outputs.Table(report, Outputs.Headers(run), new[] { "cel_files", "MAPD", "WavinessSd", "CN passes MAPD", "CN passes WavinessSD" },
+                Enumerable.Range(0, ns).Select(s => new[]
+                {
+                    samples[s], Outputs.Format(mapd[s]), Outputs.Format(wav[s]), mapd[s] <= mapdMax ? "yes" : "no", wav[s] <= wavMax ? "yes" : "no"
+                }));
             run.Message("Made a copy-number reference of " + ns + " samples.");
         }
 

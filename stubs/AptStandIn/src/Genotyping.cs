@@ -177,14 +177,18 @@ namespace AptStandIn
             var sampleColumns = new[] { "probeset_id" }.Concat(cels.Select(c => c.Name)).ToList();
 
             run.Stage("writing-tables");
+            // The plate barcode and well of each CEL file's header follow the sample's rates.
+            var headerColumns = cels.SelectMany(c => c.Parameters.Keys)
+                .Where(k => k.EndsWith("-plate-barcode", StringComparison.OrdinalIgnoreCase) || k.EndsWith("-plate-peg-wellposition", StringComparison.OrdinalIgnoreCase))
+                .Distinct(StringComparer.OrdinalIgnoreCase).ToList();
             Outputs.Table(Outputs.In(outDir, analysisName + ".report.txt"), headers,
-                new[] { "cel_files", "computed_gender", "call_rate", "total_call_rate", "het_rate", "total_het_rate", "hom_rate", "total_hom_rate" },
+                new[] { "cel_files", "computed_gender", "call_rate", "total_call_rate", "het_rate", "total_het_rate", "hom_rate", "total_hom_rate" }.Concat(headerColumns),
                 Enumerable.Range(0, ns).Select(s => new[]
                 {
                     cels[s].Name, set.Gender[s], Outputs.Format(set.CallRate(s)), Outputs.Format(set.CallRate(s)),
                     Outputs.Format(set.HetRate(s)), Outputs.Format(set.HetRate(s)),
                     Outputs.Format(100 - set.HetRate(s)), Outputs.Format(100 - set.HetRate(s))
-                }));
+                }.Concat(headerColumns.Select(k => cels[s].Parameters.TryGetValue(k, out string v) ? v : string.Empty))));
 
             bool summaryOnly = job.Flag("summary-only") || (job.Get("genotyping-node:enabled") ?? string.Empty).Equals("false", StringComparison.OrdinalIgnoreCase);
             if (!summaryOnly && job.Flag("table-output", true))

@@ -28,9 +28,10 @@ namespace AptStandIn
         /// <summary>
         /// Writes a file. The programs are Windows programs: a file they write to "C:\Batch\QC\x"
         /// is read by AGATHA both as Path.Combine(batch, "QC", "x") and as
-        /// Path.Combine(batch, @"QC\x"). On Linux those are two names (a file in the QC folder and
-        /// a file named "QC\x" in the batch folder), so a file in a batch subfolder is also
-        /// written under the second name.
+        /// Path.Combine(batch, @"QC\x"), and sometimes as batch + @"\QC\x". On Linux those are
+        /// three names (a file in the QC folder, a file named "QC\x" in the batch folder, a file
+        /// named "Batch\QC\x" beside it), so a file in a batch subfolder is also written under
+        /// the other two.
         /// </summary>
         public static void Write(string path, Action<TextWriter> write)
         {
@@ -43,8 +44,7 @@ namespace AptStandIn
                 writer.NewLine = "\n";
                 write(writer);
             }
-            string twin = WindowsName(path);
-            if (twin != null)
+            foreach (string twin in WindowsNames(path))
                 File.Copy(path, twin, true);
         }
 
@@ -55,16 +55,15 @@ namespace AptStandIn
             if (!string.IsNullOrEmpty(dir))
                 Directory.CreateDirectory(dir);
             File.WriteAllBytes(path, bytes);
-            string twin = WindowsName(path);
-            if (twin != null)
+            foreach (string twin in WindowsNames(path))
                 File.Copy(path, twin, true);
         }
 
-        private static string WindowsName(string path)
+        private static IEnumerable<string> WindowsNames(string path)
         {
-            // On Windows both names are the same file.
+            // On Windows all names are the same file.
             if (OperatingSystem.IsWindows())
-                return null;
+                yield break;
             string name = Path.GetFileName(path);
             string dir = Path.GetDirectoryName(path);
             if (name.IndexOf('\\') > 0)
@@ -72,9 +71,9 @@ namespace AptStandIn
                 // Written as "Folder\file": the twin is the file in the folder, where that exists.
                 string[] split = name.Split('\\');
                 string folder = Path.Combine(new[] { dir ?? string.Empty }.Concat(split.Take(split.Length - 1)).ToArray());
-                return split.Take(split.Length - 1).All(BatchFolders.Contains) && Directory.Exists(folder)
-                    ? Path.Combine(folder, split[split.Length - 1])
-                    : null;
+                if (split.Take(split.Length - 1).All(BatchFolders.Contains) && Directory.Exists(folder))
+                    yield return Path.Combine(folder, split[split.Length - 1]);
+                yield break;
             }
             var parts = new List<string> { name };
             while (!string.IsNullOrEmpty(dir) && Path.GetFileName(dir).Split('\\').All(BatchFolders.Contains))
@@ -83,8 +82,13 @@ namespace AptStandIn
                 dir = Path.GetDirectoryName(dir);
             }
             if (parts.Count == 1 || string.IsNullOrEmpty(dir))
-                return null;
-            return Path.Combine(dir, string.Join("\\", parts));
+                yield break;
+            // "Folder\file" in the batch folder, and "Batch\Folder\file" beside it (where AGATHA
+            // writes the name as batch path + @"\Folder\file").
+            yield return Path.Combine(dir, string.Join("\\", parts));
+            string parent = Path.GetDirectoryName(dir);
+            if (!string.IsNullOrEmpty(parent))
+                yield return Path.Combine(parent, Path.GetFileName(dir) + "\\" + string.Join("\\", parts));
         }
 
         /// <summary>

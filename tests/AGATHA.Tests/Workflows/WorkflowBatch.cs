@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using AGATHA.Tests.AxiomAPTAnalysisBLTests;
 using AGATHA_Library.DataAccess.Binary;
@@ -12,6 +13,7 @@ using DataAccess.Binary;
 using DataAccess.Interfaces;
 using DataAccess.Services;
 using DataAccess.TextFile;
+using HDF5DotNet;
 using Unity;
 using Zensaro.Data.Calvin;
 
@@ -86,7 +88,11 @@ namespace AGATHA.Tests.Workflows
                         new AnalysisFile { Name = "ps-summarisation-arg-file", FileName = Chip + ".ProbeSetSummarisation.apt2.xml" },
                         new AnalysisFile { Name = "cn-arg-file", FileName = Chip + ".AxiomCN.apt2.xml" }
                     } },
-                    new Step { Name = "best_practices_copynumber_ref_creation", AnalysisFiles = new List<AnalysisFile> { new AnalysisFile { Name = "reference-file", FileName = Chip + ".cn_reference.txt" } } },
+                    new Step { Name = "initial_copynumber_ref_creation", AnalysisFiles = new List<AnalysisFile> { new AnalysisFile { Name = "arg-file", FileName = Chip + ".AxiomCN.apt2.xml" } } },
+                    new Step { Name = "best_practices_copynumber_ref_creation", AnalysisFiles = new List<AnalysisFile>
+                    {
+                        new AnalysisFile { Name = "arg-file", FileName = Chip + ".AxiomCN.apt2.xml" }, new AnalysisFile { Name = "reference-file", FileName = Chip + ".cn_reference.txt" }
+                    } },
                     new Step { Name = "copynumber_ref_file", AnalysisFiles = new List<AnalysisFile> { new AnalysisFile { Name = "arg-file", FileName = Chip + ".AxiomGT1.apt2.xml" } } }
                 },
                 // The programs of the copy-number workflows, named by the analysis configuration.
@@ -193,34 +199,62 @@ namespace AGATHA.Tests.Workflows
         /// <summary>
         /// The library files of the copy-number reference workflows, from the CEL files added so
         /// far: the signature SNP references (each sample's own genotypes at AX-1 to AX-10, codes
-        /// 0 AA, 1 AB, 2 BB), the reference plate map (each sample in its well) and the reference
-        /// region calls (two copies of R1 and R2).
+        /// 0 AA, 1 AB, 2 BB), the reference plate map (each sample in its well), the reference
+        /// region calls (two copies of R1 and R2), the region settings and the model template
+        /// (HDF5) naming R1 and R2.
         /// </summary>
         public void WriteCopyNumberReferenceLibrary(int minPassedSamples)
         {
             var samples = _samples.Where(x => x.Genotypes != null).ToList();
             Write(Chip + ".signatureSNPs.refs.txt", new[] { "#%chip_type=" + Chip, "design\tprobeset_id\t" + string.Join("\t", samples.Select(x => x.Name)) }
-                .Concat(Enumerable.Range(0, 10).Select(i => "d\t" + Probesets[i] + "\t" + string.Join("\t", samples.Select(x => "ABH".IndexOf(x.Genotypes[i]) switch { 0 => "0", 1 => "2", _ => "1" }))))
+                .Concat(Enumerable.Range(0, 10).Select(i => "d\t" + Probesets[i] + "\t" + string.Join("\t", samples.Select(x => "ABH".IndexOf(char.ToUpper(x.Genotypes[i])) switch { 0 => "0", 1 => "2", _ => "1" }))))
                 .ToArray());
             Write(Chip + ".plate_map.txt", new[] { "sample_name\tplate_name\twell" }.Concat(samples.Select(x => x.Name + "\tP1\t" + x.Well)).ToArray());
+            Write(Chip + ".cn_region_refsettings", "CN_Region\tnormal_cn_state\tmin_count_normal_cn_state", "R1\t2\t2", "R2\t2\t2");
             Write(Chip + ".cn_region_refcalls", new[] { "sample_name\tCN_Region\tCN_State" }.Concat(samples.SelectMany(x => new[] { x.Name + "\tR1\t2", x.Name + "\tR2\t2" })).ToArray());
+            // The library's copy-number model template (an HDF5 reference model): its parameters
+            // and the regions it models (AxiomCNLibraryData/VCFannotations, ID).
+            var template = H5F.create(Path.Combine(Library, Chip + ".cn_models_template"), H5F.CreateMode.ACC_TRUNC);
+            WriteStrings(template, "Parameters", "Parameter", 64, "chip-type=" + Chip);
+            var group = H5G.create(template, "AxiomCNLibraryData");
+            WriteStrings(group, "VCFannotations", "ID", 16, "R1", "R2");
+            H5G.close(group);
+            H5F.close(template);
             ConfigurationFake.Values["GetWorkflowSettings"] = new WorkflowSettings { CNRefSettings = new CNRefCreationWorkflowSettings { MinPassedSamplesCount = minPassedSamples } };
         }
 
         /// <summary>
-        /// The service writes the CEL headers as "AxiomAnalysisSuiteData\cel_headers.txt" and the
-        /// copy-number reference steps read them from the AxiomAnalysisSuiteData folder: one file
-        /// on Windows, two names here. The file is copied across when the signature SNP step
-        /// starts (after the service wrote it, before the identification reads it).
+        /// Files that one step writes as "Folder\file" and a later step reads from the folder
+        /// (the CEL headers that the service writes, the reference CEL list of the temporary
+        /// reference): one file on Windows, two names here. The name in the folder is made a
+        /// link to the other name before the run.
         /// </summary>
-        public void ShareCelHeadersWithTheReferenceSteps(IWorkflowInfo workflow)
+        public void ShareFilesWithTheReferenceSteps(IWorkflowInfo workflow)
         {
-            ((WorkflowInfo)workflow).MessageChanged += w =>
+            foreach (string name in new[] { "AxiomAnalysisSuiteData\\cel_headers.txt", "CNRef\\cn_ref_cel_files.txt" })
             {
-                string flat = Path.Combine(w.OutputPath, "AxiomAnalysisSuiteData\\cel_headers.txt");
-                if (w.Message == "Running Signature SNP analysis...... " && File.Exists(flat))
-                    File.Copy(flat, Path.Combine(w.OutputPath, "AxiomAnalysisSuiteData", "cel_headers.txt"), true);
-            };
+                string inFolder = Path.Combine(workflow.OutputPath, name.Replace('\\', Path.DirectorySeparatorChar));
+                Directory.CreateDirectory(Path.GetDirectoryName(inFolder));
+                File.CreateSymbolicLink(inFolder, Path.Combine(workflow.OutputPath, name));
+            }
+        }
+
+        /// <summary>Writes an HDF5 table of one fixed-length string column.</summary>
+        private static void WriteStrings(H5LocId location, string name, string column, int size, params string[] values)
+        {
+            var type = H5T.create(H5T.CreateClass.COMPOUND, size);
+            var member = H5T.copy(new H5DataTypeId(H5T.H5Type.C_S1));
+            H5T.setSize(member, size);
+            H5T.insert(type, column, 0, member);
+            var space = H5S.create_simple(1, new long[] { values.Length });
+            var data = H5D.create(location, name, type, space);
+            var rows = new byte[size * values.Length];
+            for (int i = 0; i < values.Length; i++)
+                Encoding.ASCII.GetBytes(values[i]).CopyTo(rows, i * size);
+            H5D.write(data, type, new H5Array<byte>(rows));
+            H5D.close(data);
+            H5S.close(space);
+            H5T.close(type);
         }
 
         public WorkflowService Service()
