@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using AxiomAPTAnalysisBL;
 using DataAccess;
 using DataAccess.Hdf5;
 using Xunit;
@@ -86,7 +87,7 @@ namespace AGATHA.Tests.Workflows
                 batch.WriteCopyNumberReferenceLibrary(5);
                 var service = batch.Service();
                 var workflow = batch.Create(service, WorkflowBatch.Mode("best_practices_copynumber_ref_creation"), referenceName: "ref1.cn_models");
-                batch.ShareCelHeadersWithTheReferenceSteps(workflow);
+                batch.ShareFilesWithTheReferenceSteps(workflow);
 
                 WorkflowBatch.RunToEnd(service, workflow);
 
@@ -104,7 +105,7 @@ namespace AGATHA.Tests.Workflows
                 batch.WriteCopyNumberReferenceLibrary(3);
                 var service = batch.Service();
                 var workflow = batch.Create(service, WorkflowBatch.Mode("best_practices_copynumber_ref_creation"), referenceName: "ref1.cn_models");
-                batch.ShareCelHeadersWithTheReferenceSteps(workflow);
+                batch.ShareFilesWithTheReferenceSteps(workflow);
 
                 WorkflowBatch.RunToEnd(service, workflow);
 
@@ -118,6 +119,74 @@ namespace AGATHA.Tests.Workflows
                     var row = normals.Rows.Single(r => r[0].ToString() == "del.CEL" && r[1].ToString() == "R1");
                     Assert.Equal(("FALSE", 1), (row[2].ToString(), (int)row[3]));
                 }
+            }
+        }
+    
+        [Fact]
+        public void BestPracticesReferenceStep2MakesAndChecksTheReference()
+        {
+            using (var batch = CopyNumberBatch())
+            {
+                batch.WriteCopyNumberReferenceLibrary(3);
+                var service = batch.Service();
+                var step1 = batch.Create(service, WorkflowBatch.Mode("best_practices_copynumber_ref_creation"), referenceName: "ref1.cn_models");
+                batch.ShareFilesWithTheReferenceSteps(step1);
+                WorkflowBatch.RunToEnd(service, step1);
+
+                // What the viewer does for step 2 (AGATHAAnalysisResultVM.CreateReferenceStep2Workflow):
+                // a new batch with step 1's CNRef and QC files, the chosen CEL files and the
+                // reference normals of step 1 as text. Step 2 reads some of them as
+                // "Folder\file": one file on Windows, two names here, so both are written.
+                batch.Thresholds.Categories.RemoveAll(c => c.Name == "cn_sample_qc");
+                string step2Output = Path.Combine(batch.Dir, "step2");
+                var step2 = batch.Create(service, WorkflowBatch.Mode("best_practices_copynumber_ref_creation_step2"), step2Output, batch.Output, "ref1.cn_models");
+                foreach (string folder in new[] { "CNRef", "QC" })
+                {
+                    Directory.CreateDirectory(Path.Combine(step2Output, folder));
+                    var files = Directory.GetFiles(Path.Combine(batch.Output, folder))
+                        .Concat(Directory.GetFiles(batch.Output, folder + "\\*")).Where(f => new FileInfo(f).ResolveLinkTarget(true)?.Exists ?? true)
+                        .GroupBy(f => Path.GetFileName(f).Substring(Path.GetFileName(f).IndexOf('\\') + 1));
+                    foreach (var file in files)
+                    {
+                        File.Copy(file.First(), Path.Combine(step2Output, folder, file.Key));
+                        File.Copy(file.First(), Path.Combine(step2Output, folder + "\\" + file.Key));
+                    }
+                }
+                JobOrderHelper.CreateCelsTxtFile(batch.Cels, Path.Combine(step2Output, "CNRef"), Path.Combine(step2Output, "CNRef", "cn_ref_cel_files.txt"));
+                File.Copy(Path.Combine(step2Output, "CNRef", "cn_ref_cel_files.txt"), Path.Combine(step2Output, "CNRef\\cn_ref_cel_files.txt"));
+                using (var reader = new Hdf5RefFileReader())
+                {
+                    reader.Open(batch.OutputFile(@"AxiomAnalysisSuiteData\CN_reference_normal.a5"));
+                    var normals = reader.ReadDataTableToSimpleTable("/", "CN_reference_normal");
+                    File.WriteAllLines(Path.Combine(step2Output, "CNRef", "cnregion.ref_normals.txt"), new[] { "cel_files\tCN_Region\tCN_State" }
+                        .Concat(normals.Rows.Select(r => r[0] + "\t" + r[1] + "\t" + (r[2].ToString() == "TRUE" ? r[3].ToString() : "NoCall"))));
+                }
+
+                WorkflowBatch.RunToEnd(service, step2);
+
+                Assert.True(step2.Status == WorkflowStatus.Finished, step2.Status + ": " + step2.Message);
+                Assert.True(File.Exists(Path.Combine(batch.Library, "custom", "ref1.cn_models")));
+                Assert.True(File.Exists(Path.Combine(step2Output, "CNData", "CNVmixUtil.cnregions.qc.txt")));
+            }
+        }
+    
+        [Fact]
+        public void InitialReferenceCreationMakesAndChecksTheReference()
+        {
+            using (var batch = CopyNumberBatch())
+            {
+                batch.Thresholds.Categories.RemoveAll(c => c.Name == "cn_sample_qc");
+                batch.WriteCopyNumberReferenceLibrary(3);
+                var service = batch.Service();
+                var workflow = batch.Create(service, WorkflowBatch.Mode("initial_copynumber_ref_creation"), referenceName: "initial.cn_models");
+                batch.ShareFilesWithTheReferenceSteps(workflow);
+
+                WorkflowBatch.RunToEnd(service, workflow);
+
+                Assert.True(workflow.Status == WorkflowStatus.Finished, workflow.Status + ": " + workflow.Message);
+                Assert.True(File.Exists(Path.Combine(batch.Library, "custom", "initial.cn_models")));
+                // The region calls of the library references, for the samples identified.
+                Assert.Contains("s1.CEL\tR1\t2", File.ReadAllLines(Path.Combine(batch.Output, "CNRef", "fixed_cnregion.ref_calls.txt")));
             }
         }
     }
