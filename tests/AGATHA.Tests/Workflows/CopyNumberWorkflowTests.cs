@@ -98,32 +98,7 @@ namespace AGATHA.Tests.Workflows
         }
     
         [Fact]
-        public void BestPracticesReferenceStep1FindsTheReferenceNormals()
-        {
-            using (var batch = CopyNumberBatch())
-            {
-                batch.WriteCopyNumberReferenceLibrary(3);
-                var service = batch.Service();
-                var workflow = batch.Create(service, WorkflowBatch.Mode("best_practices_copynumber_ref_creation"), referenceName: "ref1.cn_models");
-                batch.ShareFilesWithTheReferenceSteps(workflow);
-
-                WorkflowBatch.RunToEnd(service, workflow);
-
-                Assert.True(workflow.Status == WorkflowStatus.Finished, workflow.Status + ": " + workflow.Message);
-                Assert.True(File.Exists(batch.OutputFile(@"CNData\CNVmixUtil.cnregions.qc.txt")));
-                // The viewer offers step 2 where the reference normals exist: del.CEL is not normal in R1.
-                using (var reader = new Hdf5RefFileReader())
-                {
-                    reader.Open(batch.OutputFile(@"AxiomAnalysisSuiteData\CN_reference_normal.a5"));
-                    var normals = reader.ReadDataTableToSimpleTable("/", "CN_reference_normal");
-                    var row = normals.Rows.Single(r => r[0].ToString() == "del.CEL" && r[1].ToString() == "R1");
-                    Assert.Equal(("FALSE", 1), (row[2].ToString(), (int)row[3]));
-                }
-            }
-        }
-    
-        [Fact]
-        public void BestPracticesReferenceStep2MakesAndChecksTheReference()
+        public void BestPracticesReferenceStepsFindTheNormalsThenMakeAndCheckTheReference()
         {
             using (var batch = CopyNumberBatch())
             {
@@ -132,6 +107,8 @@ namespace AGATHA.Tests.Workflows
                 var step1 = batch.Create(service, WorkflowBatch.Mode("best_practices_copynumber_ref_creation"), referenceName: "ref1.cn_models");
                 batch.ShareFilesWithTheReferenceSteps(step1);
                 WorkflowBatch.RunToEnd(service, step1);
+                Assert.True(step1.Status == WorkflowStatus.Finished, step1.Status + ": " + step1.Message);
+                Assert.True(File.Exists(batch.OutputFile(@"CNData\CNVmixUtil.cnregions.qc.txt")));
 
                 // What the viewer does for step 2 (AGATHAAnalysisResultVM.CreateReferenceStep2Workflow):
                 // a new batch with step 1's CNRef and QC files, the chosen CEL files and the
@@ -158,6 +135,9 @@ namespace AGATHA.Tests.Workflows
                 {
                     reader.Open(batch.OutputFile(@"AxiomAnalysisSuiteData\CN_reference_normal.a5"));
                     var normals = reader.ReadDataTableToSimpleTable("/", "CN_reference_normal");
+                    // Step 1's reference normals (the viewer offers step 2 where they exist): del.CEL is not normal in R1.
+                    var row = normals.Rows.Single(r => r[0].ToString() == "del.CEL" && r[1].ToString() == "R1");
+                    Assert.Equal(("FALSE", 1), (row[2].ToString(), (int)row[3]));
                     File.WriteAllLines(Path.Combine(step2Output, "CNRef", "cnregion.ref_normals.txt"), new[] { "cel_files\tCN_Region\tCN_State" }
                         .Concat(normals.Rows.Select(r => r[0] + "\t" + r[1] + "\t" + (r[2].ToString() == "TRUE" ? r[3].ToString() : "NoCall"))));
                 }
