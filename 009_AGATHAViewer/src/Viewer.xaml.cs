@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using AGATHA_Library;
 using AGATHA_Resources;
 using AGATHA_ResultViews.Analysis;
@@ -20,6 +21,7 @@ namespace AGATHA_Viewer
         private readonly IDialogService _dialogService;
         private readonly IConfigurationService _configurationService;
         private readonly ILoggingService _loggingService;
+        private readonly object _tabsLock = new object();
         private IAnalysisResult _analysisResult;
 
         public Viewer(IAGATHAAnalysisResultVMFactory resultFactory, IDialogService dialogService,
@@ -68,6 +70,9 @@ namespace AGATHA_Viewer
             _analysisResult.RemoveBatchLock = RemoveBatchLock;
 
             Result = _resultFactory.GetInstance(_analysisResult);
+            // Tabs are added from background work (TaskHelper.RunAsync) and removed when the batch
+            // is written back off the UI thread, so the tab list is shown across threads.
+            BindingOperations.EnableCollectionSynchronization(Result.TabCollection, _tabsLock);
             Result.Initailize();
             DataContext = Result;
 
