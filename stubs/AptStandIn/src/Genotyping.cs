@@ -32,6 +32,23 @@ namespace AptStandIn
             int np = set.Probesets.Count, ns = cels.Count;
             set.A = new double[np, ns];
             set.B = new double[np, ns];
+            for (int p = 0; p < np; p++)
+            {
+                for (int s = 0; s < ns; s++)
+                {
+                    set.A[p, s] = cels[s].Mean(set.Probesets[p].Atoms[0]);
+                    set.B[p, s] = cels[s].Mean(set.Probesets[p].Atoms[1]);
+                }
+            }
+            set.CallSignals(special, threshold);
+            return set;
+        }
+
+        /// <summary>Calls every probeset of every sample from the A and B signals of the set (the rule of Call).</summary>
+        public void CallSignals(SpecialSnps special, double threshold)
+        {
+            var set = this;
+            int np = set.Probesets.Count, ns = set.A.GetLength(1);
             set.Confidence = new double[np, ns];
             set.Calls = new int[np, ns];
             for (int p = 0; p < np; p++)
@@ -39,10 +56,7 @@ namespace AptStandIn
                 Program.CheckStopped();
                 for (int s = 0; s < ns; s++)
                 {
-                    double a = cels[s].Mean(set.Probesets[p].Atoms[0]);
-                    double b = cels[s].Mean(set.Probesets[p].Atoms[1]);
-                    set.A[p, s] = a;
-                    set.B[p, s] = b;
+                    double a = set.A[p, s], b = set.B[p, s];
                     double contrast = a + b > 0 ? (a - b) / (a + b) : 0;
                     int call = contrast > 0.5 ? AA : contrast < -0.5 ? BB : AB;
                     double centre = call == AA ? 1 : call == BB ? -1 : 0;
@@ -68,7 +82,6 @@ namespace AptStandIn
                     }
                 }
             }
-            return set;
         }
 
         public double CallRate(int s) => 100.0 * Enumerable.Range(0, Probesets.Count).Count(p => Calls[p, s] != NoCall) / Probesets.Count;
@@ -172,9 +185,20 @@ namespace AptStandIn
             run.Stage("genotyping");
             run.Message("Genotyping " + design.Genotyping.Count() + " probesets of " + cels.Count + " samples as " + analysisName + ".");
             var set = CallSet.Call(run, cels, design, special, job.Number("confidence-threshold", 0.15));
+            Write(run, set, outDir, analysisName);
+        }
+
+        /// <summary>
+        /// Writes the tables of a genotyping run (report, calls, confidences, summary, posteriors)
+        /// into the output folder and the genotype matrix into the batch folder.
+        /// </summary>
+        public static void Write(Run run, CallSet set, string outDir, string analysisName)
+        {
+            JobOrder job = run.Job;
+            var cels = set.Cels;
             int np = set.Probesets.Count, ns = cels.Count;
             var headers = Outputs.Headers(run, ("analysis-name", analysisName), ("num-probesets", np.ToString()), ("num-samples", ns.ToString()));
-            var sampleColumns = new[] { "probeset_id" }.Concat(cels.Select(c => c.Name)).ToList();
+            var sampleColumns = new[] { "probeset_id" }.Concat(Enumerable.Range(0, ns).Select(set.SampleName)).ToList();
 
             run.Stage("writing-tables");
             // The plate barcode and well of each CEL file's header follow the sample's rates.
@@ -185,7 +209,7 @@ namespace AptStandIn
                 new[] { "cel_files", "computed_gender", "call_rate", "total_call_rate", "het_rate", "total_het_rate", "hom_rate", "total_hom_rate" }.Concat(headerColumns),
                 Enumerable.Range(0, ns).Select(s => new[]
                 {
-                    cels[s].Name, set.Gender[s], Outputs.Format(set.CallRate(s)), Outputs.Format(set.CallRate(s)),
+                    set.SampleName(s), set.Gender[s], Outputs.Format(set.CallRate(s)), Outputs.Format(set.CallRate(s)),
                     Outputs.Format(set.HetRate(s)), Outputs.Format(set.HetRate(s)),
                     Outputs.Format(100 - set.HetRate(s)), Outputs.Format(100 - set.HetRate(s))
                 }.Concat(headerColumns.Select(k => cels[s].Parameters.TryGetValue(k, out string v) ? v : string.Empty))));

@@ -64,6 +64,13 @@ namespace AptStandIn
             // On Windows all names are the same file.
             if (OperatingSystem.IsWindows())
                 yield break;
+            var nested = NestedNames(path);
+            if (nested != null)
+            {
+                foreach (string other in nested)
+                    yield return other;
+                yield break;
+            }
             string name = Path.GetFileName(path);
             string dir = Path.GetDirectoryName(path);
             if (name.IndexOf('\\') > 0)
@@ -89,6 +96,53 @@ namespace AptStandIn
             string parent = Path.GetDirectoryName(dir);
             if (!string.IsNullOrEmpty(parent))
                 yield return Path.Combine(parent, Path.GetFileName(dir) + "\\" + string.Join("\\", parts));
+        }
+
+        /// <summary>
+        /// A file two or more batch subfolders deep (PlateNorm\SNPolisher\x), which AGATHA names
+        /// with any mix of the two separators: every other such name, with its folders made.
+        /// Null for a file less deep.
+        /// </summary>
+        private static List<string> NestedNames(string path)
+        {
+            string[] split = Path.GetFileName(path).Split('\\');
+            if (!split.Take(split.Length - 1).All(BatchFolders.Contains))
+                return null;
+            var elements = split.ToList();
+            string dir = Path.GetDirectoryName(path);
+            while (!string.IsNullOrEmpty(dir) && Path.GetFileName(dir).Split('\\').All(BatchFolders.Contains))
+            {
+                elements.InsertRange(0, Path.GetFileName(dir).Split('\\'));
+                dir = Path.GetDirectoryName(dir);
+            }
+            int folders = elements.Count - 1;
+            if (folders < 2 || string.IsNullOrEmpty(dir))
+                return null;
+            var names = new List<string>();
+            for (int mask = 0; mask < 1 << folders; mask++)
+            {
+                var segments = new List<string> { dir };
+                string current = elements[0];
+                for (int i = 1; i <= folders; i++)
+                {
+                    if ((mask & (1 << (i - 1))) != 0)
+                    {
+                        current += "\\" + elements[i];
+                    }
+                    else
+                    {
+                        segments.Add(current);
+                        current = elements[i];
+                    }
+                }
+                segments.Add(current);
+                string name = Path.Combine(segments.ToArray());
+                if (name == path)
+                    continue;
+                Directory.CreateDirectory(Path.GetDirectoryName(name));
+                names.Add(name);
+            }
+            return names;
         }
 
         /// <summary>

@@ -97,7 +97,11 @@ namespace AptStandIn
             {
                 case "apt-genotype-axiom":
                 case "apt-summary-genotype-axiom":
-                    Genotyping.Run(run);
+                    // Genotyping of given (plate-normalized) signals rather than of CEL files.
+                    if (run.Job.Get("summary-input-file") != null)
+                        PlateNorm.Regenotype(run);
+                    else
+                        Genotyping.Run(run);
                     break;
                 case "apt-geno-qc-axiom":
                     GenoQc.Run(run);
@@ -112,7 +116,7 @@ namespace AptStandIn
                     SnpQc.RunSupplemental(run);
                     break;
                 case "ps-update":
-                    SnpQc.RunUpdate(run);
+                    PlateNorm.Update(run);
                     break;
                 case "otv-caller":
                     SnpQc.RunOtvCaller(run);

@@ -1,5 +1,5 @@
 // Part of the stand-in for the analysis executables (see Program.cs): ps-metrics,
-// ps-classification, ps-classification-supplemental, ps-update and otv-caller.
+// ps-classification, ps-classification-supplemental and otv-caller (ps-update: PlateNorm.cs).
 
 using System;
 using System.Collections.Generic;
@@ -64,6 +64,9 @@ namespace AptStandIn
             string posteriorsFile = job.Require("posterior-file");
             var clusters = Clusters.Read(posteriorsFile);
             string callsFile = job.Get("call-file") ?? BatchFile(job, "AxiomGT1.calls.txt");
+            // Else the calls of the run that wrote the posteriors (<name>.snp-posteriors.txt beside <name>.calls.txt).
+            if ((callsFile == null || !File.Exists(callsFile)) && posteriorsFile.EndsWith(".snp-posteriors.txt"))
+                callsFile = posteriorsFile.Substring(0, posteriorsFile.Length - ".snp-posteriors.txt".Length) + ".calls.txt";
             if (callsFile == null || !File.Exists(callsFile))
                 throw new StandInException("The genotype calls \"" + callsFile + "\" do not exist.");
             var calls = CallSet.Load(callsFile, null, null);
@@ -222,36 +225,6 @@ namespace AptStandIn
             Outputs.Table(Outputs.In(outDir, "Supplemental.ps.performance.txt"), Outputs.Headers(run),
                 table.Table.Columns.Concat(new[] { "ConversionType" }), rows.Select(r => r.Row.Concat(new[] { r.Type })));
             run.Message(keep.Count + " probesets recovered by the supplemental classification.");
-        }
-
-        /// <summary>
-        /// Ps-update: replaces, in the genotyping tables of the batch (calls, confidences,
-        /// posteriors), the rows of the probesets that plate normalization genotyped again
-        /// (the regenotyped tables of the job's input folder), and in the genotype matrix.
-        /// </summary>
-        public static void RunUpdate(Run run)
-        {
-            JobOrder job = run.Job;
-            run.Stages(2);
-            run.Stage("reading");
-            string batch = job.Require("batch-folder");
-            string source = job.Get("input-dir") ?? job.Get("plate-norm-dir") ?? job.Require("out-dir");
-            string ids = job.Get("probeset-ids");
-            HashSet<string> only = ids != null && File.Exists(ids) ? new HashSet<string>(TextTable.Read(ids).Rows.Select(r => r[0])) : null;
-            run.Stage("updating");
-            int updated = 0;
-            foreach (string name in new[] { "calls.txt", "confidences.txt", "snp-posteriors.txt" })
-            {
-                string target = Path.Combine(batch, "AxiomGT1." + name);
-                string from = Outputs.In(source, "PlateNorm." + name);
-                if (!File.Exists(target) || !File.Exists(from))
-                    continue;
-                var newRows = TextTable.Read(from).Rows.Where(r => only == null || only.Contains(r[0])).ToDictionary(r => r[0]);
-                var table = TextTable.Read(target);
-                Outputs.Table(target, table.Headers, table.Columns, table.Rows.Select(r => newRows.TryGetValue(r[0], out var n) ? n : r));
-                updated = Math.Max(updated, newRows.Count);
-            }
-            run.Message("Updated " + updated + " probesets.");
         }
 
         /// <summary>

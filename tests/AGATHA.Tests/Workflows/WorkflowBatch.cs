@@ -123,6 +123,22 @@ namespace AGATHA.Tests.Workflows
             step.Thresholds.AddRange(thresholds.Select(t => new Threshold { Name = t.Name, DataType = "float", Value = t.Value, Operand = "≥" }));
         }
 
+        /// <summary>
+        /// Turns on the advanced plate normalization (probeset_genotyping's do-plate-norm), with
+        /// the library's plate-norm genotyping arg-file and, where given, multi_plate_norm's
+        /// min-plate-samples.
+        /// </summary>
+        public void EnablePlateNorm(string minPlateSamples = null)
+        {
+            Write(Chip + ".AxiomGT1.PlateNorm.apt2.xml", Xml(("chip-type", Chip), ("analysis-name", "PlateNorm")));
+            Analysis.Steps.Single(s => s.Name == "probeset_genotyping").AnalysisFiles.AddRange(new[]
+            {
+                new AnalysisFile { Name = "do-plate-norm", IsChecked = true }, new AnalysisFile { Name = "norm-arg-file", FileName = Chip + ".AxiomGT1.PlateNorm.apt2.xml" }
+            });
+            if (minPlateSamples != null)
+                AddThresholds("multi_plate_norm", ("min-plate-samples", minPlateSamples));
+        }
+
         private void Write(string name, params string[] lines) => File.WriteAllLines(Path.Combine(Library, name), lines);
 
         private static string Xml(params (string Name, string Value)[] parameters) =>
@@ -151,9 +167,9 @@ namespace AGATHA.Tests.Workflows
         /// Writes a CEL file whose genotypes are given one letter a probeset (A = AA, H = AB,
         /// B = BB, N = alleles not separated, Q = a clean dish QC probeset, O = an off-target
         /// variant: little signal on both alleles, a = AA on one copy), with the plate barcode
-        /// and well in its header.
+        /// and well in its header; bScale scales the B allele intensities (a plate effect).
         /// </summary>
-        public string AddCel(string name, string genotypes, string plate = "P1", string well = null)
+        public string AddCel(string name, string genotypes, string plate = "P1", string well = null, float bScale = 1)
         {
             string path = Path.Combine(Dir, "cels", name + ".CEL");
             Directory.CreateDirectory(Path.GetDirectoryName(path));
@@ -175,7 +191,7 @@ namespace AGATHA.Tests.Workflows
                         foreach (char g in genotypes)
                         {
                             cursor.AppendRow(); cursor.SetColumnValue(column, Signals[g].A);
-                            cursor.AppendRow(); cursor.SetColumnValue(column, Signals[g].B);
+                            cursor.AppendRow(); cursor.SetColumnValue(column, Signals[g].B * bScale);
                         }
                     }
                 }
@@ -229,9 +245,12 @@ namespace AGATHA.Tests.Workflows
         /// reference): one file on Windows, two names here. The name in the folder is made a
         /// link to the other name before the run.
         /// </summary>
-        public void ShareFilesWithTheReferenceSteps(IWorkflowInfo workflow)
+        public void ShareFilesWithTheReferenceSteps(IWorkflowInfo workflow) =>
+            ShareFiles(workflow, "AxiomAnalysisSuiteData\\cel_headers.txt", "CNRef\\cn_ref_cel_files.txt");
+
+        public void ShareFiles(IWorkflowInfo workflow, params string[] names)
         {
-            foreach (string name in new[] { "AxiomAnalysisSuiteData\\cel_headers.txt", "CNRef\\cn_ref_cel_files.txt" })
+            foreach (string name in names)
             {
                 string inFolder = Path.Combine(workflow.OutputPath, name.Replace('\\', Path.DirectorySeparatorChar));
                 Directory.CreateDirectory(Path.GetDirectoryName(inFolder));
