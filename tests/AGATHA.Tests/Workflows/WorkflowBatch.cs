@@ -173,12 +173,12 @@ namespace AGATHA.Tests.Workflows
         {
             string path = Path.Combine(Dir, "cels", name + ".CEL");
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            var parent = new DataHeader("affymetrix-calvin-scan-acquisition", Guid.NewGuid().ToString(), "2024-01-02T03:04:05Z", "en-US");
+            var parent = new DataHeader("zensaro-calvin-scan-acquisition", Guid.NewGuid().ToString(), "2024-01-02T03:04:05Z", "en-US");
             parent.Parameters.Add(new StringParameter("zensaro-array-type", CalvinType.WString, Chip, 64));
             parent.Parameters.Add(new StringParameter("zensaro-plate-barcode", CalvinType.WString, plate, 64));
             parent.Parameters.Add(new StringParameter("zensaro-plate-peg-wellposition", CalvinType.WString, well ?? "A" + (Cels.Count + 1).ToString("00"), 16));
             parent.Parameters.Add(new StringParameter("zensaro-array-id", CalvinType.WString, "array-" + name, 64));
-            var header = new DataHeader("affymetrix-calvin-intensity", Guid.NewGuid().ToString(), "2024-01-02T03:04:05Z", "en-US");
+            var header = new DataHeader("zensaro-calvin-intensity", Guid.NewGuid().ToString(), "2024-01-02T03:04:05Z", "en-US");
             header.ParentDataHeaders.Add(parent);
             var column = new FloatColumn("Intensity", 4);
             using (var file = File.Create(path))
