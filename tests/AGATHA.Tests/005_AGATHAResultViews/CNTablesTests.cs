@@ -15,6 +15,7 @@ using DataAccess.Interfaces;
 using DataAccess.Services;
 using HDF5DotNet;
 using Xunit;
+using static AGATHA.Tests.Hdf5TestTables;
 
 namespace AGATHA.Tests.AGATHAResultViews
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using AGATHA.Tests.AxiomAPTAnalysisBLTests;
 using AGATHA_Library.DataAccess.Binary;
@@ -231,9 +230,9 @@ namespace AGATHA.Tests.Workflows
             // The library's copy-number model template (an HDF5 reference model): its parameters
             // and the regions it models (AxiomCNLibraryData/VCFannotations, ID).
             var template = H5F.create(Path.Combine(Library, Chip + ".cn_models_template"), H5F.CreateMode.ACC_TRUNC);
-            WriteStrings(template, "Parameters", "Parameter", 64, "chip-type=" + Chip);
+            Hdf5TestTables.WriteTable(template, "Parameters", new[] { ("Parameter", "s64") }, new object[] { "chip-type=" + Chip });
             var group = H5G.create(template, "AxiomCNLibraryData");
-            WriteStrings(group, "VCFannotations", "ID", 16, "R1", "R2");
+            Hdf5TestTables.WriteTable(group, "VCFannotations", new[] { ("ID", "s16") }, new object[] { "R1" }, new object[] { "R2" });
             H5G.close(group);
             H5F.close(template);
             ConfigurationFake.Values["GetWorkflowSettings"] = new WorkflowSettings { CNRefSettings = new CNRefCreationWorkflowSettings { MinPassedSamplesCount = minPassedSamples } };
@@ -256,24 +255,6 @@ namespace AGATHA.Tests.Workflows
                 Directory.CreateDirectory(Path.GetDirectoryName(inFolder));
                 File.CreateSymbolicLink(inFolder, Path.Combine(workflow.OutputPath, name));
             }
-        }
-
-        /// <summary>Writes an HDF5 table of one fixed-length string column.</summary>
-        private static void WriteStrings(H5LocId location, string name, string column, int size, params string[] values)
-        {
-            var type = H5T.create(H5T.CreateClass.COMPOUND, size);
-            var member = H5T.copy(new H5DataTypeId(H5T.H5Type.C_S1));
-            H5T.setSize(member, size);
-            H5T.insert(type, column, 0, member);
-            var space = H5S.create_simple(1, new long[] { values.Length });
-            var data = H5D.create(location, name, type, space);
-            var rows = new byte[size * values.Length];
-            for (int i = 0; i < values.Length; i++)
-                Encoding.ASCII.GetBytes(values[i]).CopyTo(rows, i * size);
-            H5D.write(data, type, new H5Array<byte>(rows));
-            H5D.close(data);
-            H5S.close(space);
-            H5T.close(type);
         }
 
         public WorkflowService Service()
