@@ -3,10 +3,8 @@
 using AxiomAPTAnalysisBL.Properties;
 using DataAccess;
 using System;
-using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 
 #endregion
 
@@ -40,11 +38,6 @@ namespace AxiomAPTAnalysisBL
     /// </remarks>
     internal class ExecuteAPT2Analysis
     {
-        /// <summary>
-        /// How often the run looks for output and for a cancel request, in milliseconds.
-        /// </summary>
-        private const int PollIntervalMs = 200;
-
         /// <summary>
         /// The workflow step this run belongs to; it picks the progress weights.
         /// </summary>
@@ -98,124 +91,76 @@ namespace AxiomAPTAnalysisBL
             string exeFileName = Path.GetFileName(aptExeName);
             double oldPercent = workflow.Progress;
             bool fatalError = false;
-            bool cancelled = false;
 
             var startInfo = new ProcessStartInfo(aptExeName)
             {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                CreateNoWindow = true,
                 WorkingDirectory = Path.GetDirectoryName(aptExeName) ?? string.Empty
             };
             startInfo.ArgumentList.Add("--xml-file");
             startInfo.ArgumentList.Add(jobOrderFile);
 
-            var lines = new BlockingCollection<string>();
-            int openStreams = 2;
-            DataReceivedEventHandler onData = (sender, e) =>
-            {
-                if (e.Data != null)
-                {
-                    lines.Add(e.Data);
-                }
-                else if (Interlocked.Decrement(ref openStreams) == 0)
-                {
-                    lines.CompleteAdding();
-                }
-            };
-
             StreamWriter log = null;
-            using (var process = new Process { StartInfo = startInfo })
+            try
             {
-                try
+                if (!string.IsNullOrEmpty(aptLogFilePath))
                 {
-                    if (!string.IsNullOrEmpty(aptLogFilePath))
+                    string logDir = Path.GetDirectoryName(aptLogFilePath);
+                    if (!string.IsNullOrEmpty(logDir))
                     {
-                        string logDir = Path.GetDirectoryName(aptLogFilePath);
-                        if (!string.IsNullOrEmpty(logDir))
-                        {
-                            Directory.CreateDirectory(logDir);
-                        }
-                        log = new StreamWriter(aptLogFilePath, false);
+                        Directory.CreateDirectory(logDir);
                     }
-
-                    process.OutputDataReceived += onData;
-                    process.ErrorDataReceived += onData;
-                    JobOrderHelper.LogToFile("Starting " + aptExeName + " --xml-file " + jobOrderFile);
-                    process.Start();
-                    process.BeginOutputReadLine();
-                    process.BeginErrorReadLine();
-                    progressCallback?.Invoke(0, true);
-
-                    while (!lines.IsCompleted)
-                    {
-                        if (!cancelled && workflow.IsCancelling)
-                        {
-                            cancelled = true;
-                            Stop(process);
-                        }
-
-                        string line;
-                        if (!lines.TryTake(out line, PollIntervalMs))
-                        {
-                            continue;
-                        }
-
-                        log?.WriteLine(line);
-                        if (fatalError || cancelled || string.IsNullOrWhiteSpace(line))
-                        {
-                            continue;
-                        }
-
-                        // Progress lines are never treated as fatal, even if they contain the
-                        // fatal error text.
-                        if (line.IndexOf("progress", StringComparison.OrdinalIgnoreCase) >= 0)
-                        {
-                            ReportProgress(workflow, line, exeFileName, oldPercent, progressCallback);
-                        }
-                        else if (line.Contains(Resources.APTFatalError))
-                        {
-                            fatalError = true;
-                            workflow.Message = line;
-                            JobOrderHelper.LogToFile("--Algorithm ERROR " + line);
-                            JobOrderHelper.LogToAxiomWorkflowLogFile("--Algorithm ERROR " + line);
-                            Stop(process);
-                        }
-                        else
-                        {
-                            workflow.Message = line;
-                        }
-                    }
-
-                    process.WaitForExit();
-                    int exitCode = process.ExitCode;
-                    log?.WriteLine("Exit code: " + exitCode);
-
-                    if (cancelled || workflow.IsCancelling)
-                    {
-                        return ExecutionStatus.CanceledByUser;
-                    }
-                    if (fatalError)
-                    {
-                        return ExecutionStatus.Failed;
-                    }
-                    if (exitCode != 0)
-                    {
-                        JobOrderHelper.LogToFile(exeFileName + " exited with code " + exitCode);
-                        return ExecutionStatus.Failed;
-                    }
-
-                    if (progressCallback == null)
-                    {
-                        InterpretWorkflowProgress.SetEndProgress(workflow, exeFileName, CurWorkflowStep, oldPercent);
-                    }
-                    return ExecutionStatus.Success;
+                    log = new StreamWriter(aptLogFilePath, false);
                 }
-                finally
+
+                JobOrderHelper.LogToFile("Starting " + aptExeName + " --xml-file " + jobOrderFile);
+                bool cancelled;
+                int exitCode = ProcessRunner.Run(startInfo, () => workflow.IsCancelling, line => log?.WriteLine(line), line =>
                 {
-                    log?.Dispose();
+                    // Progress lines are never treated as fatal, even if they contain the fatal
+                    // error text.
+                    if (line.IndexOf("progress", StringComparison.OrdinalIgnoreCase) >= 0)
+                    {
+                        ReportProgress(workflow, line, exeFileName, oldPercent, progressCallback);
+                    }
+                    else if (line.Contains(Resources.APTFatalError))
+                    {
+                        fatalError = true;
+                        workflow.Message = line;
+                        JobOrderHelper.LogToFile("--Algorithm ERROR " + line);
+                        JobOrderHelper.LogToAxiomWorkflowLogFile("--Algorithm ERROR " + line);
+                        return false;
+                    }
+                    else
+                    {
+                        workflow.Message = line;
+                    }
+                    return true;
+                }, () => progressCallback?.Invoke(0, true), out cancelled);
+                log?.WriteLine("Exit code: " + exitCode);
+
+                if (cancelled || workflow.IsCancelling)
+                {
+                    return ExecutionStatus.CanceledByUser;
                 }
+                if (fatalError)
+                {
+                    return ExecutionStatus.Failed;
+                }
+                if (exitCode != 0)
+                {
+                    JobOrderHelper.LogToFile(exeFileName + " exited with code " + exitCode);
+                    return ExecutionStatus.Failed;
+                }
+
+                if (progressCallback == null)
+                {
+                    InterpretWorkflowProgress.SetEndProgress(workflow, exeFileName, CurWorkflowStep, oldPercent);
+                }
+                return ExecutionStatus.Success;
+            }
+            finally
+            {
+                log?.Dispose();
             }
         }
 
@@ -228,21 +173,6 @@ namespace AxiomAPTAnalysisBL
             }
             // GetProgressPercent gives the step's share on a 0-100 scale.
             workflow.Progress = oldPercent + InterpretWorkflowProgress.GetProgressPercent(workflow, line, exeFileName, CurWorkflowStep) / 100.0;
-        }
-
-        private static void Stop(Process process)
-        {
-            try
-            {
-                if (!process.HasExited)
-                {
-                    process.Kill(true);
-                }
-            }
-            catch (InvalidOperationException)
-            {
-                // The program ended on its own in the meantime.
-            }
         }
     }
 }

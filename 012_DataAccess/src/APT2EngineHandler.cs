@@ -1,12 +1,10 @@
 #region
 
 using System;
-using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
-using System.Threading;
 using DataAccess.CommonEventArgs;
 using DataAccess.CommonEventArgs.EventHandlers;
 
@@ -29,7 +27,6 @@ namespace DataAccess
     /// </remarks>
     public class APT2EngineHandler : IAPT2EngineHandler
     {
-        private const int PollIntervalMs = 200;
         private const string FatalError = "FATAL ERROR";
 
         private static readonly Regex ProgressValueRegex = new Regex(@"=(?<value>\d+(\.\d+)?)\s*$", RegexOptions.Compiled);
@@ -67,66 +64,19 @@ namespace DataAccess
             string exe = (exePath ?? string.Empty).Trim().Trim('"');
             string exeFileName = Path.GetFileName(exe);
             bool fatalError = false;
-            bool cancelled = false;
+            bool started = false;
 
             var startInfo = new ProcessStartInfo(exe, cmdLineArguments ?? string.Empty)
             {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                CreateNoWindow = true,
                 WorkingDirectory = Path.GetDirectoryName(exe) ?? string.Empty
             };
 
-            var lines = new BlockingCollection<string>();
-            int openStreams = 2;
-            DataReceivedEventHandler onData = (sender, e) =>
+            try
             {
-                if (e.Data != null)
-                {
-                    lines.Add(e.Data);
-                }
-                else if (Interlocked.Decrement(ref openStreams) == 0)
-                {
-                    lines.CompleteAdding();
-                }
-            };
-
-            using (var process = new Process { StartInfo = startInfo })
-            {
-                process.OutputDataReceived += onData;
-                process.ErrorDataReceived += onData;
-                try
-                {
-                    process.Start();
-                }
-                catch (Exception ex)
-                {
-                    ErrorStatusMessage?.Invoke(this, new ErrorStatusMessageEventArgs(exeFileName + " could not be started: " + ex.Message));
-                    return ExecutionStatus.Failed;
-                }
-                process.BeginOutputReadLine();
-                process.BeginErrorReadLine();
-                ProgressStart?.Invoke(this, new ProgressStartEventArgs(exeFileName));
-
-                try
-                {
-                    while (!lines.IsCompleted)
+                bool cancelled;
+                int exitCode = ProcessRunner.Run(startInfo, () => Cancel,
+                    line => LogStatusMessage?.Invoke(this, new LogStatusMessageEventArgs(line)), line =>
                     {
-                        if (!cancelled && Cancel)
-                        {
-                            cancelled = true;
-                            Stop(process);
-                        }
-
-                        string line;
-                        if (!lines.TryTake(out line, PollIntervalMs))
-                            continue;
-
-                        LogStatusMessage?.Invoke(this, new LogStatusMessageEventArgs(line));
-                        if (fatalError || cancelled || string.IsNullOrWhiteSpace(line))
-                            continue;
-
                         if (line.IndexOf("progress", StringComparison.OrdinalIgnoreCase) >= 0)
                         {
                             Match match = ProgressValueRegex.Match(line);
@@ -140,7 +90,7 @@ namespace DataAccess
                         {
                             fatalError = true;
                             ErrorStatusMessage?.Invoke(this, new ErrorStatusMessageEventArgs(line));
-                            Stop(process);
+                            return false;
                         }
                         else if (line.IndexOf("WARNING", StringComparison.OrdinalIgnoreCase) >= 0)
                         {
@@ -151,37 +101,33 @@ namespace DataAccess
                         {
                             GuiStatusMessage?.Invoke(this, new GuiStatusMessageEventArgs(line));
                         }
-                    }
-
-                    process.WaitForExit();
-                    if (cancelled || Cancel)
-                        return ExecutionStatus.CanceledByUser;
-                    if (fatalError)
-                        return ExecutionStatus.Failed;
-                    if (process.ExitCode != 0)
+                        return true;
+                    }, () =>
                     {
-                        ErrorStatusMessage?.Invoke(this, new ErrorStatusMessageEventArgs(exeFileName + " exited with code " + process.ExitCode + "."));
-                        return ExecutionStatus.Failed;
-                    }
-                    return ExecutionStatus.Success;
-                }
-                finally
-                {
-                    ProgressEnd?.Invoke(this, EventArgs.Empty);
-                }
-            }
-        }
+                        started = true;
+                        ProgressStart?.Invoke(this, new ProgressStartEventArgs(exeFileName));
+                    }, out cancelled);
 
-        private static void Stop(Process process)
-        {
-            try
-            {
-                if (!process.HasExited)
-                    process.Kill(true);
+                if (cancelled || Cancel)
+                    return ExecutionStatus.CanceledByUser;
+                if (fatalError)
+                    return ExecutionStatus.Failed;
+                if (exitCode != 0)
+                {
+                    ErrorStatusMessage?.Invoke(this, new ErrorStatusMessageEventArgs(exeFileName + " exited with code " + exitCode + "."));
+                    return ExecutionStatus.Failed;
+                }
+                return ExecutionStatus.Success;
             }
-            catch (InvalidOperationException)
+            catch (Exception ex) when (!started)
             {
-                // The program ended on its own in the meantime.
+                ErrorStatusMessage?.Invoke(this, new ErrorStatusMessageEventArgs(exeFileName + " could not be started: " + ex.Message));
+                return ExecutionStatus.Failed;
+            }
+            finally
+            {
+                if (started)
+                    ProgressEnd?.Invoke(this, EventArgs.Empty);
             }
         }
     }

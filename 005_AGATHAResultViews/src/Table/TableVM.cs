@@ -422,15 +422,7 @@ namespace AGATHA_ResultViews.Table
                     var existing = AllColumns.FirstOrDefault(c => string.Equals(c.ColumnKey, column.ColumnKey, colKeyComparison));
                     if (existing != null)
                     {
-                        column.ColumnOrderIndex = existing.ColumnOrderIndex;
-                        column.ColumnWidth = existing.ColumnWidth;
-                        column.IsVisible = existing.IsVisible;
-                        var position = AllColumns.IndexOf(existing);
-                        DetachColumn(existing);
-                        AllColumns[position] = column;
-                        AttachColumn(column);
-                        if (_sortColumn == existing) _sortColumn = null;
-                        existing.Dispose();
+                        ReplaceColumn(existing, column);
                     }
                     else
                     {
@@ -464,6 +456,23 @@ namespace AGATHA_ResultViews.Table
             column.ColumnOrderIndex = orderIndex;
             AllColumns.Add(column);
             AttachColumn(column);
+        }
+
+        /// <summary>
+        /// Puts a new column in the place of an existing one, keeping its order, width and
+        /// visibility.
+        /// </summary>
+        private void ReplaceColumn(ColumnVM existing, ColumnVM column)
+        {
+            column.ColumnOrderIndex = existing.ColumnOrderIndex;
+            column.ColumnWidth = existing.ColumnWidth;
+            column.IsVisible = existing.IsVisible;
+            var position = AllColumns.IndexOf(existing);
+            DetachColumn(existing);
+            AllColumns[position] = column;
+            AttachColumn(column);
+            if (_sortColumn == existing) _sortColumn = null;
+            existing.Dispose();
         }
 
         private void AttachColumn(ColumnVM column)
@@ -919,15 +928,7 @@ namespace AGATHA_ResultViews.Table
             var column = new StringNormalColumnVM(UserColorKey, UserColorKey, DialogService, AnalysisResult, values);
             if (existing != null)
             {
-                column.ColumnOrderIndex = existing.ColumnOrderIndex;
-                column.ColumnWidth = existing.ColumnWidth;
-                column.IsVisible = existing.IsVisible;
-                var position = AllColumns.IndexOf(existing);
-                DetachColumn(existing);
-                AllColumns[position] = column;
-                AttachColumn(column);
-                if (_sortColumn == existing) _sortColumn = null;
-                existing.Dispose();
+                ReplaceColumn(existing, column);
             }
             else
             {
