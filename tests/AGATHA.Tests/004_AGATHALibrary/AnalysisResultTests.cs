@@ -1,8 +1,9 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
+using AGATHA.Tests.AxiomAPTAnalysisBLTests;
 using AGATHA_Library;
 using DataAccess;
 using DataAccess.Services;
@@ -25,25 +26,10 @@ namespace AGATHA.Tests.AGATHALibrary
 
         public void Dispose() { Directory.Delete(_dir, true); }
 
-        /// <summary>
-        /// The workflow info that a run hands to AnalysisResult.Create: only the values it reads.
-        /// </summary>
-        public class WorkflowInfoProxy : DispatchProxy
-        {
-            public Dictionary<string, object> Values;
-
-            protected override object Invoke(MethodInfo targetMethod, object[] args)
-            {
-                var name = targetMethod.Name.StartsWith("get_") ? targetMethod.Name.Substring(4) : targetMethod.Name;
-                if (Values.TryGetValue(name, out var value)) return value;
-                return targetMethod.ReturnType.IsValueType ? Activator.CreateInstance(targetMethod.ReturnType) : null;
-            }
-        }
-
         private IWorkflowInfo Workflow()
         {
-            var wf = DispatchProxy.Create<IWorkflowInfo, WorkflowInfoProxy>();
-            ((WorkflowInfoProxy)(object)wf).Values = new Dictionary<string, object>
+            var wf = Fake<IWorkflowInfo>.Create(out var fake);
+            fake.Values = new ConcurrentDictionary<string, object>
             {
                 ["SuitcaseFilePath"] = _batch,
                 ["OutputPath"] = _batch,

@@ -1,8 +1,9 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
+using AGATHA.Tests.AxiomAPTAnalysisBLTests;
 using AGATHA_Library;
 using AGATHA_ResultViews.BoxPlot;
 using AGATHA_ResultViews.Graph;
@@ -75,8 +76,8 @@ namespace AGATHA.Tests.AGATHAResultViews
         public void GraphSettings_SavedInTheBatch_AreReadBackWithTheirKind()
         {
             var batch = Path.Combine(_dir, "Batch1");
-            var wf = DispatchProxy.Create<IWorkflowInfo, TableTests.WorkflowInfoProxy>();
-            ((TableTests.WorkflowInfoProxy)(object)wf).Values = new Dictionary<string, object>
+            var wf = Fake<IWorkflowInfo>.Create(out var fake);
+            fake.Values = new ConcurrentDictionary<string, object>
             {
                 ["SuitcaseFilePath"] = batch, ["OutputPath"] = batch, ["BatchName"] = "Batch1",
                 ["ChipType"] = "Axiom_Test", ["ArrayTypeName"] = "Axiom_Test", ["ArrayTypePackageName"] = "Axiom_Test.r1",

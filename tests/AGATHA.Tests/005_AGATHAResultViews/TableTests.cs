@@ -1,8 +1,9 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
+using AGATHA.Tests.AxiomAPTAnalysisBLTests;
 using AGATHA_Library;
 using AGATHA_ResultViews.Table;
 using AGATHA_ResultViews.Table.Column;
@@ -36,18 +37,6 @@ namespace AGATHA.Tests.AGATHAResultViews
 
         public void Dispose() { Directory.Delete(_dir, true); }
 
-        public class WorkflowInfoProxy : DispatchProxy
-        {
-            public Dictionary<string, object> Values;
-
-            protected override object Invoke(MethodInfo targetMethod, object[] args)
-            {
-                var name = targetMethod.Name.StartsWith("get_") ? targetMethod.Name.Substring(4) : targetMethod.Name;
-                if (Values.TryGetValue(name, out var value)) return value;
-                return targetMethod.ReturnType.IsValueType ? Activator.CreateInstance(targetMethod.ReturnType) : null;
-            }
-        }
-
         /// <summary>Probeset summary rows to write with the binary table writer.</summary>
         private class SummaryTable : ListTableReader
         {
@@ -69,8 +58,8 @@ namespace AGATHA.Tests.AGATHAResultViews
 
         private IAnalysisResult CreateBatch()
         {
-            var wf = DispatchProxy.Create<IWorkflowInfo, WorkflowInfoProxy>();
-            ((WorkflowInfoProxy)(object)wf).Values = new Dictionary<string, object>
+            var wf = Fake<IWorkflowInfo>.Create(out var fake);
+            fake.Values = new ConcurrentDictionary<string, object>
             {
                 ["SuitcaseFilePath"] = _batch, ["OutputPath"] = _batch, ["BatchName"] = "Batch1",
                 ["ChipType"] = "Axiom_Test", ["ArrayTypeName"] = "Axiom_Test", ["ArrayTypePackageName"] = "Axiom_Test.r1",
