@@ -205,7 +205,7 @@ namespace AGATHA_ResultViews.Table.CNDiscoverySegments
                     Process.Start(new ProcessStartInfo(
                         $"https://genome-database.example/order/genome-database/searchResults?searchMode=keyword&productTypeSelect=cnv" +
                         $"&targetTypeSelect=cnv_all&species=Homo+sapiens&otherSpecies=&chromosome={Uri.EscapeDataString(chrom ?? string.Empty)}" +
-                        $"&chromStart={Uri.EscapeDataString(startPos ?? string.Empty)}&chromStop={Uri.EscapeDataString(stopPos ?? string.Empty)}"));
+                        $"&chromStart={Uri.EscapeDataString(startPos ?? string.Empty)}&chromStop={Uri.EscapeDataString(stopPos ?? string.Empty)}") { UseShellExecute = true });
                 }
             }
             else

@@ -112,7 +112,7 @@ namespace AGATHA_ResultViews.Table.Hyperlinks
                 myDialog.ShowMessage("Please verify that the Genome Builds match for both assays", "RSID", DialogButtons.Ok, true);
             }
             // Opens the link through the shell's default handler after the warning is dismissed.
-            Process.Start(new ProcessStartInfo(target.AbsoluteUri));
+            Process.Start(new ProcessStartInfo(target.AbsoluteUri) { UseShellExecute = true });
             e.Handled = true;
         }
     }
