@@ -341,8 +341,12 @@ namespace AGATHA_Library
             return new FileStream(path, fileMode, fileAccess, FileShare.Read);
         }
 
+        /// <summary>
+        /// Copies the part to outputFilePath, creating its folder when missing.
+        /// </summary>
         public void ExtractByName(string fileName, string outputFilePath)
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFilePath)));
             using (var source = GetStreamByName(fileName))
             using (var destination = new FileStream(outputFilePath, FileMode.Create, FileAccess.Write))
             {

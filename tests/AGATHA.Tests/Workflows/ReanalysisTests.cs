@@ -50,6 +50,11 @@ namespace AGATHA.Tests.Workflows
         {
             WithGenotypedBatch((batch, result) =>
             {
+                // As the viewer starts it: the batch's Ps.performance.txt is first extracted under
+                // its own name into a new temporary folder (a new temp file path).
+                string performance = Path.Combine(Path.Combine(batch.Dir, System.Guid.NewGuid() + ".temp"), "Ps.performance.txt");
+                result.ExtractByName(@"SNPolisher\Ps.performance.txt", performance);
+                Assert.Equal(batch.Lines(@"SNPolisher\Ps.performance.txt"), File.ReadAllLines(performance));
                 var workflow = batch.Reanalysis(result, WorkflowType.WorkflowSupplementalCalls);
                 var analysis = AbstractAnalysisWorkflow.CreateAnalysisWorkflow(workflow, batch.Logging, batch.Configuration);
 
