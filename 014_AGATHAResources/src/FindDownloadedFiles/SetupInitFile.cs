@@ -1,4 +1,9 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DataAccess;
+using DataAccess.Constants;
+using DataAccess.Services;
 
 namespace AGATHA_Resources.FindDownloadedFiles
 {
@@ -31,6 +36,26 @@ namespace AGATHA_Resources.FindDownloadedFiles
         public string HeaderValue(string key)
         {
             return _headers.TryGetValue(key, out var value) ? value : null;
+        }
+
+        /// <summary>
+        /// Writes the file at path in the form that the analysis setup reads: the batch folder, a
+        /// copy of the batch's analysis configuration (written to configurationCopyPath), the
+        /// workflow mode and the source as "#%key=value" headers, then the CEL files under
+        /// cel_files.
+        /// </summary>
+        public static void Write(string path, IAnalysisResult result, string configurationCopyPath, WorkflowMode workflowMode,
+            string source, IEnumerable<string> celFiles)
+        {
+            var headers = new List<string> { "#%resultFilePath=" + result.FilePath };
+            if (result.PartExists(SuitcaseConstants.ANALYSIS_CONFIGURATION))
+            {
+                result.ExtractByName(SuitcaseConstants.ANALYSIS_CONFIGURATION, configurationCopyPath);
+                headers.Add("#%analysis_configuration=" + configurationCopyPath);
+            }
+            headers.Add("#%workflow_mode=" + workflowMode.Serialize());
+            headers.Add("#%source=" + source);
+            Utils.MutexLock(() => File.WriteAllLines(path, headers.Concat(new[] { "cel_files" }).Concat(celFiles)), AppConstants.SETUP_INIT_MUTEX_NAME);
         }
     }
 }

@@ -1,9 +1,13 @@
+using System;
 using System.IO;
 using System.Linq;
+using AGATHA_Library;
+using AGATHA_Resources.FindDownloadedFiles;
 using AGATHA_ResultViews.ReanalyzeSNPs;
 using AxiomAPTAnalysisBL;
 using DataAccess;
 using DataAccess.Services;
+using DataAccess.TextFile;
 using Xunit;
 
 namespace AGATHA.Tests.AGATHAResultViews
@@ -25,6 +29,44 @@ namespace AGATHA.Tests.AGATHAResultViews
         private static ReanalyzeSNPsDialogVM Dialog(IAnalysisResult result, WorkflowType type) =>
             new ReanalyzeSNPsDialogVM(result, null, null, null, WorkflowMode.FromLegacy(type),
                 "AxiomGT1.snp-posteriors.txt", string.Empty);
+
+        /// <summary>
+        /// The Sample tab's Sample Rescue (and Reanalyze) hand the selected samples to the main
+        /// program's New Analysis tab through the setup init file; it is read back here as that tab
+        /// reads it (AnalysisSetupVM.ReadSetupInitFile and PopulateSetupFromSuitcase).
+        /// </summary>
+        [Fact]
+        public void SampleRescueHandsTheSelectedSamplesToTheAnalysisSetup()
+        {
+            var batch = _fixture.Batch;
+            string initFile = Path.Combine(batch.Dir, "AnalysisSetupInit.txt");
+            var dual = new WorkflowMode { WorkflowName = "dual", DisplayName = "Sample Rescue", HasWorkflowKeys = true };
+            using (var result = _fixture.Open())
+            {
+                SetupInitFile.Write(initFile, result, Path.Combine(batch.Dir, Guid.NewGuid() + ".temp", "AnalysisConfiguration.analysis_settings"),
+                    dual, "SampleRescue", new[] { "s2.CEL", "bad.CEL" });
+            }
+
+            var setup = new SetupInitFile();
+            using (var reader = new CelFilesTextTableReader())
+            {
+                reader.Initialize(File.Open(initFile, FileMode.Open, FileAccess.Read, FileShare.None));
+                foreach (var header in reader.Headers)
+                    setup.AddHeader(header);
+                while (reader.MoveNext())
+                    setup.filenames.Add(reader.Current.ID.ToLower());
+            }
+            Assert.StartsWith("SampleRescue", setup.HeaderValue("source"));
+            var mode = WorkflowMode.Deserialize(setup.HeaderValue("workflow_mode"));
+            Assert.Equal(("dual", "Sample Rescue"), (mode.WorkflowName, mode.DisplayName));
+            using (var suitcase = AnalysisResult.Open(setup.HeaderValue("resultFilePath"), null, false))
+            {
+                suitcase.OverrideAnalysisConfiguration(setup.HeaderValue("analysis_configuration"));
+                Assert.Equal(batch.Analysis.Name, suitcase.GetAnalysisConfiguration().Name);
+                using (var sampleInfo = File.OpenRead(Path.Combine(suitcase.DirectoryPath, @"AxiomAnalysisSuiteData\sample_info.bin")))
+                    Assert.Equal(new[] { "s2.CEL", "bad.CEL" }, SampleInfo.ReadFrom(sampleInfo, true).Where(s => setup.filenames.Contains(s.FileName.ToLower())).Select(s => s.FileName));
+            }
+        }
 
         [Fact]
         public void OtvCallerRunsWithTheChosenFilesAndItsPosteriorsAreOfferedNext()

@@ -5,10 +5,14 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using AGATHA_Resources;
+using AGATHA_Resources.FindDownloadedFiles;
+using AGATHA_Resources.Helpers;
 using AGATHA_ResultViews.Analysis;
 using AGATHA_ResultViews.BoxPlot;
 using AGATHA_ResultViews.Common;
 using AGATHA_ResultViews.Graph;
+using AGATHA_ResultViews.PcaGraph;
+using AGATHA_ResultViews.PcaGraph.Data;
 using AGATHA_ResultViews.PlateView;
 using AGATHA_ResultViews.ScatterPlot;
 using AGATHA_ResultViews.Table.Column;
@@ -47,6 +51,15 @@ namespace AGATHA_ResultViews.Table.SampleTable
             ShowBoxPlotCommand = new GenericCommand(() => ShowGraph(GraphType.BoxPlot), true);
             ShowScatterPlotCommand = new GenericCommand(() => ShowGraph(GraphType.ScatterPlot), true);
             ShowPlateViewCommand = new GenericCommand(() => ShowGraph(GraphType.PlateView), true);
+            if (analysisResult.PartExists(@"CNData\AxiomHMM.cnv.a5"))
+                ShowPcaCommand = new GenericCommand(ShowPca, true);
+
+            // The main program's New Analysis tab takes over the selected samples: to reanalyze
+            // them, or to rescue them with the dual workflow of the batch's configuration.
+            ReanalyzeCommand = new GenericCommand(() => HandToAnalysisSetup("Reanalyze", "Reanalyze", analysisResult.WorkflowMode), true);
+            var dualWorkflow = analysisResult.GetAnalysisConfiguration()?.Workflows?.FirstOrDefault(w => w.WorkflowName == WorkflowInfoConstants.WorkflowDual);
+            if (dualWorkflow != null)
+                SampleRescueCommand = new GenericCommand(() => HandToAnalysisSetup("Sample Rescue", "SampleRescue", dualWorkflow), true);
         }
 
         public ISampleTableVM Table => _table;
@@ -55,17 +68,16 @@ namespace AGATHA_ResultViews.Table.SampleTable
 
         public ICommand ImportSampleAttrCommand { get; }
 
+        public ICommand ReanalyzeCommand { get; }
+
+        public ICommand SampleRescueCommand { get; }
+
         /// <summary>
-        /// The reanalysis, sample rescue, report and PCA jobs belong to the analysis view model,
-        /// which assigns these commands.
+        /// No job of the first commit's code is behind it, so it stays unassigned.
         /// </summary>
-        public ICommand ReanalyzeCommand { get; internal set; }
+        public ICommand SelectReportCommand { get; }
 
-        public ICommand SampleRescueCommand { get; internal set; }
-
-        public ICommand SelectReportCommand { get; internal set; }
-
-        public ICommand ShowPcaCommand { get; internal set; }
+        public ICommand ShowPcaCommand { get; }
 
         public ICommand RevertAllCommand { get; set; }
 
@@ -233,6 +245,104 @@ namespace AGATHA_ResultViews.Table.SampleTable
             tab.CanBeRemoved = true;
             _analysisVM.TabCollection.Add(tab);
             tab.IsActive = true;
+        }
+
+        /// <summary>
+        /// Runs PCA on the copy-number segments of the selected or of all samples and opens the
+        /// 3-D plot of the samples in a removable tab of the analysis.
+        /// </summary>
+        private void ShowPca()
+        {
+            var dialog = new RunPcaDialogViewModel(_table.Collection.SelectionCount);
+            if (!DialogService.ShowDialog("PCA", dialog.View, DialogButtons.OkCancel, 300, 150, true, true, false))
+                return;
+
+            var rows = dialog.RunningOption == PcaRunningOptions.All ? _table.Collection.ToList() : _table.Collection.SelectedRows.ToList();
+            if (rows.Count < 1)
+            {
+                DialogService.ShowMessage("Sample(s) must be selected.", "PCA", DialogButtons.Ok);
+                return;
+            }
+
+            // Each sample with its computed sex, which sets the copy number expected on the sex
+            // chromosomes.
+            var sex = _table.AllColumns.FirstOrDefault(c => c.ColumnKey == "computed_sex")?.GetStringValueRetriever();
+            var samples = rows.Select(r =>
+            {
+                string value = null;
+                sex?.TryGetValue(r, out value);
+                return new KeyValuePair<string, string>(r.ID, value);
+            }).ToList();
+
+            var cancellation = new System.Threading.CancellationTokenSource();
+            var progress = new ProgressReporter(DialogService, cancellation);
+            Action cancel = () => { if (DialogService.IsCancelling) cancellation.Cancel(); };
+            var pca = new PrincipleComponentAnalysis();
+            ExtractSegmentCopyNumberData extract = null;
+            DialogService.IsCancellingChanged += cancel;
+            DialogService.IsCancellable = true;
+            DialogService.BeginProcess(true);
+
+            TaskHelper.RunAsync(() =>
+            {
+                extract = new ExtractSegmentCopyNumberData(progress,
+                    Path.Combine(LibraryService.GetPathByPackage(AnalysisResult.ArrayTypePackageName), AnalysisResult.ChipType + ".specialSNPs"),
+                    LibraryService.GetAnnotationFile(AnalysisResult), cancellation.Token);
+                var data = extract.ExtractData(Path.Combine(AnalysisResult.FilePath, @"CNData\AxiomHMM.cnv.a5"), samples).Result;
+                pca.ComputePCA(data, progress, cancellation.Token);
+            },
+            ex =>
+            {
+                try
+                {
+                    if (ex != null)
+                    {
+                        if (!cancellation.IsCancellationRequested)
+                            DialogService.ShowMessage("An error occurred while running PCA: " + ex.Message, "PCA", DialogButtons.Ok);
+                        return;
+                    }
+
+                    // The points follow the samples that the file holds, in the order asked for.
+                    var graph = new PcaGraphControlViewModel(_table);
+                    graph.SetPoints(rows.Where(r => extract.LoadedSamples.Contains(r.ID)).ToList(), pca.GenerateSamplePoints(), null);
+                    var tab = new PcaGraphTabVM(graph, pca, DialogService) { CanBeRemoved = true, TabIndex = 1 };
+                    _analysisVM.TabCollection.Add(tab);
+                    _analysisVM.ActivateTab(tab);
+                }
+                finally
+                {
+                    DialogService.IsCancellingChanged -= cancel;
+                    DialogService.Message = null;
+                    DialogService.EndProcess(true);
+                    DialogService.IsCancellable = false;
+                    DialogService.IsCancelling = false;
+                    DialogService.ShowProgress = false;
+                }
+            });
+        }
+
+        /// <summary>
+        /// Writes the selected samples to the setup init file that the main program's New Analysis
+        /// tab watches; the tab fills itself from it (source "SampleRescue" marks a sample rescue).
+        /// </summary>
+        private void HandToAnalysisSetup(string title, string source, WorkflowMode workflowMode)
+        {
+            if (_table.Collection.SelectionCount < 1)
+            {
+                DialogService.ShowMessage("Sample(s) must be selected.", title, DialogButtons.Ok);
+                return;
+            }
+
+            try
+            {
+                SetupInitFile.Write(ConfigurationService.AnalysisSetupInitFilePath, AnalysisResult,
+                    Path.Combine(ConfigurationService.GetNewTempFilePath(), "AnalysisConfiguration.analysis_settings"),
+                    workflowMode, source, _table.Collection.SelectedRows.Select(r => r.ID));
+            }
+            catch (Exception ex)
+            {
+                DialogService.ShowMessage(ex.Message, title, DialogButtons.Ok);
+            }
         }
 
         protected override FrameworkElement CreateView()
