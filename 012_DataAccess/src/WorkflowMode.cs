@@ -358,6 +358,14 @@ namespace DataAccess
         }
 
         /// <summary>
+        /// The form that Deserialize reads; Run Analysis stores the mode so as "last.workflow.mode".
+        /// </summary>
+        public override string ToString()
+        {
+            return Serialize();
+        }
+
+        /// <summary>
         /// Writes the mode as one line of JSON.
         /// </summary>
         public static string Serialize(WorkflowMode mode)

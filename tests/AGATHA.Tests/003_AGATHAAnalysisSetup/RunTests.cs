@@ -72,5 +72,22 @@ namespace AGATHA.Tests.AnalysisSetupTests
                
             }
         }
+
+        [Fact]
+        public void Workflow_mode_that_Run_Analysis_stores_is_selected_again()
+        {
+            using (var h = new SetupHarness())
+            {
+                var (_, thresholds) = h.CreatePanels();
+                h.Choose(thresholds, "sample_qc");
+                // RunAnalysis stores CurrentWorkflowMode.ToString() under the array's package
+                h.Config.SetCurrentProfileSetting("last.workflow.mode", h.WorkflowMode.Property.ToString(), "ChipPkg");
+
+                // DetermineWorkflowModes reads it back among the modes of the configuration
+                var lastUsed = h.Config.GetCurrentProfileSetting("last.workflow.mode", "ChipPkg");
+                var mode = h.WorkflowModes.FirstOrDefault(w => w.Equals(WorkflowMode.Deserialize(lastUsed)));
+                Assert.Same(h.WorkflowMode.Property, mode);
+            }
+        }
     }
 }
