@@ -7,11 +7,11 @@ using DataAccess.Interfaces;
 namespace DataAccess.TextFile
 {
     /// <summary>
-    /// Tab-separated text table, read whole into memory: leading '#' lines (with "#%key=value"
-    /// headers), a line of column names, then one row per line. The column named IDColumnName
-    /// (or one of idColumnAlternativeName) gives each row its ID; every other column becomes a
-    /// value column through CreateColumn, and each row is built through CreateRow. Subclasses pick
-    /// the ID column and type or skip columns and rows.
+    /// Tab-separated text table (comma-separated when FileName is a .csv file), read whole into
+    /// memory: leading '#' lines (with "#%key=value" headers), a line of column names, then one
+    /// row per line. The column named IDColumnName (or one of idColumnAlternativeName) gives each
+    /// row its ID; every other column becomes a value column through CreateColumn, and each row is
+    /// built through CreateRow. Subclasses pick the ID column and type or skip columns and rows.
     /// </summary>
     public class TextTableReader : TableReader, ITextTableReader
     {
@@ -229,10 +229,13 @@ namespace DataAccess.TextFile
         #region Columns and rows
 
         /// <summary>
-        /// Splits a line into its fields, at tabs unless overridden.
+        /// Splits a line into its fields, unless overridden: at commas (outside quotes) when
+        /// FileName is a .csv file, else at tabs.
         /// </summary>
         protected virtual string[] SplitLine(string line)
         {
+            if (FileName != null && FileName.EndsWith(".csv", StringComparison.OrdinalIgnoreCase))
+                return Utils.ParseLine(line, ',').ToArray();
             return line.Split('\t');
         }
 

@@ -34,14 +34,22 @@ namespace AGATHA.Tests.AnalysisSetupTests
         }
 
         [Fact]
-        public void List_without_a_cel_file_column_is_refused_with_the_column_it_lacks()
+        public void Csv_list_is_read_at_commas_and_a_list_without_a_cel_file_column_is_refused()
         {
             using (var h = new SetupHarness())
             {
+                // as AddFilesByTxt reads it: the file name is set before the list is read
                 var list = Path.Combine(h.Dir, "samples.csv");
-                File.WriteAllText(list, "Sample Filename,Gender\na.CEL,female\n");
+                File.WriteAllText(list, "Sample Filename,Gender,Note\na.CEL,female,\"plate 1, row A\"\n");
                 var reader = new SampleFilenameWithAlternativeNameTextTableReader { FileName = list };
+                reader.Initialize(File.OpenRead(list));
 
+                Assert.Equal(new[] { "Gender", "Note" }, reader.Columns.Select(c => c.Name));
+                Assert.True(reader.MoveNext());
+                Assert.Equal("a.CEL", reader.Current.ID);
+                Assert.Equal(new object[] { "female", "plate 1, row A" }, reader.Current.ColumnValues);
+
+                File.WriteAllText(list, "Gender,Plate\nfemale,P1\n");
                 var ex = Assert.Throws<InvalidDataException>(() => reader.Initialize(File.OpenRead(list)));
                 Assert.Equal("The column \"Sample Filename\" cannot be found in " + list + ".", ex.Message);
             }
