@@ -112,6 +112,13 @@ namespace AGATHA_AnalysisSetup
             set => _file.IsHintOrInbred = value;
         }
 
+        /// <summary>
+        /// Whether the view shows the check box (IsChecked) of this file, with CheckboxText.
+        /// </summary>
+        public bool ShowCheckbox => _file.ShowCheckbox || _file.ShowSimpleCheckbox;
+
+        public string CheckboxText => _file.CheckboxText;
+
         public bool IsChecked
         {
             get => _file.IsChecked;
