@@ -18,6 +18,13 @@ namespace AGATHA.Dashboard
 		public DashboardView()
 		{
 			InitializeComponent();
+			// The tab's DashboardVM reaches the view as its data context; a workflow it reports
+			// created is then selected in the grid.
+			DataContextChanged += (sender, e) =>
+			{
+				if (e.OldValue is DashboardVM oldViewModel) oldViewModel.WorkflowCreatedEvent -= OnWorkflowCreated;
+				if (e.NewValue is DashboardVM newViewModel) newViewModel.WorkflowCreatedEvent += OnWorkflowCreated;
+			};
 		}
 
 		private void DataGridRow_MouseDoubleClick(object sender, MouseButtonEventArgs e)
