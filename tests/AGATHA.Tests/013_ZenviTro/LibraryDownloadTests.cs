@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using AGATHA.Tests.AGATHAServicesTests;
 using AGATHA.Tests.AxiomAPTAnalysisBLTests;
 using AGATHA_Services;
@@ -26,6 +29,8 @@ namespace AGATHA.Tests.ZenviTroTests
         public void Dispose()
         {
             _f.RemoveGlobalSetting("url.2", "jalbelix");
+            foreach (var key in new[] { "proxy.enabled", "proxy.address", "proxy.port", "proxy.user", "proxy.pass" })
+                _f.RemoveGlobalSetting(key, "proxy");
             _f.Dispose();
         }
 
@@ -100,6 +105,49 @@ namespace AGATHA.Tests.ZenviTroTests
                 checker.CheckArrays(null);
                 Assert.Empty(vm.ArrayTypes.Single(a => a.PackageName == "Chip_2_pkg").UpdatableFiles);
                 Assert.True(vm.ArrayTypes.Single(a => a.PackageName == "Chip_3_pkg").IsLocal);
+            }
+        }
+
+        /// <summary>
+        /// The Proxy Settings Editor (PreferencesVM.OnProxySettingsEditor) saves the settings, then
+        /// checks the connection. The password stays empty: a password is kept with DPAPI
+        /// (ProtectedData), which runs on Windows only.
+        /// </summary>
+        [Fact]
+        public void SavedProxySettingsAreReadBackAndCarryTheClientsRequests()
+        {
+            // The proxy answers the first request it gets; the list's host has no address, so only
+            // a request sent through the proxy can succeed.
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            try
+            {
+                var received = Task.Run(() =>
+                {
+                    using (var client = proxy.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        var reader = new StreamReader(stream, Encoding.ASCII);
+                        var requestLine = reader.ReadLine();
+                        while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+                        var answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                        stream.Write(answer, 0, answer.Length);
+                        return requestLine;
+                    }
+                });
+                var port = ((IPEndPoint)proxy.LocalEndpoint).Port.ToString();
+                _f.Config.SetGlobalSetting("url.2", "http://jalbelix.invalid/jalbelix/arrays", "jalbelix");
+
+                Assert.True(new ProxySettings(_f.Config).SaveProxySettings(_f.Config, port, "127.0.0.1", "agatha", "", true));
+                var read = new ProxySettings(_f.Config);
+                Assert.Equal((true, "127.0.0.1", port, "agatha", ""), (read.proxyEnabled, read.proxyAddr, read.proxyPort, read.proxyUser, read.proxyPassword));
+
+                Assert.True(JalbeLixClient.CheckForConnection(_f.Config, null, out var message), message);
+                Assert.Equal("HEAD http://jalbelix.invalid/jalbelix/arrays HTTP/1.1", received.Result);
+            }
+            finally
+            {
+                proxy.Stop();
             }
         }
 
