@@ -5,20 +5,15 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using AGATHA_Library.DataAccess.PdfFile;
 using DataAccess.Services;
-using MigraDocCore.DocumentObjectModel;
-using MigraDocCore.Rendering;
-using PdfSharpCore.Utils;
-using SixLabors.ImageSharp.PixelFormats;
-using MigraDocument = MigraDocCore.DocumentObjectModel.Document;
-using PdfImageSource = MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes.ImageSource;
 
 namespace AGATHA_ResultViews.ClusterGraph
 {
     /// <summary>
     /// "Cluster Plots to PDF": draws the cluster graph of each probeset selected in the SNP
-    /// summary table (in export mode, so each gets its default allele pair) and lays the images
-    /// out four to a landscape page.
+    /// summary table (in export mode, so each gets its default allele pair) and hands the images
+    /// to SNPSummaryPdf, which lays them out four to a landscape page.
     /// </summary>
     internal class ClusterGraphPDFReportGenerator
     {
@@ -46,12 +41,10 @@ namespace AGATHA_ResultViews.ClusterGraph
             if (!_dialogService.ShowSaveFileDialog("Export Cluster Plots to PDF", ".pdf", out string fileName))
                 return;
 
-            var tempFolder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(tempFolder);
             var currentSnp = _clusterGraph.CurrentSNP;
             try
             {
-                var images = new List<string>();
+                var images = new List<byte[]>();
                 _clusterGraph.BeginExport();
                 try
                 {
@@ -59,9 +52,7 @@ namespace AGATHA_ResultViews.ClusterGraph
                     {
                         _clusterGraph.CurrentSNP = snp;
                         _clusterGraph.Reload();
-                        var path = Path.Combine(tempFolder, images.Count + ".png");
-                        SaveViewImage(_clusterGraph.View, path);
-                        images.Add(path);
+                        images.Add(SaveViewImage(_clusterGraph.View));
                     }
                 }
                 finally
@@ -71,19 +62,17 @@ namespace AGATHA_ResultViews.ClusterGraph
                     _clusterGraph.Reload();
                 }
 
-                WritePdf(fileName, images);
+                var pdf = new SNPSummaryPdf(null, ImagesPerRow, ImagesPerRow, null);
+                if (!pdf.DrawDocument(fileName, images, 1, out string message, "Cluster Plots"))
+                    _dialogService.ShowMessage(message, "Cluster Plots to PDF");
             }
             catch (Exception ex)
             {
                 _dialogService.ShowException(ex);
             }
-            finally
-            {
-                Directory.Delete(tempFolder, true);
-            }
         }
 
-        private static void SaveViewImage(FrameworkElement view, string path)
+        private static byte[] SaveViewImage(FrameworkElement view)
         {
             view.Measure(new Size(ImageSize, ImageSize));
             view.Arrange(new Rect(0, 0, ImageSize, ImageSize));
@@ -100,40 +89,11 @@ namespace AGATHA_ResultViews.ClusterGraph
 
             var encoder = new PngBitmapEncoder();
             encoder.Frames.Add(BitmapFrame.Create(bitmap));
-            using (var stream = new FileStream(path, FileMode.Create, FileAccess.Write))
+            using (var stream = new MemoryStream())
             {
                 encoder.Save(stream);
+                return stream.ToArray();
             }
-        }
-
-        private static void WritePdf(string fileName, List<string> images)
-        {
-            if (PdfImageSource.ImageSourceImpl == null)
-                PdfImageSource.ImageSourceImpl = new ImageSharpImageSource<Rgba32>();
-
-            var document = new MigraDocument();
-            document.DefaultPageSetup.Orientation = Orientation.Landscape;
-            var cellSize = Unit.FromCentimeter(8.5);
-            for (int i = 0; i < images.Count; i += ImagesPerRow * ImagesPerRow)
-            {
-                var table = document.AddSection().AddTable();
-                for (int c = 0; c < ImagesPerRow; c++)
-                    table.AddColumn(cellSize);
-
-                MigraDocCore.DocumentObjectModel.Tables.Row row = null;
-                for (int j = i; j < Math.Min(images.Count, i + ImagesPerRow * ImagesPerRow); j++)
-                {
-                    if ((j - i) % ImagesPerRow == 0)
-                        row = table.AddRow();
-                    var image = row.Cells[(j - i) % ImagesPerRow].AddImage(PdfImageSource.FromFile(images[j]));
-                    image.Width = cellSize;
-                    image.Height = cellSize;
-                }
-            }
-
-            var renderer = new PdfDocumentRenderer(true) { Document = document };
-            renderer.RenderDocument();
-            renderer.PdfDocument.Save(fileName);
         }
     }
 }

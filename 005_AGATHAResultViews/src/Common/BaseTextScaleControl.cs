@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using AGATHA_ResultViews.Graph;
 
 namespace AGATHA_ResultViews.Common
 {

@@ -1,15 +1,22 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
+using AGATHA_Library.DataAccess.PdfFile;
 using AGATHA_ResultViews.ClusterGraph;
 using DataAccess.TextFile;
+using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.PixelFormats;
 using Xunit;
 
 namespace AGATHA.Tests.AGATHAResultViews
 {
     /// <summary>
     /// The cluster models the cluster graph draws for a probeset, read from the model files the
-    /// test writes, as ClusterModelsVM loads them for the contrast and the log2 graphs.
+    /// test writes, as ClusterModelsVM loads them for the contrast and the log2 graphs; and the
+    /// PDF of cluster plots. The plots are drawn with WPF, which does not load here: the PDF is
+    /// written from PNG images as ClusterGraphPDFReportGenerator hands them to SNPSummaryPdf.
     /// </summary>
     public class ClusterModelTests : IDisposable
     {
@@ -94,6 +101,35 @@ namespace AGATHA.Tests.AGATHAResultViews
 
             var notAModelFile = Write("summary.txt", "probeset_id\tcall_rate", "AX-9\t99.1");
             Assert.Throws<InvalidDataException>(() => factory.CreatePriorFromFile(notAModelFile));
+        }
+
+        [Fact]
+        public void ClusterPlotsToPdf_LaysTheImagesOutFourToAPage()
+        {
+            var images = Enumerable.Range(0, 5).Select(i =>
+            {
+                using (var image = new Image<Rgba32>(60, 60, new Rgba32((byte)(50 * i), 0, 0)))
+                using (var stream = new MemoryStream())
+                {
+                    image.SaveAsPng(stream);
+                    return stream.ToArray();
+                }
+            }).ToList();
+            var progress = new List<string>();
+            var path = Path.Combine(_dir, "plots.pdf");
+
+            var written = new SNPSummaryPdf(null, 2, 2, (fraction, text) => progress.Add(fraction + " " + text))
+                .DrawDocument(path, images, 1, out string message, "Cluster Plots");
+
+            Assert.True(written, message);
+            var pdf = File.ReadAllText(path);
+            Assert.StartsWith("%PDF", pdf);
+            Assert.Equal(2, Regex.Matches(pdf, @"/Type\s*/Page\b").Count);
+            Assert.Equal(5, Regex.Matches(pdf, @"/Subtype\s*/Image\b").Count);
+            Assert.Equal("1 Cluster Plots: Image 5 of 5", progress.Last());
+
+            Assert.False(new SNPSummaryPdf(null, 2, 2, null).DrawDocument(Path.Combine(_dir, "missing", "plots.pdf"), images, 1, out message, "Cluster Plots"));
+            Assert.NotEmpty(message);
         }
     }
 }

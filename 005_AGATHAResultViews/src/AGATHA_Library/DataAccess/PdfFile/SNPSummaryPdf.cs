@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
+using PdfSharpCore.Utils;
+using SixLabors.ImageSharp.PixelFormats;
 using System.Drawing;
 
 namespace AGATHA_Library.DataAccess.PdfFile
@@ -35,6 +38,10 @@ namespace AGATHA_Library.DataAccess.PdfFile
 
 			try
 			{
+				// MigraDocCore reads the image bytes through its image source, here ImageSharp's.
+				if (ImageSource.ImageSourceImpl == null)
+					ImageSource.ImageSourceImpl = new ImageSharpImageSource<Rgba32>();
+
 				Document document = CreateMigraDocDocument();
 				// Space in points taken from each cell so that images fit inside the cell bounds.
 				float remainderSpace = 15;
@@ -56,7 +63,7 @@ namespace AGATHA_Library.DataAccess.PdfFile
 					// supplies the zero margins and orientation used for the size calculations
 					// above.
 					section.PageSetup.PageFormat = PageFormat.A2;
-					section.PageSetup.Orientation = MigraDoc.DocumentObjectModel.Orientation.Landscape;
+					section.PageSetup.Orientation = MigraDocCore.DocumentObjectModel.Orientation.Landscape;
 					Table table = section.AddTable();
 					
 					for (int columnIndex = 0; columnIndex < ColCount; columnIndex++)
@@ -88,12 +95,13 @@ namespace AGATHA_Library.DataAccess.PdfFile
 							row.Height = Unit.FromPoint(rowSize);
 						}
 
-						MigraDoc.DocumentObjectModel.Shapes.Image image;
+						MigraDocCore.DocumentObjectModel.Shapes.Image image;
 						row.Cells[i % ColCount].Format.Alignment = ParagraphAlignment.Center;
 						row.Cells[i % ColCount].VerticalAlignment = VerticalAlignment.Center;
-						image = row.Cells[i % ColCount].AddImage(GetMigraDocFilenameFromByteArray(images[i]));
-						image.Height = MigraDoc.DocumentObjectModel.Unit.FromPoint(imageSize);
-						image.Width = MigraDoc.DocumentObjectModel.Unit.FromPoint(imageSize);
+						byte[] imageBytes = images[i];
+						image = row.Cells[i % ColCount].AddImage(ImageSource.FromBinary(GetMigraDocFilenameFromByteArray(imageBytes), () => imageBytes));
+						image.Height = MigraDocCore.DocumentObjectModel.Unit.FromPoint(imageSize);
+						image.Width = MigraDocCore.DocumentObjectModel.Unit.FromPoint(imageSize);
 
 						imageCounter++;
 						// Progress is the fraction of all images placed so far, across every page.
@@ -118,8 +126,8 @@ namespace AGATHA_Library.DataAccess.PdfFile
 
 		private String GetMigraDocFilenameFromByteArray(byte[] image)
 		{
-			// MigraDoc accepts a "base64:" prefixed string in place of an image file path, so no
-			// temporary files are written.
+			// The "base64:" prefixed string names the image for MigraDocCore's image source, which
+			// reads the bytes themselves, so no temporary files are written.
 			return @"base64:" + Convert.ToBase64String(image);
 		}
 
@@ -133,7 +141,7 @@ namespace AGATHA_Library.DataAccess.PdfFile
 					LeftMargin = Unit.Empty,
 					TopMargin = Unit.Empty,
 					BottomMargin = Unit.Empty,
-					Orientation = MigraDoc.DocumentObjectModel.Orientation.Landscape
+					Orientation = MigraDocCore.DocumentObjectModel.Orientation.Landscape
 				}
 			};
 		}
