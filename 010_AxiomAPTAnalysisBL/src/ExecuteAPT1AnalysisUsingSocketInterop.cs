@@ -1,7 +1,7 @@
 #region
 
-using static Zensaro.AnalysisInterop.MessageCallBackInterop;
-using static Zensaro.AnalysisInterop.ProgressCallBackInterop;
+using Zensaro.AnalysisInterop.MessageCallBackInterop;
+using Zensaro.AnalysisInterop.ProgressCallBackInterop;
 using Zensaro.AnalysisInterop.SocketEngineInterop;
 using AxiomAPTAnalysisBL.Properties;
 using DataAccess;

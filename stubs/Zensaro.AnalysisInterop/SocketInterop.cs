@@ -4,8 +4,8 @@
 
 using System;
 using System.IO;
-using static Zensaro.AnalysisInterop.MessageCallBackInterop;
-using static Zensaro.AnalysisInterop.ProgressCallBackInterop;
+using Zensaro.AnalysisInterop.MessageCallBackInterop;
+using Zensaro.AnalysisInterop.ProgressCallBackInterop;
 
 namespace Zensaro.AnalysisInterop.SocketEngineInterop
 {

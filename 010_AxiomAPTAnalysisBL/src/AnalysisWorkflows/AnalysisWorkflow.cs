@@ -5,6 +5,8 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using Zensaro.AnalysisInterop;
+using MessageCallBackInterop = Zensaro.AnalysisInterop.MessageCallBackInterop;
+using ProgressCallBackInterop = Zensaro.AnalysisInterop.ProgressCallBackInterop;
 using AGATHA_Library;
 using DataAccess;
 using DataAccess.Blob;

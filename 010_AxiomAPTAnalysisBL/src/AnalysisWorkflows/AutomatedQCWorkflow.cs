@@ -8,8 +8,8 @@ using AxiomAPTAnalysisBL.Properties;
 using AGATHA_Library;
 using DataAccess;
 using DataAccess.Interfaces;
-using static Zensaro.AnalysisInterop.ProgressCallBackInterop;
-using static Zensaro.AnalysisInterop.MessageCallBackInterop;
+using Zensaro.AnalysisInterop.ProgressCallBackInterop;
+using Zensaro.AnalysisInterop.MessageCallBackInterop;
 using DataAccess.Services;
 
 namespace AxiomAPTAnalysisBL.AnalysisWorkflows

@@ -1,7 +1,7 @@
 using System;
 using Zensaro.AnalysisInterop;
-using static Zensaro.AnalysisInterop.MessageCallBackInterop;
-using static Zensaro.AnalysisInterop.ProgressCallBackInterop;
+using Zensaro.AnalysisInterop.MessageCallBackInterop;
+using Zensaro.AnalysisInterop.ProgressCallBackInterop;
 using DataAccess;
 using AGATHA_Library;
 using DataAccess.Services;
