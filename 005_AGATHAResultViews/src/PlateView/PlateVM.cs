@@ -291,6 +291,12 @@ namespace AGATHA_ResultViews.PlateView
         }
 
         /// <summary>
+        /// The wells row by row (GetWellVM of each position, null where a position is empty): the
+        /// RowCount x ColCount cells of the plate view's grid.
+        /// </summary>
+        public IEnumerable<WellVM> WellGrid => Enumerable.Range(0, RowCount * ColCount).Select(i => GetWellVM(i / ColCount, i % ColCount));
+
+        /// <summary>
         /// Sets the well at a particular index in the plate.
         /// </summary>
         protected void SetWellVM(int row, int col, WellVM well)
