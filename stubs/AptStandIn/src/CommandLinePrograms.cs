@@ -4,7 +4,8 @@
 // consistency of two batches) and apt-allele-translation (its job order is named by --arg-file).
 //
 // They read the batch's AxiomGT1.calls.txt (probeset_id, then one column of call codes per sample:
-// 0 AA, 1 AB, 2 BB, -1 no call) and AxiomGT1.confidences.txt, and write what their callers read:
+// 0 AA, 1 AB, 2 BB, -1 no call) and AxiomGT1.confidences.txt, or where the genotyping wrote no
+// tables the batch's genotype matrix, and write what their callers read:
 // the export files and the --log-file, QC\BAC_test.txt (probeset_id, the B allele frequency of
 // each batch, passBACTest pass/fail), and the translation reports in the result folder.
 
@@ -117,19 +118,13 @@ namespace AptStandIn
 
             public static BatchCalls Read(string batchFolder, bool confidences = false)
             {
-                string path = Path.Combine(batchFolder, "AxiomGT1.calls.txt");
-                TextTable table = TextTable.Read(path);
-                var calls = new BatchCalls { Samples = table.Columns.Skip(1).ToArray() };
-                foreach (string[] row in table.Rows)
-                {
-                    calls.Probesets.Add(row[0]);
-                    calls.Calls.Add(row.Skip(1).Select(c => int.Parse(c, CultureInfo.InvariantCulture)).ToArray());
-                }
+                CallSet set = CallSet.Read(Path.Combine(batchFolder, "AxiomGT1.calls.txt"), Path.Combine(batchFolder, "AxiomGT1.confidences.txt"), null, batchFolder);
+                var calls = new BatchCalls { Samples = set.SampleNames, Probesets = set.Probesets.Select(p => p.Id).ToList() };
+                var samples = Enumerable.Range(0, set.SampleNames.Length).ToList();
+                for (int p = 0; p < calls.Probesets.Count; p++)
+                    calls.Calls.Add(samples.Select(s => set.Calls[p, s]).ToArray());
                 if (confidences)
-                {
-                    TextTable conf = TextTable.Read(Path.Combine(batchFolder, "AxiomGT1.confidences.txt"));
-                    calls.Confidences = conf.Rows.Select(r => r.Skip(1).ToArray()).ToList();
-                }
+                    calls.Confidences = Enumerable.Range(0, calls.Probesets.Count).Select(p => samples.Select(s => Outputs.Format(set.Confidence[p, s])).ToArray()).ToList();
                 return calls;
             }
         }

@@ -92,6 +92,21 @@ namespace AptStandIn
             return called == 0 ? 0 : 100.0 * Enumerable.Range(0, Probesets.Count).Count(p => Calls[p, s] == AB) / called;
         }
 
+        /// <summary>
+        /// The calls of a run: from the calls table where it exists, else from the genotype
+        /// matrix in the batch folder (a genotyping run with table-output=false writes no tables;
+        /// the matrix holds the calls, confidences and signals). Null when neither exists.
+        /// </summary>
+        public static CallSet TryRead(string callsFile, string confidencesFile, string summaryFile, string batchFolder)
+        {
+            if (callsFile != null && File.Exists(callsFile))
+                return Load(callsFile, confidencesFile, summaryFile);
+            return string.IsNullOrEmpty(batchFolder) ? null : Blob.Read(batchFolder);
+        }
+
+        public static CallSet Read(string callsFile, string confidencesFile, string summaryFile, string batchFolder) =>
+            TryRead(callsFile, confidencesFile, summaryFile, batchFolder) ?? throw new StandInException("The genotype calls \"" + callsFile + "\" do not exist.");
+
         /// <summary>Reads back the calls, confidences and (where given) the summary signals that a run wrote.</summary>
         public static CallSet Load(string callsFile, string confidencesFile, string summaryFile)
         {
@@ -295,6 +310,47 @@ namespace AptStandIn
 
     internal static partial class Blob
     {
+        /// <summary>
+        /// Reads the genotype matrix of a batch folder (where the workflow moved it, else where the
+        /// genotyping wrote it): calls, confidences and A and B signals. Null when it has none.
+        /// </summary>
+        public static CallSet Read(string batchFolder)
+        {
+            string name = new[] { "AxiomAnalysisSuiteData\\All_genotypes_by_snps.CHP", "All_genotypes_by_snps.CHP" }
+                .Select(n => Path.Combine(batchFolder, n)).FirstOrDefault(n => File.Exists(n + ".index.txt") && File.Exists(n + ".bin"));
+            if (name == null)
+                return null;
+            var table = TextTable.Read(name + ".index.txt");
+            int alleles = int.Parse(table.Headers.First(h => h.Key == "max-alleles").Value);
+            var names = table.Headers.Where(h => h.Key.StartsWith("cel-name-")).OrderBy(h => int.Parse(h.Key.Substring("cel-name-".Length))).Select(h => h.Value).ToArray();
+            int np = table.Rows.Count, ns = names.Length;
+            var set = new CallSet
+            {
+                Probesets = table.Rows.Select(r => new Design.Probeset { Id = r[0] }).ToList(),
+                Cels = names.Select(n => new CelFile()).ToList(),
+                SampleNames = names,
+                Calls = new int[np, ns], Confidence = new double[np, ns], A = new double[np, ns], B = new double[np, ns]
+            };
+            using (var reader = new BinaryReader(File.OpenRead(name + ".bin")))
+            {
+                for (int p = 0; p < np; p++)
+                {
+                    reader.BaseStream.Position = long.Parse(table.Rows[p][2]);
+                    for (int s = 0; s < ns; s++)
+                    {
+                        byte call = reader.ReadByte();
+                        set.Calls[p, s] = call == 6 ? CallSet.AA : call == 8 ? CallSet.AB : call == 7 ? CallSet.BB : CallSet.NoCall;
+                        set.Confidence[p, s] = reader.ReadSingle();
+                        set.A[p, s] = reader.ReadSingle();
+                        set.B[p, s] = reader.ReadSingle();
+                        for (int a = 2; a < alleles; a++)
+                            reader.ReadSingle();
+                    }
+                }
+            }
+            return set;
+        }
+
         /// <summary>
         /// Sets the call byte of the given samples of the given probesets in the batch's genotype
         /// matrix (AxiomAnalysisSuiteData\All_genotypes_by_snps.CHP.bin and its index).

@@ -33,6 +33,8 @@ namespace AptStandIn
             string outDir = job.Require("out-dir");
             string analysisName = job.Get("analysis-name") ?? "PlateNorm";
             int minPlateSamples = (int)job.Number("min-plate-samples", 2);
+            // The output folder is made before the inputs are judged, also when the run then skips.
+            Directory.CreateDirectory(outDir);
 
             var summary = TextTable.Read(summaryFile);
             string[] samples = summary.Columns.Skip(1).ToArray();
@@ -147,8 +149,9 @@ namespace AptStandIn
         /// <summary>
         /// ps-update: the rows of the probesets of probeset-ids in the supplemental results
         /// (supplemental-gt-dir, supplemental-analysis-name: calls, confidences, summary,
-        /// posteriors; supplemental-metrics-file) replace those of the main results (main-gt-dir,
-        /// main-analysis-name; main-metrics-file), and their records in the batch's genotype matrix.
+        /// posteriors, or its genotype matrix where it wrote no tables; supplemental-metrics-file)
+        /// replace those of the main results (main-gt-dir, main-analysis-name; main-metrics-file),
+        /// and their records in the batch's genotype matrix.
         /// </summary>
         public static void Update(Run run)
         {
@@ -175,12 +178,10 @@ namespace AptStandIn
                 Replace(mainMetrics, suppMetrics, ids.Contains);
 
             run.Stage("updating-genotypes");
-            string suppCalls = Outputs.In(suppDir, suppName + ".calls.txt");
-            if (File.Exists(Path.Combine(mainDir, "AxiomAnalysisSuiteData\\All_genotypes_by_snps.CHP.bin")) && File.Exists(suppCalls))
-            {
-                var set = CallSet.Load(suppCalls, Outputs.In(suppDir, suppName + ".confidences.txt"), Outputs.In(suppDir, suppName + ".summary.txt"));
+            var set = CallSet.TryRead(Outputs.In(suppDir, suppName + ".calls.txt"), Outputs.In(suppDir, suppName + ".confidences.txt"),
+                Outputs.In(suppDir, suppName + ".summary.txt"), suppDir);
+            if (File.Exists(Path.Combine(mainDir, "AxiomAnalysisSuiteData\\All_genotypes_by_snps.CHP.bin")) && set != null)
                 Blob.SetRecords(mainDir, set, ids);
-            }
             run.Message("Updated " + ids.Count + " probesets of " + mainName + " with the " + suppName + " results.");
         }
 

@@ -50,7 +50,8 @@ namespace AptStandIn
         }
 
         /// <summary>
-        /// Per probeset, from the genotyping calls (batch folder AxiomGT1.calls.txt) and the cluster
+        /// Per probeset, from the genotyping calls (batch folder AxiomGT1.calls.txt, else its genotype
+        /// matrix) and the cluster
         /// model (posterior-file): call rate, cluster separations (FLD between the heterozygous and
         /// the homozygous clusters, HomFLD between the homozygous ones, in units of the cluster
         /// spread), HetSO (the heterozygous cluster's height over the homozygous ones), HomRO (the
@@ -67,9 +68,7 @@ namespace AptStandIn
             // Else the calls of the run that wrote the posteriors (<name>.snp-posteriors.txt beside <name>.calls.txt).
             if ((callsFile == null || !File.Exists(callsFile)) && posteriorsFile.EndsWith(".snp-posteriors.txt"))
                 callsFile = posteriorsFile.Substring(0, posteriorsFile.Length - ".snp-posteriors.txt".Length) + ".calls.txt";
-            if (callsFile == null || !File.Exists(callsFile))
-                throw new StandInException("The genotype calls \"" + callsFile + "\" do not exist.");
-            var calls = CallSet.Load(callsFile, null, null);
+            var calls = CallSet.Read(callsFile, null, null, job.Get("batch-folder"));
             var special = SpecialSnps.Read(job);
             run.Stage("metrics");
             var rows = new List<string[]>();
@@ -245,7 +244,7 @@ namespace AptStandIn
             var pids = pidFile != null && File.Exists(pidFile) ? new HashSet<string>(TextTable.Read(pidFile).Rows.Select(r => r[0])) : null;
             string summary = job.Get("summary-file") ?? BatchFile(job, "AxiomGT1.summary.txt");
             string callsFile = job.Get("call-file") ?? BatchFile(job, "AxiomGT1.calls.txt");
-            var calls = CallSet.Load(callsFile, job.Get("confidence-file") ?? BatchFile(job, "AxiomGT1.confidences.txt"), summary);
+            var calls = CallSet.Read(callsFile, job.Get("confidence-file") ?? BatchFile(job, "AxiomGT1.confidences.txt"), summary, batch);
             run.Stage("otv-calling");
             var otv = new Dictionary<string, List<int>>();
             for (int p = 0; p < calls.Probesets.Count; p++)

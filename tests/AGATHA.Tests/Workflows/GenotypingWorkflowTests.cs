@@ -13,11 +13,13 @@ namespace AGATHA.Tests.Workflows
     /// </summary>
     public class GenotypingWorkflowTests
     {
+        /// <summary>With the program's default preferences: disk clean-up and "reduce genotyping batch size" on.</summary>
         [Fact]
         public void BestPracticesRunsQcGenotypingAndSnpQcAndLeavesTheViewerFiles()
         {
             using (var batch = new WorkflowBatch())
             {
+                batch.ConfigurationFake.Values["DiskCleanup"] = true;
                 batch.AddStandardCels();
                 var service = batch.Service();
                 var workflow = batch.Create(service, WorkflowBatch.Mode("automated_qc"));
@@ -30,6 +32,8 @@ namespace AGATHA.Tests.Workflows
                 Assert.Equal(new[] { "s1.CEL", "s2.CEL", "s3.CEL", "s4.CEL" }, File.ReadAllLines(batch.OutputFile("genotyping_cel_files.txt")).Skip(1).Select(Path.GetFileName));
                 Assert.True(File.Exists(batch.OutputFile(@"SNPolisher\Ps.performance.txt")));
                 Assert.True(File.Exists(batch.OutputFile(@"QC\collector-qc-file.json")));
+                // Genotyping wrote the genotype matrix and no call tables, and the summary was cleaned up.
+                Assert.False(File.Exists(batch.OutputFile("AxiomGT1.calls.txt")) || File.Exists(batch.OutputFile("AxiomGT1.summary.txt")));
 
                 using (var result = AnalysisResult.Open(batch.Output, null, true))
                 {

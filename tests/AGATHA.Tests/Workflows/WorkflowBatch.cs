@@ -58,6 +58,9 @@ namespace AGATHA.Tests.Workflows
             ConfigurationFake.Values["LogDirectory"] = Dir;
             ConfigurationFake.Values["TempDirectory"] = Dir;
             ConfigurationFake.Values["CurrentProfile"] = "default";
+            // Disk clean-up off, so that the tests can read the genotyping tables: with the
+            // program's default preferences (clean-up on, "reduce genotyping batch size" on) the
+            // genotyping writes the genotype matrix only.
             ConfigurationFake.Values["DiskCleanup"] = false;
             Logging = Fake<ILoggingService>.Create(out var logging);
             logging.Values["Error"] = (Action<object>)(e => LoggedErrors.Add(e.ToString()));
