@@ -1,5 +1,6 @@
 // Part of the stand-in for the analysis executables (see Program.cs): the copy-number programs
-// apt-copynumber-axiom-{safer,cnvmix,hmm} (copy-number calls, regions and segments),
+// apt-copynumber-axiom-{safer,cnvmix,hmm} (copy-number calls, regions and segments, as text tables
+// and as the .cnv.a5 data file),
 // apt-copynumber-axiom-ref (reference creation) and apt-copynumber-axiom-cnvmix-util (region
 // metrics).
 
@@ -7,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using HDF5DotNet;
 
 namespace AptStandIn
 {
@@ -115,9 +117,10 @@ namespace AptStandIn
 
         /// <summary>
         /// Copy-number calls: per sample MAPD and waviness in the report (passing where they are
-        /// within mapd-max and waviness-sd-max), per probeset and sample the copy number, and
-        /// per sample and region (the fixed regions of the region file where the job names one,
-        /// else the runs of probesets with the same copy number, as segments) the call.
+        /// within mapd-max and waviness-sd-max), per probeset and sample the copy number, per
+        /// sample and region (the fixed regions of the region file where the job names one, else
+        /// one region a chromosome) the call, per sample the segments (runs of neighbouring
+        /// probesets with the same copy number), and the data file of them (WriteCnvFile).
         /// </summary>
         public static void Run(Run run)
         {
@@ -157,22 +160,137 @@ namespace AptStandIn
             Outputs.Table(Outputs.In(outDir, name + ".cnregions.summary.txt"), headers, new[] { "cn_region" }.Concat(samples),
                 regions.Select(r => new[] { r.Name }.Concat(Enumerable.Range(0, ns).Select(s => State(r.Members.Average(p => lr[p, s])).ToString()))));
 
-            // Segments: runs of neighbouring probesets with the same copy number.
-            var segments = new List<string[]>();
+            // Segments: per sample and chromosome, runs of neighbouring probesets with the same copy number.
+            var places = Place(job, probesets);
+            var segments = Runs(places.Chromosomes, ns, (p, s) => State(lr[p, s]));
+            Outputs.Table(Outputs.In(outDir, name + ".cnsegments.txt"), headers, new[] { "sample_name", "start_probeset", "end_probeset", "cn_state", "num_probesets" },
+                segments.Select(g => new[] { samples[g.Sample], probesets[g.Members[0]], probesets[g.Members.Last()], g.Value.ToString(), g.Members.Count.ToString() }));
+            WriteCnvFile(job, Outputs.In(outDir, name + ".cnv.a5"), headers, probesets, samples, lr, places, segments, regions);
+            run.Message("Called copy number of " + ns + " samples over " + regions.Count + " regions.");
+        }
+
+        /// <summary>
+        /// Where the stand-in places the probesets (it reads no genome annotation): on the
+        /// chromosome that the special SNPs give, else on chromosome 1, one after another in
+        /// design order, the k-th probeset of a chromosome at position 1000 k.
+        /// </summary>
+        private class Places
+        {
+            public string[] Chr;
+            public int[] Position;
+            public List<List<int>> Chromosomes;
+        }
+
+        private static Places Place(JobOrder job, List<string> probesets)
+        {
+            var special = SpecialSnps.Read(job);
+            var places = new Places { Chr = probesets.Select(id => special.Rows.TryGetValue(id, out var r) ? r.Chr : "1").ToArray(), Position = new int[probesets.Count] };
+            places.Chromosomes = Enumerable.Range(0, probesets.Count).GroupBy(p => places.Chr[p]).Select(g => g.ToList()).ToList();
+            foreach (var chromosome in places.Chromosomes)
+                for (int k = 0; k < chromosome.Count; k++)
+                    places.Position[chromosome[k]] = 1000 * (k + 1);
+            return places;
+        }
+
+        /// <summary>Per sample and chromosome, the runs of neighbouring probesets with the same value.</summary>
+        private static List<(int Sample, List<int> Members, int Value)> Runs(List<List<int>> chromosomes, int ns, Func<int, int, int> value)
+        {
+            var runs = new List<(int, List<int>, int)>();
             for (int s = 0; s < ns; s++)
             {
-                int start = 0;
-                for (int p = 1; p <= np; p++)
+                foreach (var chromosome in chromosomes)
                 {
-                    if (p == np || State(lr[p, s]) != State(lr[start, s]))
+                    var current = new List<int>();
+                    foreach (int p in chromosome)
                     {
-                        segments.Add(new[] { samples[s], probesets[start], probesets[p - 1], State(lr[start, s]).ToString(), (p - start).ToString() });
-                        start = p;
+                        if (current.Count > 0 && value(p, s) != value(current[0], s))
+                        {
+                            runs.Add((s, current, value(current[0], s)));
+                            current = new List<int>();
+                        }
+                        current.Add(p);
                     }
+                    runs.Add((s, current, value(current[0], s)));
                 }
             }
-            Outputs.Table(Outputs.In(outDir, name + ".cnsegments.txt"), headers, new[] { "sample_name", "start_probeset", "end_probeset", "cn_state", "num_probesets" }, segments);
-            run.Message("Called copy number of " + ns + " samples over " + regions.Count + " regions.");
+            return runs;
+        }
+
+        /// <summary>
+        /// The copy-number data file (&lt;analysis name&gt;.cnv.a5) that the viewer reads: Header
+        /// (the run's headers and reference-file as key/val rows), probeset (probeset_id, chr,
+        /// position), sample (samplename), per sample cn_segment/&lt;sample&gt; (the segments:
+        /// chr, start_position, stop_position, state, region (the region of the first probeset),
+        /// marker_count, log2ratio_median), AllelicDifferences/&lt;sample&gt; (the Log2Ratio of
+        /// each probeset, in the probeset table's order) and, where the calls of the genotyping are
+        /// found (loh-calls-file, else the genotype matrix beside it), loh_segment/&lt;sample&gt;:
+        /// the runs of probesets called homozygous (loh 1) and the runs between them (loh 0).
+        /// </summary>
+        private static void WriteCnvFile(JobOrder job, string path, List<KeyValuePair<string, string>> headers, List<string> probesets, List<string> samples,
+            double[,] lr, Places places, List<(int Sample, List<int> Members, int Value)> segments, List<Region> regions)
+        {
+            int np = probesets.Count;
+            var regionOf = new Dictionary<int, string>();
+            foreach (var region in regions)
+                region.Members.ForEach(p => regionOf[p] = region.Name);
+            string lohCalls = job.Get("loh-calls-file");
+            CallSet calls = string.IsNullOrEmpty(lohCalls) ? null : CallSet.TryRead(lohCalls, null, null, Path.GetDirectoryName(lohCalls));
+            if (!string.IsNullOrEmpty(job.Get("reference-file")))
+                headers = headers.Concat(new[] { new KeyValuePair<string, string>("reference-file", job.Get("reference-file")) }).ToList();
+
+            Hdf5Table.WriteFile(path, file =>
+            {
+                Group(file, "Header", g => Hdf5Table.WriteTable(g, "_&keyvals", new[] { ("key", "s64"), ("val", "s1024") }, headers.Select(h => new object[] { h.Key, h.Value }).ToArray()));
+                Hdf5Table.WriteTable(file, "probeset", new[] { ("probeset_id", "s64"), ("chr", "s8"), ("position", "i") },
+                    Enumerable.Range(0, np).Select(p => new object[] { probesets[p], places.Chr[p], places.Position[p] }).ToArray());
+                Hdf5Table.WriteTable(file, "sample", new[] { ("samplename", "s256") }, samples.Select(x => new object[] { x }).ToArray());
+                Group(file, "cn_segment", g =>
+                {
+                    for (int s = 0; s < samples.Count; s++)
+                    {
+                        Hdf5Table.WriteTable(g, samples[s], new[] { ("chr", "s8"), ("start_position", "i"), ("stop_position", "i"), ("state", "i"), ("region", "s64"), ("marker_count", "i"), ("log2ratio_median", "f") },
+                            segments.Where(x => x.Sample == s).Select(x => new object[]
+                            {
+                                places.Chr[x.Members[0]], places.Position[x.Members[0]], places.Position[x.Members.Last()], x.Value,
+                                regionOf.TryGetValue(x.Members[0], out string r) ? r : places.Chr[x.Members[0]], x.Members.Count, (float)Median(x.Members.Select(p => lr[p, s]))
+                            }).ToArray());
+                    }
+                });
+                Group(file, "AllelicDifferences", g =>
+                {
+                    for (int s = 0; s < samples.Count; s++)
+                        Hdf5Table.WriteTable(g, samples[s], new[] { ("Log2Ratio", "f") }, Enumerable.Range(0, np).Select(p => new object[] { (float)lr[p, s] }).ToArray());
+                });
+                if (calls == null)
+                    return;
+                var row = Enumerable.Range(0, calls.Probesets.Count).ToDictionary(p => calls.Probesets[p].Id);
+                var column = Enumerable.Range(0, calls.SampleNames.Length).ToDictionary(s => calls.SampleNames[s]);
+                var loh = Runs(places.Chromosomes, samples.Count, (p, s) => row.TryGetValue(probesets[p], out int r) && column.TryGetValue(samples[s], out int c)
+                    && (calls.Calls[r, c] == CallSet.AA || calls.Calls[r, c] == CallSet.BB) ? 1 : 0);
+                Group(file, "loh_segment", g =>
+                {
+                    foreach (int s in Enumerable.Range(0, samples.Count).Where(s => column.ContainsKey(samples[s])))
+                    {
+                        Hdf5Table.WriteTable(g, samples[s], new[] { ("chr", "s8"), ("start_position", "i"), ("stop_position", "i"), ("loh", "i"), ("marker_count", "i") },
+                            loh.Where(x => x.Sample == s).Select(x => new object[]
+                            {
+                                places.Chr[x.Members[0]], places.Position[x.Members[0]], places.Position[x.Members.Last()], x.Value, x.Members.Count
+                            }).ToArray());
+                    }
+                });
+            });
+            // The whole genome view takes the file of the data folder whose path ends in
+            // "CNData\<name>.cnv.a5", a Windows path: on Linux a file of that name in the folder.
+            string folder = Path.GetDirectoryName(path);
+            if (!OperatingSystem.IsWindows() && Path.GetFileName(folder) == "CNData")
+                File.Copy(path, Path.Combine(folder, "CNData\\" + Path.GetFileName(path)), true);
+        }
+
+        private static void Group(H5FileId file, string name, Action<H5GroupId> write)
+        {
+            H5GroupId group = H5G.create(file, name);
+            write(group);
+            H5G.close(group);
         }
 
         private class Region
@@ -275,9 +393,9 @@ namespace AptStandIn
             if (!string.IsNullOrEmpty(batch))
             {
                 string normals = Path.Combine(batch, job.Get("batch-folder-data-dir") ?? "AxiomAnalysisSuiteData", "CN_reference_normal.a5");
-                Hdf5Table.Write(normals, "CN_reference_normal",
-                    new[] { ("cel_files", 256), ("CN_Region", 64), ("normal_cn", 8), ("normal_cn_state", 0) },
-                    table.Rows.Select(r => new object[] { r[sample], r[region], r[call] == "2" ? "TRUE" : "FALSE", int.TryParse(r[call], out int c) ? c : -1 }));
+                Hdf5Table.WriteFile(normals, file => Hdf5Table.WriteTable(file, "CN_reference_normal",
+                    new[] { ("cel_files", "s256"), ("CN_Region", "s64"), ("normal_cn", "s8"), ("normal_cn_state", "i") },
+                    table.Rows.Select(r => new object[] { r[sample], r[region], r[call] == "2" ? "TRUE" : "FALSE", int.TryParse(r[call], out int c) ? c : -1 }).ToArray()));
             }
             run.Message("Region metrics written.");
         }

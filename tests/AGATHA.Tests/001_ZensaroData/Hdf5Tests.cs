@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using HDF5DotNet;
-using static AGATHA.Tests.Hdf5TestTables;
+using static AptStandIn.Hdf5Table;
 using Xunit;
 using Zensaro.Data.Hdf5;
 using Zensaro.Data.Hdf5.Hdf5Editor;

@@ -11,21 +11,30 @@ using AGATHA_ResultViews.Table.CNDiscoverySegments;
 using AGATHA_ResultViews.Table.CNSegments;
 using AGATHA_ResultViews.Table.Column;
 using AGATHA_ResultViews.Table.Row;
+using AGATHA_ResultViews.WholeGenomeView.Lib.Table;
+using DataAccess;
+using DataAccess.Hdf5;
 using DataAccess.Interfaces;
 using DataAccess.Services;
-using HDF5DotNet;
 using Xunit;
-using static AGATHA.Tests.Hdf5TestTables;
 
 namespace AGATHA.Tests.AGATHAResultViews
 {
     /// <summary>
-    /// The CN tables of the result viewer (CN summary, region QC, region calls per sample, CN
-    /// discovery and LOH segments) and the data of the CN region and mega region plots, over a
-    /// batch whose CN files the tests write.
+    /// The CN tables of the result viewer (CN summary, region QC, region calls per sample) and the
+    /// data of the CN region and mega region plots, over a batch whose CN files the tests write;
+    /// the CN discovery and LOH segments, and those of the whole genome view, over a copy-number
+    /// discovery batch that a workflow made.
     /// </summary>
-    public class CNTablesTests : CNTestBase
+    public class CNTablesTests : CNTestBase, IClassFixture<CopyNumberDiscoveryBatch>
     {
+        private readonly CopyNumberDiscoveryBatch _discovery;
+
+        public CNTablesTests(CopyNumberDiscoveryBatch discovery)
+        {
+            _discovery = discovery;
+        }
+
         private static readonly string[] RegionCalls =
         {
             "cel_files\tCN_Region\tCN_State\tMedianLog2Ratio",
@@ -37,6 +46,9 @@ namespace AGATHA.Tests.AGATHAResultViews
             var column = reader.Columns.Single(c => c.Name == name);
             return reader.Rows.Select(r => Convert.ToString(r.ColumnValues[column.ColumnIndex], System.Globalization.CultureInfo.InvariantCulture)).ToArray();
         }
+
+        private static string Row(ITableReaderEx reader, ITableRow row, params string[] names) =>
+            string.Join(" ", names.Select(n => row.ColumnValues[reader.Columns.Single(c => c.Name == n).ColumnIndex]));
 
         [Fact]
         public void SummaryQCAndRegionCallTables_ReadTheBatchCNFiles_CallsOfSelectedSamplesOnly()
@@ -118,85 +130,89 @@ namespace AGATHA.Tests.AGATHAResultViews
             }
         }
 
-        private static readonly (string, string)[] CnSegmentFields =
+        /// <summary>
+        /// The copy-number discovery batch that a workflow made (CNData\AxiomHMM.cnv.a5), with the
+        /// viewer's readers registered, and the library service of its library, whose special SNPs
+        /// put AX-X1 and AX-X2 on chrX (one copy in males). The annotation places the probesets
+        /// where the CN data file does; the whole genome view takes it from the batch's annotation
+        /// setting, as the viewer's annotation choice sets it.
+        /// </summary>
+        private (IAnalysisResult Result, ILibraryService Library) OpenDiscoveryBatch()
         {
-            ("chr", "s8"), ("start_position", "i"), ("stop_position", "i"), ("state", "i"), ("region", "s16"), ("marker_count", "i"), ("log2ratio_median", "f")
-        };
-
-        private static readonly (string, string)[] LohSegmentFields =
-        {
-            ("chr", "s8"), ("start_position", "i"), ("stop_position", "i"), ("loh", "i"), ("marker_count", "i")
-        };
-
-        /// <summary>CNData\AxiomHMM.cnv.a5 with the CN and LOH segments of a male and a female
-        /// sample, and the library's special SNPs (X is single copy in males).</summary>
-        private ILibraryService WriteDiscoveryData(IAnalysisResult result)
-        {
-            var cnData = Directory.CreateDirectory(Path.Combine(result.FilePath, "CNData")).FullName;
-            var file = H5F.create(Path.Combine(cnData, "AxiomHMM.cnv.a5"), H5F.CreateMode.ACC_TRUNC);
-            var cn = H5G.create(file, "cn_segment");
-            WriteTable(cn, "m.CEL", CnSegmentFields,
-                new object[] { "1", 100, 199, 2, "1p", 10, 0f }, new object[] { "1", 200, 299, 3, "1p", 12, 0.5f }, new object[] { "X", 500, 899, 1, "Xq", 40, -0.9f });
-            WriteTable(cn, "f.CEL", CnSegmentFields,
-                new object[] { "X", 500, 899, 1, "Xq", 40, -0.8f }, new object[] { "2", 10, 59, 0, "2q", 5, -3f });
-            H5G.close(cn);
-            var loh = H5G.create(file, "loh_segment");
-            WriteTable(loh, "m.CEL", LohSegmentFields, new object[] { "3", 1000, 1999, 1, 30 }, new object[] { "3", 3000, 3099, 0, 8 });
-            WriteTable(loh, "f.CEL", LohSegmentFields, new object[] { "4", 70, 80, 1, 3 });
-            H5G.close(loh);
-            H5F.close(file);
-
-            var library = Directory.CreateDirectory(Path.Combine(Dir, "library")).FullName;
-            File.WriteAllLines(Path.Combine(library, "Axiom_Test.specialSNPs"), new[] { "probeset_id\tchr\tcopy_male\tcopy_female", "AX-X1\tX\t1\t2" });
-            var annotation = Path.Combine(library, "Axiom_Test.annot.txt");
-            File.WriteAllLines(annotation, new[] { "Probe Set ID\tChromosome\tPhysical Position", "AX-X1\tX\t500", "AX-7\t7\t1" });
-            var libraryService = CreateFake<ILibraryService>(out var fake);
-            fake.Values["GetPathByPackage"] = library;
+            AGATHAViewerTests.ViewerTests.RegisterViewerTypes();
+            var result = _discovery.Open();
+            string annotation = Path.Combine(Dir, "annotation.txt");
+            using (var reader = new Hdf5RefFileReader())
+            {
+                reader.Open(Path.Combine(result.FilePath, @"CNData\AxiomHMM.cnv.a5"));
+                var probesets = reader.ReadDataTableToSimpleTable("/", "probeset");
+                int id = probesets.Columns.IndexOf("probeset_id"), chr = probesets.Columns.IndexOf("chr"), position = probesets.Columns.IndexOf("position");
+                File.WriteAllLines(annotation, new[] { "Probe Set ID\tChromosome\tPhysical Position" }.Concat(probesets.Rows.Select(r => r[id] + "\t" + r[chr] + "\t" + r[position])));
+            }
+            result.SetSetting("Viewer.SNPSummaryTable.Annotation", annotation);
+            var library = CreateFake<ILibraryService>(out var fake);
+            fake.Values["GetPathByPackage"] = _discovery.Batch.Library;
             fake.Values["GetAnnotationFile"] = annotation;
-            return libraryService;
+            return (result, library);
         }
 
         [Fact]
         public void DiscoverySegments_OfSelectedSamples_AreTheStateChangesAgainstTheExpectedCopyNumber()
         {
-            using (var result = CreateBatch())
+            var (result, library) = OpenDiscoveryBatch();
+            using (result)
             {
-                var library = WriteDiscoveryData(result);
-                var reader = new CNDiscoverySegmentsTableReader();
-                var samples = new[] { Tuple.Create("m.CEL", "male"), Tuple.Create("f.CEL", "female"), Tuple.Create("gone.CEL", "male") };
-                reader.Initialize(result, new List<string> { "m.CEL", "f.CEL", "gone.CEL" }, samples, library);
+                var reader = Bootstrapper.Resolve<ICNDiscoverySegmentsTableReader>();
+                var samples = new[] { Tuple.Create("s1.CEL", "female"), Tuple.Create("s2.CEL", "male"), Tuple.Create("del.CEL", "male"), Tuple.Create("gone.CEL", "male") };
+                reader.Initialize(result, samples.Select(s => s.Item1).ToList(), samples, library);
 
                 // A sample without segments in the file is not loaded.
-                Assert.Equal(new[] { "m.CEL", "f.CEL" }, reader.LoadedSampleNames);
+                Assert.Equal(new[] { "s1.CEL", "s2.CEL", "del.CEL" }, reader.LoadedSampleNames);
                 Assert.Equal("Sample Filename", reader.Columns[0].Name);
-                // 1:100 is the usual two copies; X:500 at one copy is expected in the male only.
-                Assert.Equal(new[] { "m.CEL", "f.CEL", "f.CEL" }, Column(reader, "Sample Filename"));
-                Assert.Equal(new[] { "1", "X", "2" }, Column(reader, "Chromosome"));
-                Assert.Equal(new[] { "3", "1", "0" }, Column(reader, "State"));
-                Assert.Equal(new[] { "100", "400", "50" }, Column(reader, "Size"));
+                // Two copies everywhere are the usual state of s1 (female); chrX at two copies is
+                // a gain in the males only; del lost a copy of AX-1 to AX-3 (positions 1000-3000).
+                Assert.Equal(new[] { "s2.CEL", "del.CEL", "del.CEL" }, Column(reader, "Sample Filename"));
+                Assert.Equal(new[] { "X", "1", "X" }, Column(reader, "Chromosome"));
+                Assert.Equal(new[] { "2", "1", "2" }, Column(reader, "State"));
+                Assert.Equal(new[] { "1001", "2001", "1001" }, Column(reader, "Size"));
+                Assert.Equal(new[] { "2", "3", "2" }, Column(reader, "Marker Count"));
 
                 // Only the rows of the selected samples are kept.
-                reader.Initialize(result, new List<string> { "f.CEL" }, samples, library);
-                Assert.Equal(new[] { "f.CEL", "f.CEL" }, Column(reader, "Sample Filename"));
+                reader.Initialize(result, new List<string> { "del.CEL" }, samples, library);
+                Assert.Equal(new[] { "del.CEL", "del.CEL" }, Column(reader, "Sample Filename"));
+
+                // The whole genome view splits them into gains and losses.
+                var gains = Bootstrapper.Resolve<IHistogramCNGainSegmentsTableReader>();
+                gains.Initialize(result, samples.Select(s => s.Item1).ToList(), samples, library);
+                Assert.Equal(new[] { "s2.CEL X Gain", "del.CEL X Gain" }, gains.Rows.Select(r => Row(gains, r, "Sample Filename", "Chromosome", "Segment Type")));
+                var losses = Bootstrapper.Resolve<IHistogramCNLossSegmentsTableReader>();
+                losses.Initialize(result, samples.Select(s => s.Item1).ToList(), samples, library);
+                Assert.Equal(new[] { "del.CEL 1 Loss" }, losses.Rows.Select(r => Row(losses, r, "Sample Filename", "Chromosome", "Segment Type")));
             }
         }
 
         [Fact]
         public void LohSegments_AreReadForTheSelectedSamples()
         {
-            using (var result = CreateBatch())
+            var (result, _) = OpenDiscoveryBatch();
+            using (result)
             {
-                WriteDiscoveryData(result);
-                var reader = new CNDiscoveryLohSegmentsTableReader();
-                reader.Initialize(result, new List<string> { "m.CEL", "gone.CEL" });
+                var reader = Bootstrapper.Resolve<ICNDiscoveryLohSegmentsTableReader>();
+                reader.Initialize(result, new List<string> { "del.CEL", "gone.CEL" });
 
+                // del is homozygous at AX-1 to AX-6, AX-8 to AX-10 and on chrX, heterozygous at AX-7.
                 Assert.Equal(1, reader.LoadedSamplesCount);
-                Assert.Equal(new[] { "m.CEL", "m.CEL" }, Column(reader, "Sample Filename"));
-                Assert.Equal(new[] { "1", "0" }, Column(reader, "LOH"));
-                Assert.Equal(new[] { "1000", "100" }, Column(reader, "Size"));
+                Assert.Equal(new[] { "del.CEL", "del.CEL", "del.CEL", "del.CEL" }, Column(reader, "Sample Filename"));
+                Assert.Equal(new[] { "1", "0", "1", "1" }, Column(reader, "LOH"));
+                Assert.Equal(new[] { "5001", "1", "2001", "1001" }, Column(reader, "Size"));
 
                 reader.Initialize(result, null);
                 Assert.Equal(0, reader.RowCount);
+
+                // The whole genome view shows the LOH stretches only.
+                var loh = Bootstrapper.Resolve<IHistogramLOHSegmentsTableReader>();
+                loh.Initialize(result, new List<string> { "del.CEL" });
+                Assert.Equal(new[] { "5001", "2001", "1001" }, Column(loh, "Size"));
             }
         }
     }

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using AGATHA.Tests.Workflows;
 using AGATHA_Library;
-using DataAccess;
 using DataAccess.Services;
 
 namespace AGATHA.Tests.AGATHAResultViews
@@ -11,17 +10,23 @@ namespace AGATHA.Tests.AGATHAResultViews
     /// One genotyped batch (Best Practices run of the stand-in programs on the standard samples)
     /// shared by the tests of a class; each test opens it anew.
     /// </summary>
-    public sealed class GenotypedBatch : IDisposable
+    public class GenotypedBatch : IDisposable
     {
-        public GenotypedBatch()
+        public GenotypedBatch() : this(StandardSamples(), "automated_qc")
         {
-            Batch = new WorkflowBatch();
-            Batch.AddStandardCels();
-            var service = Batch.Service();
-            var workflow = Batch.Create(service, WorkflowBatch.Mode("automated_qc"));
-            WorkflowBatch.RunToEnd(service, workflow);
-            if (workflow.Status != WorkflowStatus.Finished)
-                throw new InvalidOperationException("The batch did not finish: " + workflow.Message);
+        }
+
+        protected GenotypedBatch(WorkflowBatch batch, string mode)
+        {
+            Batch = batch;
+            batch.RunFinished(mode);
+        }
+
+        private static WorkflowBatch StandardSamples()
+        {
+            var batch = new WorkflowBatch();
+            batch.AddStandardCels();
+            return batch;
         }
 
         public WorkflowBatch Batch { get; }
@@ -36,6 +41,17 @@ namespace AGATHA.Tests.AGATHAResultViews
         }
 
         public void Dispose() => Batch.Dispose();
+    }
+
+    /// <summary>
+    /// One copy-number discovery batch (WorkflowBatch.CopyNumberBatch, genotyped and then its copy
+    /// number called): CNData\AxiomHMM.cnv.a5 holds the segments, LOH segments and log2 ratios.
+    /// </summary>
+    public sealed class CopyNumberDiscoveryBatch : GenotypedBatch
+    {
+        public CopyNumberDiscoveryBatch() : base(WorkflowBatch.CopyNumberBatch(), "copy_number_discovery")
+        {
+        }
     }
 
     /// <summary>The test classes that read the one genotyped batch without changing its results.</summary>

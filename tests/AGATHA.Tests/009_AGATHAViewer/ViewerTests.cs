@@ -26,7 +26,7 @@ namespace AGATHA.Tests.AGATHAViewerTests
     {
         private static readonly object RegistrationLock = new object();
 
-        private static void RegisterViewerTypes()
+        internal static void RegisterViewerTypes()
         {
             var dir = new DirectoryInfo(AppContext.BaseDirectory);
             while (!File.Exists(Path.Combine(dir.FullName, "009_AGATHAViewer", "src", "App.xaml.cs")))

@@ -1,8 +1,12 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using AGATHA_Library;
+using AGATHA_ResultViews.PcaGraph.Data;
 using AxiomAPTAnalysisBL;
 using DataAccess;
 using DataAccess.Hdf5;
+using DataAccess.Interfaces;
 using Xunit;
 
 namespace AGATHA.Tests.Workflows
@@ -13,23 +17,13 @@ namespace AGATHA.Tests.Workflows
     /// </summary>
     public class CopyNumberWorkflowTests
     {
-        private static WorkflowBatch CopyNumberBatch()
-        {
-            var batch = new WorkflowBatch();
-            batch.AddStandardCels(false);
-            // One sample has one copy of AX-1 to AX-3 (region R1).
-            batch.AddCel("del", "aaaBABHAAB" + "BB" + "QQ");
-            batch.AddThresholds("cn_sample_qc", ("mapd-max", "0.35"), ("waviness-sd-max", "0.1"));
-            return batch;
-        }
-
         private static string[] Row(WorkflowBatch batch, string file, string first, string second) =>
             batch.Lines(file).Select(l => l.Split('\t')).Single(r => r[0] == first && r[1] == second);
 
         [Fact]
         public void CopyNumberDiscoveryGenotypesThenCallsSegments()
         {
-            using (var batch = CopyNumberBatch())
+            using (var batch = WorkflowBatch.CopyNumberBatch())
             {
                 var service = batch.Service();
                 var workflow = batch.Create(service, WorkflowBatch.Mode("copy_number_discovery"));
@@ -47,7 +41,7 @@ namespace AGATHA.Tests.Workflows
         [Fact]
         public void CopyNumberFixedRegionsCallsTheLibraryRegions()
         {
-            using (var batch = CopyNumberBatch())
+            using (var batch = WorkflowBatch.CopyNumberBatch())
             {
                 var service = batch.Service();
                 var workflow = batch.Create(service, WorkflowBatch.Mode("copy_number_fixed"));
@@ -58,13 +52,24 @@ namespace AGATHA.Tests.Workflows
                 Assert.Equal("1", Row(batch, @"CNData\AxiomCNVMix.cnregioncalls.txt", "del.CEL", "R1")[2]);
                 Assert.Equal("2", Row(batch, @"CNData\AxiomCNVMix.cnregioncalls.txt", "del.CEL", "R2")[2]);
                 Assert.Equal("2", Row(batch, @"CNData\AxiomCNVMix.cnregioncalls.txt", "s1.CEL", "R1")[2]);
+                // The viewer offers the LOH segments of the CN data file (AGATHAAnalysisResultVM.HasLOHSegments) and reads them.
+                using (var result = AnalysisResult.Open(batch.Output, null, true))
+                using (var cnv = new Hdf5SegmentCopyNumberReader())
+                {
+                    cnv.Open(result.FirstFilenameThatExists(@"CNData\AxiomCN.cnv.a5", @"CNData\AxiomCNVMix.cnv.a5"));
+                    Assert.True(cnv.ContainsDataGroup("loh_segment"));
+                    AGATHAViewerTests.ViewerTests.RegisterViewerTypes();
+                    var loh = Bootstrapper.Resolve<ICNDiscoveryLohSegmentsTableReader>();
+                    loh.Initialize(result, new List<string> { "del.CEL" });
+                    Assert.Equal(4, loh.RowCount);
+                }
             }
         }
 
         [Fact]
         public void SimpleReferenceCreationWritesTheReferenceIntoTheLibrary()
         {
-            using (var batch = CopyNumberBatch())
+            using (var batch = WorkflowBatch.CopyNumberBatch())
             {
                 var service = batch.Service();
                 var workflow = batch.Create(service, WorkflowBatch.Mode("copynumber_ref_creation"));
@@ -100,7 +105,7 @@ namespace AGATHA.Tests.Workflows
         [Fact]
         public void BestPracticesReferenceStepsFindTheNormalsThenMakeAndCheckTheReference()
         {
-            using (var batch = CopyNumberBatch())
+            using (var batch = WorkflowBatch.CopyNumberBatch())
             {
                 batch.WriteCopyNumberReferenceLibrary(3);
                 var service = batch.Service();
@@ -153,7 +158,7 @@ namespace AGATHA.Tests.Workflows
         [Fact]
         public void InitialReferenceCreationMakesAndChecksTheReference()
         {
-            using (var batch = CopyNumberBatch())
+            using (var batch = WorkflowBatch.CopyNumberBatch())
             {
                 batch.Thresholds.Categories.RemoveAll(c => c.Name == "cn_sample_qc");
                 batch.WriteCopyNumberReferenceLibrary(3);

@@ -215,6 +215,19 @@ namespace AGATHA.Tests.Workflows
         }
 
         /// <summary>
+        /// A batch for the copy-number workflows: the four good samples and "del", which has one
+        /// copy of AX-1 to AX-3 (region R1), with the CN sample QC thresholds.
+        /// </summary>
+        public static WorkflowBatch CopyNumberBatch()
+        {
+            var batch = new WorkflowBatch();
+            batch.AddStandardCels(false);
+            batch.AddCel("del", "aaaBABHAAB" + "BB" + "QQ");
+            batch.AddThresholds("cn_sample_qc", ("mapd-max", "0.35"), ("waviness-sd-max", "0.1"));
+            return batch;
+        }
+
+        /// <summary>
         /// The library files of the copy-number reference workflows, from the CEL files added so
         /// far: the signature SNP references (each sample's own genotypes at AX-1 to AX-10, codes
         /// 0 AA, 1 AB, 2 BB), the reference plate map (each sample in its well), the reference
@@ -233,9 +246,9 @@ namespace AGATHA.Tests.Workflows
             // The library's copy-number model template (an HDF5 reference model): its parameters
             // and the regions it models (AxiomCNLibraryData/VCFannotations, ID).
             var template = H5F.create(Path.Combine(Library, Chip + ".cn_models_template"), H5F.CreateMode.ACC_TRUNC);
-            Hdf5TestTables.WriteTable(template, "Parameters", new[] { ("Parameter", "s64") }, new object[] { "chip-type=" + Chip });
+            AptStandIn.Hdf5Table.WriteTable(template, "Parameters", new[] { ("Parameter", "s64") }, new object[] { "chip-type=" + Chip });
             var group = H5G.create(template, "AxiomCNLibraryData");
-            Hdf5TestTables.WriteTable(group, "VCFannotations", new[] { ("ID", "s16") }, new object[] { "R1" }, new object[] { "R2" });
+            AptStandIn.Hdf5Table.WriteTable(group, "VCFannotations", new[] { ("ID", "s16") }, new object[] { "R1" }, new object[] { "R2" });
             H5G.close(group);
             H5F.close(template);
             ConfigurationFake.Values["GetWorkflowSettings"] = new WorkflowSettings { CNRefSettings = new CNRefCreationWorkflowSettings { MinPassedSamplesCount = minPassedSamples } };
@@ -299,6 +312,16 @@ namespace AGATHA.Tests.Workflows
             }
             // The service's completion (lock release, queue) follows the final status.
             Thread.Sleep(300);
+        }
+
+        /// <summary>Runs a workflow of the mode into Output, as RunToEnd does; throws unless it finished.</summary>
+        public void RunFinished(string mode)
+        {
+            var service = Service();
+            var workflow = Create(service, Mode(mode));
+            RunToEnd(service, workflow);
+            if (workflow.Status != WorkflowStatus.Finished)
+                throw new InvalidOperationException("The batch did not finish: " + workflow.Message);
         }
 
         /// <summary>
