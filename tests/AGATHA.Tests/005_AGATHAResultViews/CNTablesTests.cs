@@ -13,7 +13,6 @@ using AGATHA_ResultViews.Table.Column;
 using AGATHA_ResultViews.Table.Row;
 using AGATHA_ResultViews.WholeGenomeView.Lib.Table;
 using DataAccess;
-using DataAccess.Hdf5;
 using DataAccess.Interfaces;
 using DataAccess.Services;
 using Xunit;
@@ -141,14 +140,7 @@ namespace AGATHA.Tests.AGATHAResultViews
         {
             AGATHAViewerTests.ViewerTests.RegisterViewerTypes();
             var result = _discovery.Open();
-            string annotation = Path.Combine(Dir, "annotation.txt");
-            using (var reader = new Hdf5RefFileReader())
-            {
-                reader.Open(Path.Combine(result.FilePath, @"CNData\AxiomHMM.cnv.a5"));
-                var probesets = reader.ReadDataTableToSimpleTable("/", "probeset");
-                int id = probesets.Columns.IndexOf("probeset_id"), chr = probesets.Columns.IndexOf("chr"), position = probesets.Columns.IndexOf("position");
-                File.WriteAllLines(annotation, new[] { "Probe Set ID\tChromosome\tPhysical Position" }.Concat(probesets.Rows.Select(r => r[id] + "\t" + r[chr] + "\t" + r[position])));
-            }
+            string annotation = _discovery.WriteAnnotation(result);
             result.SetSetting("Viewer.SNPSummaryTable.Annotation", annotation);
             var library = CreateFake<ILibraryService>(out var fake);
             fake.Values["GetPathByPackage"] = _discovery.Batch.Library;

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using AGATHA.Tests.Workflows;
 using AGATHA_Library;
+using DataAccess.Hdf5;
 using DataAccess.Services;
 
 namespace AGATHA.Tests.AGATHAResultViews
@@ -51,6 +53,23 @@ namespace AGATHA.Tests.AGATHAResultViews
     {
         public CopyNumberDiscoveryBatch() : base(WorkflowBatch.CopyNumberBatch(), "copy_number_discovery")
         {
+        }
+
+        /// <summary>
+        /// An annotation text file that places the probesets where the CN data file does (the
+        /// library's annotation in the viewer).
+        /// </summary>
+        public string WriteAnnotation(IAnalysisResult result)
+        {
+            string annotation = Path.Combine(Batch.Dir, "annotation.txt");
+            using (var reader = new Hdf5RefFileReader())
+            {
+                reader.Open(Path.Combine(result.FilePath, @"CNData\AxiomHMM.cnv.a5"));
+                var probesets = reader.ReadDataTableToSimpleTable("/", "probeset");
+                int id = probesets.Columns.IndexOf("probeset_id"), chr = probesets.Columns.IndexOf("chr"), position = probesets.Columns.IndexOf("position");
+                File.WriteAllLines(annotation, new[] { "Probe Set ID\tChromosome\tPhysical Position" }.Concat(probesets.Rows.Select(r => r[id] + "\t" + r[chr] + "\t" + r[position])));
+            }
+            return annotation;
         }
     }
 

@@ -1,62 +1,53 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 using AGATHA_ResultViews.PcaGraph.Data;
 using Xunit;
 
 namespace AGATHA.Tests.AGATHAResultViews
 {
     /// <summary>
-    /// The PCA tab's data: the samples-by-breakpoints copy-number matrix built from the samples'
-    /// segments, and the analysis refusing an empty matrix. (The analysis itself reports through
-    /// the dialog service, whose interface names WPF types, so its main path is followed in the
-    /// code only.)
+    /// The PCA tab's data: the samples-by-breakpoints copy-number matrix that the Sample tab's PCA
+    /// builds from the segments of a copy-number discovery batch (CNData\AxiomHMM.cnv.a5, read with
+    /// Hdf5SegmentCopyNumberReader), and the analysis refusing an empty matrix. (The analysis itself
+    /// reports through the dialog service, whose interface names WPF types, so its main path is
+    /// followed in the code only.)
     /// </summary>
-    public class PcaTests
+    public class PcaTests : IClassFixture<CopyNumberDiscoveryBatch>
     {
-        private class Segments : ISamplesDataReader
-        {
-            public Dictionary<string, ISample> Data = new Dictionary<string, ISample>();
-            public IReadOnlyDictionary<string, ISample> Samples => Data;
-            public IReadOnlyDictionary<int, IMarker> Markers => null;
-            public void Initialize() { }
-            public void ReadSegmentsData(List<KeyValuePair<string, string>> samples, IProgressReporter progressReporter, CancellationToken cancellationToken) { }
-            public double[] ReadSampleLog2Ratio(string sample, IReadOnlyList<int> indicies) => null;
+        private readonly CopyNumberDiscoveryBatch _discovery;
 
-            public void Add(string sample, params (string chr, int start, int end, int state, int expected)[] segments)
-            {
-                Data[sample] = new Sample
-                {
-                    SampleName = sample,
-                    Segments = segments.Select(s => (ISegment)new Segment { Chr = s.chr, Start = s.start, End = s.end, State = s.state, Expected = s.expected }).ToList()
-                };
-            }
-        }
-
-        private class Matrix : ExtractSegmentCopyNumberData
+        public PcaTests(CopyNumberDiscoveryBatch discovery)
         {
-            public Matrix() : base(null, null, null, CancellationToken.None) { }
-            public Task<double[][]> Build(IReadOnlyList<string> samples, ISamplesDataReader reader) => GetCNStateForBreakpointsInFiles(samples, reader);
+            _discovery = discovery;
         }
 
         [Fact]
         public void CopyNumberMatrix_HasTheStateDeviationOfEachSampleAtEveryBreakpoint()
         {
-            var reader = new Segments();
-            reader.Add("gain.CEL", ("1", 100, 200, 3, 2));
-            reader.Add("loss.CEL", ("1", 150, 300, 1, 2), ("X", 10, 20, 0, 1));
-            reader.Add("normal.CEL");
+            using (var result = _discovery.Open())
+            {
+                // As the Sample tab runs it: the library's special SNPs, placed by the annotation,
+                // and each sample with its computed sex.
+                var extract = new ExtractSegmentCopyNumberData(null, Path.Combine(_discovery.Batch.Library, "Chip.specialSNPs"),
+                    _discovery.WriteAnnotation(result), CancellationToken.None);
+                var samples = new[] { ("del.CEL", "male"), ("s1.CEL", "female"), ("s2.CEL", "male"), ("gone.CEL", "male") }
+                    .Select(s => new KeyValuePair<string, string>(s.Item1, s.Item2)).ToList();
+                var matrix = extract.ExtractData(Path.Combine(result.FilePath, @"CNData\AxiomHMM.cnv.a5"), samples).Result;
 
-            var extract = new Matrix();
-            var matrix = extract.Build(new[] { "gain.CEL", "loss.CEL", "normal.CEL" }, reader).Result;
-
-            // Both edges of each segment (the last covered position) are breakpoints, per chromosome.
-            Assert.Equal(new[] { "1:100", "1:150", "1:199", "1:299", "X:10", "X:19" }, extract.BreakpointIDs);
-            Assert.Equal(new double[] { 1, 1, 1, 0, 0, 0 }, matrix[0]);
-            Assert.Equal(new double[] { 0, -1, -1, -1, -1, -1 }, matrix[1]);
-            Assert.Equal(new double[6], matrix[2]);
+                // A sample without segments in the file is left out; the rows keep the order asked for.
+                Assert.Equal(new[] { "s1.CEL", "s2.CEL", "del.CEL" }, extract.LoadedSamples);
+                Assert.Equal(3, matrix.Length);
+                // Both edges of each segment (the last covered position) are breakpoints, per
+                // chromosome. del lost a copy of AX-1 to AX-3; chrX at two copies is a gain in the
+                // males only.
+                Assert.Equal(new[] { "1:1000", "1:2999", "X:1000", "X:1999" }, extract.BreakpointIDs);
+                Assert.Equal(new double[] { -1, -1, 1, 1 }, matrix[0]);
+                Assert.Equal(new double[4], matrix[1]);
+                Assert.Equal(new double[] { 0, 0, 1, 1 }, matrix[2]);
+            }
         }
 
         [Fact]
