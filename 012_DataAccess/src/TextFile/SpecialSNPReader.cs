@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
+using DataAccess.Constants;
+using DataAccess.SQLite;
 
 namespace DataAccess.TextFile
 {
@@ -37,52 +38,36 @@ namespace DataAccess.TextFile
         }
 
         /// <summary>
-        /// The special probesets keyed by (chromosome, position) as the annotation file places
-        /// them. The annotation file is tab or comma separated with '#' comment lines and a header
-        /// naming the probeset id ("probeset_id" or "Probe Set ID"), the chromosome ("chr",
-        /// "chromosome") and the position ("position", "start", "Physical Position") columns;
-        /// special probesets the annotation does not place are left out.
+        /// The special probesets keyed by (chromosome, position) as the library's annotation
+        /// database (.annot.db) places them: its probeset id, its Chromosome column (by chromosome
+        /// name) and its position column ("position", "start" or "physical position", ignoring case,
+        /// '_' for ' '); special probesets the annotation does not place are left out.
         /// </summary>
         public static Dictionary<Tuple<string, int>, SpecialSNPsData> ReadSpecialSNPsFileData(string specialSNPsFile, string annotationFile)
         {
             var special = new SpecialSNPReader(specialSNPsFile);
             var result = new Dictionary<Tuple<string, int>, SpecialSNPsData>();
-            using (var reader = new StreamReader(annotationFile))
+            using (var reader = new AnnotationTableReader())
             {
-                int idCol = -1, chrCol = -1, posCol = -1;
-                char separator = '\t';
-                string line;
-                while ((line = reader.ReadLine()) != null)
+                reader.Initialize(annotationFile);
+                var names = reader.Columns.Select(c => c.Name.Replace('_', ' ').ToLowerInvariant()).ToList();
+                int chrCol = names.IndexOf(AnnotationConstants.CHROMOSOME_COLUMN_NAME.ToLowerInvariant());
+                int posCol = names.FindIndex(c => c == "position" || c == "start" || c == "physical position");
+                if (chrCol < 0 || posCol < 0)
+                    throw new InvalidDataException("The annotation file \"" + annotationFile + "\" lacks the chromosome or position column.");
+                while (reader.MoveNext())
                 {
-                    if (string.IsNullOrWhiteSpace(line) || line.StartsWith("#"))
+                    var row = reader.Current;
+                    if (!special.TryGetSpecialSNP(row.ID, out var data))
                         continue;
-                    if (idCol < 0)
-                    {
-                        separator = line.Contains("\t") ? '\t' : ',';
-                        var header = SplitAnnotationLine(line, separator).Select(c => c.ToLowerInvariant()).ToList();
-                        idCol = header.FindIndex(c => c == "probeset_id" || c == "probe set id");
-                        chrCol = header.FindIndex(c => c == "chr" || c == "chromosome");
-                        posCol = header.FindIndex(c => c == "position" || c == "start" || c == "physical position");
-                        if (idCol < 0 || chrCol < 0 || posCol < 0)
-                            throw new InvalidDataException("The annotation file \"" + annotationFile + "\" lacks the probeset id, chromosome or position column.");
+                    var chr = row.ColumnValues[chrCol]?.ToString();
+                    var position = row.ColumnValues[posCol];
+                    if (chr == null || position == null || position is DBNull)
                         continue;
-                    }
-                    var cols = SplitAnnotationLine(line, separator);
-                    if (cols.Length <= Math.Max(idCol, Math.Max(chrCol, posCol)))
-                        continue;
-                    if (!special.TryGetSpecialSNP(cols[idCol], out var data))
-                        continue;
-                    if (!int.TryParse(cols[posCol], NumberStyles.Integer, Utils.EnglishCulture, out int position))
-                        continue;
-                    result[new Tuple<string, int>(cols[chrCol], position)] = data;
+                    result[new Tuple<string, int>(chr, Convert.ToInt32(position, Utils.EnglishCulture))] = data;
                 }
             }
             return result;
-        }
-
-        private static string[] SplitAnnotationLine(string line, char separator)
-        {
-            return line.Split(separator).Select(c => c.Trim().Trim('"')).ToArray();
         }
 
         /// <summary>

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using AGATHA.Tests.Workflows;
@@ -56,18 +58,31 @@ namespace AGATHA.Tests.AGATHAResultViews
         }
 
         /// <summary>
-        /// An annotation text file that places the probesets where the CN data file does (the
-        /// library's annotation in the viewer).
+        /// The library's annotation database (the tables the annotation reader reads), placing the
+        /// probesets where the CN data file does.
         /// </summary>
         public string WriteAnnotation(IAnalysisResult result)
         {
-            string annotation = Path.Combine(Batch.Dir, "annotation.txt");
+            string annotation = Path.Combine(Batch.Dir, Guid.NewGuid().ToString("N") + ".annot.db");
             using (var reader = new Hdf5RefFileReader())
+            using (var connection = new SQLiteConnection("Data Source=" + annotation))
             {
                 reader.Open(Path.Combine(result.FilePath, @"CNData\AxiomHMM.cnv.a5"));
                 var probesets = reader.ReadDataTableToSimpleTable("/", "probeset");
                 int id = probesets.Columns.IndexOf("probeset_id"), chr = probesets.Columns.IndexOf("chr"), position = probesets.Columns.IndexOf("position");
-                File.WriteAllLines(annotation, new[] { "Probe Set ID\tChromosome\tPhysical Position" }.Concat(probesets.Rows.Select(r => r[id] + "\t" + r[chr] + "\t" + r[position])));
+                connection.Open();
+                var sql = new List<(string, object[])> { ("create table Information (key text, value text)", new object[0]),
+                    ("insert into Information values ('array_type', @p0)", new object[] { "Chip" }),
+                    ("create table Annotations (ProbeSet_ID text, Chromosome text, Physical_Position integer)", new object[0]) };
+                sql.AddRange(probesets.Rows.Select(r => ("insert into Annotations values (@p0, @p1, @p2)", new[] { r[id], r[chr], r[position] })));
+                foreach (var (text, values) in sql)
+                    using (var command = connection.CreateCommand())
+                    {
+                        command.CommandText = text;
+                        for (int i = 0; i < values.Length; i++)
+                            command.Parameters.AddWithValue("@p" + i, values[i]);
+                        command.ExecuteNonQuery();
+                    }
             }
             return annotation;
         }
