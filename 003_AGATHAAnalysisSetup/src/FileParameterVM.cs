@@ -119,6 +119,12 @@ namespace AGATHA_AnalysisSetup
 
         public string CheckboxText => _file.CheckboxText;
 
+        /// <summary>
+        /// Whether the check box turns on the numeric ParameterValue (a simple check box gives the
+        /// run only "true" or "false").
+        /// </summary>
+        public bool ShowValue => _file.ShowCheckbox && !_file.ShowSimpleCheckbox;
+
         public bool IsChecked
         {
             get => _file.IsChecked;

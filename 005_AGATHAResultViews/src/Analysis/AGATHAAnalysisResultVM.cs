@@ -2026,8 +2026,8 @@ namespace AGATHA_ResultViews.Analysis
                     {
                         throw new Exception("The file Ps.performance.txt does not exist. Please run regenerate snp metric.");
                     }
-                    // The performance file is extracted under its own name into a new temporary
-                    // folder, and removed after the run.
+                    // The performance file is extracted to a temporary path, which is removed
+                    // after the run.
                     psPerformanceFilePath = Path.Combine(ConfigurationService.GetNewTempFilePath(), "Ps.performance.txt");
                     AnalysisResult.ExtractByName(@"SNPolisher\Ps.performance.txt", psPerformanceFilePath);
                 }

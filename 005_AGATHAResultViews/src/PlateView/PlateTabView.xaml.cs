@@ -4,7 +4,7 @@ using DataAccess.Services;
 namespace AGATHA_ResultViews.PlateView
 {
     /// <summary>
-    /// The plate view tab: one expander per plate of the PlateTabVM.
+    /// The plate view tab: each plate's wells and, for 384-well plates, its quarter plates.
     /// </summary>
     public partial class PlateTabView : UserControl
     {
