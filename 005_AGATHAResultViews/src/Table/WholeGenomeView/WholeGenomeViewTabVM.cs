@@ -104,6 +104,7 @@ namespace AGATHA_ResultViews.Table.WholeGenomeView
             ZoomToHighlightedRegionCommand = new GenericCommand(ZoomToHighlightedRegion, true);
             ClearHighlightedRegionCommand = new GenericCommand(HighlightedRegion.Clear, true);
             ClearContextMenuTrackSelectionCommand = new GenericCommand(ClearContextMenuTrackSelection, true);
+            ConfigCommand = new GenericCommand(OnConfig, true);
 
             if (!string.IsNullOrEmpty(analysisResult.NAGAFileName))
             {
@@ -210,7 +211,13 @@ namespace AGATHA_ResultViews.Table.WholeGenomeView
         public int MaxNumberOfDisplaySamples
         {
             get => _maxNumberOfDisplaySamples;
-            set => SetField(ref _maxNumberOfDisplaySamples, value);
+            set
+            {
+                if (SetField(ref _maxNumberOfDisplaySamples, value))
+                {
+                    _analysisResult.SetSetting(SettingKeys.WholeGenomeViewNumberOfDisplaySamples, value);
+                }
+            }
         }
 
         public bool PanningEnabled
@@ -279,6 +286,11 @@ namespace AGATHA_ResultViews.Table.WholeGenomeView
         public ICommand ClearHighlightedRegionCommand { get; }
 
         public ICommand ClearContextMenuTrackSelectionCommand { get; }
+
+        /// <summary>
+        /// Shows the tab's settings (WGVTabConfigVM) in a dialog and applies them on OK.
+        /// </summary>
+        public ICommand ConfigCommand { get; }
 
         #endregion
 
@@ -388,6 +400,31 @@ namespace AGATHA_ResultViews.Table.WholeGenomeView
         {
             (ContextMenuTrack as WGVSelectableTrackVM)?.ClearSelection();
             ContextMenuTrack = null;
+        }
+
+        /// <summary>
+        /// The dialog edits copies of the data types; OK (accepted once WGVTabConfigVM.Validate
+        /// passes) writes them back with ApplySettings, which reloads the tracks, and the data
+        /// types' settings are saved in the batch as WGVDataTypeVM.OnConfig saves them.
+        /// </summary>
+        private void OnConfig()
+        {
+            using (var config = new WGVTabConfigVM(this))
+            {
+                var view = new WGVTabConfigView { VM = config };
+                if (!_dialogService.ShowDialog("Whole Genome View Settings", view, DialogButtons.OKCancel, 500, 600, true, true, false)
+                    || !config.Validate(out _))
+                {
+                    return;
+                }
+
+                config.ApplySettings(this);
+            }
+
+            foreach (var dataType in DataTypes)
+            {
+                dataType.SaveSettings();
+            }
         }
 
         #endregion
