@@ -74,6 +74,14 @@ namespace AGATHA_AnalysisSetup
 
         public string ControlType => _file.ControlType;
 
+        /// <summary>
+        /// Whether the row offers Browse: the file dialogs take Extensions as their filter, which
+        /// must be "label|pattern" pairs (or none), while a "list" parameter keeps plain patterns
+        /// there ("*.xml,*.json") to fill its combo from the library folder.
+        /// </summary>
+        public bool ShowBrowse => !"list".Equals(ControlType, StringComparison.OrdinalIgnoreCase)
+                                  && (string.IsNullOrEmpty(Extensions) || Extensions.Contains("|"));
+
         public bool Required
         {
             get => _file.Required;
