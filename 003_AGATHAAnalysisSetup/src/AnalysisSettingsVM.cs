@@ -882,6 +882,9 @@ namespace AGATHA_AnalysisSetup
                     allConfigs.Name = CurrentConfiguration?.Name;
                     allConfigs.IsDefault = false;
                     OnSave(allConfigs, configFile);
+                    // The steps still wrote into the replaced source; they now edit the saved clone.
+                    Steps = GenerateSteps(CurrentConfiguration);
+                    ShowOrHideSteps();
                     _configService.SetCurrentProfileSetting("last.analysis.config.file", configFile, CurrentArrayType.PackageName);
                 }
                 else//Save
