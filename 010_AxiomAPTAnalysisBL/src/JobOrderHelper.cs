@@ -389,7 +389,7 @@ namespace AxiomAPTAnalysisBL
 
         if (workflow.DeleteRefModelBatch)
         {
-          Utils.TryDeleteFolder(workflow.SuitcaseFilePath);
+          Utils.TryDeleteFolder(workflow.SuitcaseFilePath, true);
         }
 
         string refModelFileName = Path.Combine(workflow.LibraryPath, "custom", workflow.BatchName + ".cn_models");

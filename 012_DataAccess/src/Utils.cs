@@ -1076,7 +1076,7 @@ namespace DataAccess
             // Header parameters are read and the reader is closed before any of them is parsed.
             var reader = new Hdf5RefModelReader();
             reader.Open(file);
-                var headers = reader.GetAllParameters("Header");
+                var headers = reader.GetAllParameters("Header")?.ToList(); // a copy: Close clears the reader's list
             reader.Close();
             reader.Dispose();
 

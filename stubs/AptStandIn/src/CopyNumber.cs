@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using HDF5DotNet;
+using Zensaro.Data.Hdf5;
 
 namespace AptStandIn
 {
@@ -69,8 +70,9 @@ namespace AptStandIn
 
         /// <summary>
         /// The reference signal of each probeset: from reference-file where it is a reference
-        /// that apt-copynumber-axiom-ref (this stand-in) wrote, else (no reference given, or a
-        /// library reference model, which the stand-in does not read) the median over the samples.
+        /// that apt-copynumber-axiom-ref (this stand-in) wrote (its table reference_signal, see
+        /// WriteReference), else (no reference given, or a reference model without that table)
+        /// the median over the samples.
         /// </summary>
         private static double[] Reference(JobOrder job, List<string> probesets, double[,] signal)
         {
@@ -79,8 +81,14 @@ namespace AptStandIn
             if (!string.IsNullOrEmpty(given) && file == null)
                 throw new StandInException("The reference file \"" + given + "\" does not exist.");
             Dictionary<string, double> stored = null;
-            if (file != null && File.ReadLines(file).FirstOrDefault() == "#%cn-reference=1")
-                stored = TextTable.Read(file).Rows.ToDictionary(r => r[0], r => TextTable.Number(r[1]));
+            if (file != null)
+            {
+                using (var reader = new Hdf5RefModelReader())
+                {
+                    var table = reader.Open(file) ? reader.ReadDataTableToSimpleTable("/", ReferenceSignal) : null;
+                    stored = table?.Rows.ToDictionary(r => (string)r[0], r => Convert.ToDouble(r[1]));
+                }
+            }
             int ns = signal.GetLength(1);
             return probesets.Select((id, p) => stored != null && stored.TryGetValue(id, out double v)
                 ? v
@@ -119,8 +127,9 @@ namespace AptStandIn
         /// Copy-number calls: per sample MAPD and waviness in the report (passing where they are
         /// within mapd-max and waviness-sd-max), per probeset and sample the copy number, per
         /// sample and region (the fixed regions of the region file where the job names one, else
-        /// one region a chromosome) the call, per sample the segments (runs of neighbouring
-        /// probesets with the same copy number), and the data file of them (WriteCnvFile).
+        /// chrX, chrY and one region of the autosomes, see Regions) the call, per sample the
+        /// segments (runs of neighbouring probesets with the same copy number), and the data file
+        /// of them (WriteCnvFile).
         /// </summary>
         public static void Run(Run run)
         {
@@ -301,8 +310,8 @@ namespace AptStandIn
 
         /// <summary>
         /// The regions of the region file that the job names (cn-region-file: columns cn_region
-        /// and probeset_id), else one region a
-        /// chromosome (chrX from the special SNPs, the rest as autosomes).
+        /// and probeset_id), else chrX and chrY (from the special SNPs) and one region of the
+        /// rest, the autosomes.
         /// </summary>
         private static List<Region> Regions(JobOrder job, List<string> probesets)
         {
@@ -333,10 +342,10 @@ namespace AptStandIn
         }
 
         /// <summary>
-        /// Reference creation: per probeset the median signal over the samples (the stand-in's
-        /// own reference format: "#%cn-reference=1", probeset_id, median_signal), written to
-        /// new-reference-file; with a report (qc-results-file) of each sample's MAPD and waviness
-        /// against it and whether they are within mapd-max and waviness-sd-max.
+        /// Reference creation: per probeset the median signal over the samples, written to
+        /// new-reference-file (WriteReference) with the counts of the samples by sex (SexCounts);
+        /// with a report (qc-results-file) of each sample's MAPD and waviness against it and
+        /// whether they are within mapd-max and waviness-sd-max.
         /// </summary>
         public static void RunReference(Run run)
         {
@@ -345,19 +354,13 @@ namespace AptStandIn
             run.Stage("reading");
             string referenceFile = job.Get("new-reference-file") ?? job.Require("reference-file");
             var (probesets, samples, signal) = Signals(run);
+            var sexCounts = SexCounts(run);
             run.Stage("reference");
             int ns = samples.Count;
             var medians = probesets.Select((id, p) => Median(Enumerable.Range(0, ns).Select(s => signal[p, s]))).ToArray();
             var (_, mapd, wav) = Ratios(signal, medians);
             run.Stage("writing");
-            Outputs.Write(referenceFile, w =>
-            {
-                w.WriteLine("#%cn-reference=1");
-                w.WriteLine("#%num-samples=" + ns);
-                w.WriteLine("probeset_id\tmedian_signal");
-                for (int p = 0; p < probesets.Count; p++)
-                    w.WriteLine(probesets[p] + "\t" + Outputs.Format(medians[p]));
-            });
+            WriteReference(referenceFile, probesets, medians, sexCounts);
             string report = job.Get("qc-results-file")
                 ?? Outputs.In(job.Get("out-dir") ?? Path.GetDirectoryName(referenceFile), Path.GetFileNameWithoutExtension(referenceFile) + ".cnref_qc_report.txt");
             double mapdMax = job.Number("mapd-max", double.MaxValue), wavMax = job.Number("waviness-sd-max", double.MaxValue);
@@ -367,6 +370,41 @@ namespace AptStandIn
                     samples[s], Outputs.Format(mapd[s]), Outputs.Format(wav[s]), mapd[s] <= mapdMax ? "yes" : "no", wav[s] <= wavMax ? "yes" : "no"
                 }));
             run.Message("Made a copy-number reference of " + ns + " samples.");
+        }
+
+        /// <summary>The stand-in's table of the reference signal in a reference model.</summary>
+        private const string ReferenceSignal = "reference_signal";
+
+        /// <summary>
+        /// The reference's sex parameters, which AGATHA checks (Utils.ReferenceModelGenderCheck):
+        /// the job's CEL files counted by the sex that the QC genotyping gives them
+        /// (CallSet.CallSignals: female with a heterozygous call on chrX, male without, unknown
+        /// with no chrX probeset). That rule leaves no sample blank.
+        /// </summary>
+        private static string[] SexCounts(Run run)
+        {
+            JobOrder job = run.Job;
+            var sexes = CallSet.Call(run, CelFile.ReadAll(run, job.CelFiles()), Design.Read(job), SpecialSnps.Read(job), job.Number("confidence-threshold", 0.15)).Gender;
+            return new[]
+            {
+                "blank-gender-cel-count=0", "male-cel-count=" + sexes.Count(g => g == "male"),
+                "female-cel-count=" + sexes.Count(g => g == "female"), "unknown-gender-cel-count=" + sexes.Count(g => g == "unknown")
+            };
+        }
+
+        /// <summary>
+        /// Writes a copy-number reference as an HDF5 reference model in the layout that 001's
+        /// Hdf5RefModelReader reads: the data set Parameters (column Parameter, one "key=value" a
+        /// row) and the table reference_signal (probeset_id, median_signal).
+        /// </summary>
+        public static void WriteReference(string path, IList<string> probesets, IList<double> signal, IEnumerable<string> parameters)
+        {
+            Hdf5Table.WriteFile(path, file =>
+            {
+                Hdf5Table.WriteTable(file, "Parameters", new[] { ("Parameter", "s256") }, parameters.Select(p => new object[] { p }).ToArray());
+                Hdf5Table.WriteTable(file, ReferenceSignal, new[] { ("probeset_id", "s64"), ("median_signal", "f") },
+                    Enumerable.Range(0, probesets.Count).Select(p => new object[] { probesets[p], (float)signal[p] }).ToArray());
+            });
         }
 
         /// <summary>

@@ -66,19 +66,25 @@ namespace AGATHA.Tests.Workflows
             }
         }
 
+        /// <summary>With the program's default preference to delete the reference batch once the reference is made.</summary>
         [Fact]
         public void SimpleReferenceCreationWritesTheReferenceIntoTheLibrary()
         {
             using (var batch = WorkflowBatch.CopyNumberBatch())
             {
+                batch.ConfigurationFake.Values["DeleteRefModelBatch"] = true;
                 var service = batch.Service();
                 var workflow = batch.Create(service, WorkflowBatch.Mode("copynumber_ref_creation"));
 
                 WorkflowBatch.RunToEnd(service, workflow);
 
                 Assert.True(workflow.Status == WorkflowStatus.Finished, workflow.Status + ": " + workflow.Message);
-                string reference = Path.Combine(batch.Library, "custom", "batch.cn_models");
-                Assert.Equal(1 + 12, File.ReadLines(reference).Count(l => !l.StartsWith("#")));
+                Assert.True(File.Exists(Path.Combine(batch.Library, "custom", "batch.cn_models")));
+                // The sex check read the reference's counts (s1 and s3 female: heterozygous on chrX)
+                // and the batch was deleted after it.
+                Assert.Equal("Warning: Below recommended number of samples (at least 40 male and 40 female). Sample number is: 3 male, 2 female, and 0 unknown.",
+                    workflow.WorkflowWarning);
+                Assert.False(Directory.Exists(batch.Output));
             }
         }
     

@@ -93,7 +93,7 @@ namespace AGATHA.Tests.Workflows
                     new Step { Name = "initial_copynumber_ref_creation", AnalysisFiles = new List<AnalysisFile> { new AnalysisFile { Name = "arg-file", FileName = Chip + ".AxiomCN.apt2.xml" } } },
                     new Step { Name = "best_practices_copynumber_ref_creation", AnalysisFiles = new List<AnalysisFile>
                     {
-                        new AnalysisFile { Name = "arg-file", FileName = Chip + ".AxiomCN.apt2.xml" }, new AnalysisFile { Name = "reference-file", FileName = Chip + ".cn_reference.txt" }
+                        new AnalysisFile { Name = "arg-file", FileName = Chip + ".AxiomCN.apt2.xml" }, new AnalysisFile { Name = "reference-file", FileName = Chip + ".cn_models" }
                     } },
                     new Step { Name = "copynumber_ref_file", AnalysisFiles = new List<AnalysisFile> { new AnalysisFile { Name = "arg-file", FileName = Chip + ".AxiomGT1.apt2.xml" } } }
                 },
@@ -158,10 +158,11 @@ namespace AGATHA.Tests.Workflows
             foreach (var (file, name) in new[] { ("AxiomGT1.apt2.xml", "AxiomGT1"), ("AxiomQC1.apt2.xml", "GenotypingQC"), ("AxiomSS1.apt2.xml", "AxiomSS1") })
                 Write(Chip + "." + file, Xml(("chip-type", Chip), ("analysis-name", name), ("pgf-file", Chip + ".r1.pgf")));
             // The copy-number programs call the regions of the region file; the library reference
-            // is one that the reference program of the stand-in writes (median signal a probeset).
+            // is a reference model as the reference program of the stand-in writes it (median
+            // signal a probeset).
             Write(Chip + ".AxiomCN.apt2.xml", Xml(("chip-type", Chip), ("pgf-file", Chip + ".r1.pgf"), ("cn-region-file", Chip + ".cn_regions.txt")));
             Write(Chip + ".ProbeSetSummarisation.apt2.xml", Xml(("chip-type", Chip), ("analysis-name", "ProbeSetSummarisation"), ("pgf-file", Chip + ".r1.pgf"), ("summary-only", "true")));
-            Write(Chip + ".cn_reference.txt", new[] { "#%cn-reference=1", "probeset_id\tmedian_signal" }.Concat(Probesets.Take(12).Select(p => p + "\t2200")).ToArray());
+            AptStandIn.CopyNumber.WriteReference(Path.Combine(Library, Chip + ".cn_models"), Probesets.Take(12).ToList(), Enumerable.Repeat(2200.0, 12).ToList(), new string[0]);
             Write(Chip + ".apt-geno-qc.AxiomQC1.xml", Xml(("chip-type", Chip), ("pgf-file", Chip + ".r1.pgf")));
         }
 
