@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Windows;
+using AGATHA_Library;
 using DataAccess;
 using AGATHA_ResultViews.Graph;
 using System.Windows.Data;

@@ -243,8 +243,8 @@ namespace AGATHA_ResultViews.Table.CNSegments
 
                 var segmentInfo = _segmentsInfo[region];
                 var url = string.Format("https://genome-database.example/order/genome-database/searchResults?searchMode=keyword&productTypeSelect=cnv&targetTypeSelect=cnv_all&species=Homo+sapiens&otherSpecies=&chromosome={0}&chromStart={1}&chromStop={2}", segmentInfo.Chr, segmentInfo.Start, segmentInfo.End);
-                // The URL is opened through the shell's default handler for links.
                 var psi = new ProcessStartInfo(url) { UseShellExecute = true };
+                // The URL is opened through the shell's default handler for links.
                 Process.Start(psi);
             }
             else
