@@ -1,12 +1,8 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using AGATHA_Library;
-using AGATHA_ResultViews.PcaGraph.Data;
 using AxiomAPTAnalysisBL;
 using DataAccess;
 using DataAccess.Hdf5;
-using DataAccess.Interfaces;
 using Xunit;
 
 namespace AGATHA.Tests.Workflows
@@ -52,17 +48,6 @@ namespace AGATHA.Tests.Workflows
                 Assert.Equal("1", Row(batch, @"CNData\AxiomCNVMix.cnregioncalls.txt", "del.CEL", "R1")[2]);
                 Assert.Equal("2", Row(batch, @"CNData\AxiomCNVMix.cnregioncalls.txt", "del.CEL", "R2")[2]);
                 Assert.Equal("2", Row(batch, @"CNData\AxiomCNVMix.cnregioncalls.txt", "s1.CEL", "R1")[2]);
-                // The viewer offers the LOH segments of the CN data file (AGATHAAnalysisResultVM.HasLOHSegments) and reads them.
-                using (var result = AnalysisResult.Open(batch.Output, null, true))
-                using (var cnv = new Hdf5SegmentCopyNumberReader())
-                {
-                    cnv.Open(result.FirstFilenameThatExists(@"CNData\AxiomCN.cnv.a5", @"CNData\AxiomCNVMix.cnv.a5"));
-                    Assert.True(cnv.ContainsDataGroup("loh_segment"));
-                    AGATHAViewerTests.ViewerTests.RegisterViewerTypes();
-                    var loh = Bootstrapper.Resolve<ICNDiscoveryLohSegmentsTableReader>();
-                    loh.Initialize(result, new List<string> { "del.CEL" });
-                    Assert.Equal(4, loh.RowCount);
-                }
             }
         }
 

@@ -65,11 +65,13 @@ namespace AGATHA.Tests.Workflows
             }
         }
 
+        /// <summary>With the program's default preferences: disk clean-up and "reduce genotyping batch size" on.</summary>
         [Fact]
         public void PlatesSmallerThanMinPlateSamplesSkipTheRestOfThePlateNormalization()
         {
             using (var batch = TwoPlates("5"))
             {
+                batch.ConfigurationFake.Values["DiskCleanup"] = true;
                 var service = batch.Service();
                 var workflow = batch.Create(service, WorkflowBatch.Mode("automated_qc"));
                 // The final classification reruns the job order that SNP QC wrote as "Temp\Ps_Classification.APT2Input".
@@ -78,11 +80,12 @@ namespace AGATHA.Tests.Workflows
                 WorkflowBatch.RunToEnd(service, workflow);
 
                 Assert.True(workflow.Status == WorkflowStatus.Finished, workflow.Status + ": " + workflow.Message + string.Join("\n", batch.LoggedErrors));
-                // No step after the summary step ran, and the calls stay as genotyped.
+                // No step after the summary step ran, and the calls stay as genotyped (11: no call).
                 Assert.False(File.Exists(batch.OutputFile(@"Temp\PlateNorm_GenoTyping.APT2Input")));
                 Assert.False(File.Exists(batch.OutputFile(@"PlateNorm\PlateNorm.calls.txt")));
-                var header = batch.Lines("AxiomGT1.calls.txt").First(l => l.StartsWith("probeset_id")).Split('\t');
-                Assert.Equal("-1", batch.Lines("AxiomGT1.calls.txt").Single(l => l.StartsWith("AX-4\t")).Split('\t')[System.Array.IndexOf(header, "t1.CEL")]);
+                using (var result = AnalysisResult.Open(batch.Output, null, true))
+                using (var genotypes = (BlobReader)result.GetSNPDataReader())
+                    Assert.Equal(11, genotypes.GetProbesetRowByID("AX-4").Samples[genotypes.SampleIDs.ToList().IndexOf("t1.CEL")].CallByte);
             }
         }
     }
