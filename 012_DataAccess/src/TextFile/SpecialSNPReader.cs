@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using DataAccess.Constants;
@@ -61,10 +62,10 @@ namespace DataAccess.TextFile
                     if (!special.TryGetSpecialSNP(row.ID, out var data))
                         continue;
                     var chr = row.ColumnValues[chrCol]?.ToString();
-                    var position = row.ColumnValues[posCol];
-                    if (chr == null || position == null || position is DBNull)
+                    // A row without a chromosome or a numeric position (none reads as empty text) is left out.
+                    if (chr == null || !int.TryParse(Convert.ToString(row.ColumnValues[posCol], Utils.EnglishCulture), NumberStyles.Integer, Utils.EnglishCulture, out int position))
                         continue;
-                    result[new Tuple<string, int>(chr, Convert.ToInt32(position, Utils.EnglishCulture))] = data;
+                    result[new Tuple<string, int>(chr, position)] = data;
                 }
             }
             return result;
