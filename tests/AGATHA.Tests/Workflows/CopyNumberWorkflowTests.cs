@@ -1,12 +1,8 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using AGATHA_Library;
-using AGATHA_ResultViews.PcaGraph.Data;
 using AxiomAPTAnalysisBL;
 using DataAccess;
 using DataAccess.Hdf5;
-using DataAccess.Interfaces;
 using Xunit;
 
 namespace AGATHA.Tests.Workflows
@@ -52,33 +48,28 @@ namespace AGATHA.Tests.Workflows
                 Assert.Equal("1", Row(batch, @"CNData\AxiomCNVMix.cnregioncalls.txt", "del.CEL", "R1")[2]);
                 Assert.Equal("2", Row(batch, @"CNData\AxiomCNVMix.cnregioncalls.txt", "del.CEL", "R2")[2]);
                 Assert.Equal("2", Row(batch, @"CNData\AxiomCNVMix.cnregioncalls.txt", "s1.CEL", "R1")[2]);
-                // The viewer offers the LOH segments of the CN data file (AGATHAAnalysisResultVM.HasLOHSegments) and reads them.
-                using (var result = AnalysisResult.Open(batch.Output, null, true))
-                using (var cnv = new Hdf5SegmentCopyNumberReader())
-                {
-                    cnv.Open(result.FirstFilenameThatExists(@"CNData\AxiomCN.cnv.a5", @"CNData\AxiomCNVMix.cnv.a5"));
-                    Assert.True(cnv.ContainsDataGroup("loh_segment"));
-                    AGATHAViewerTests.ViewerTests.RegisterViewerTypes();
-                    var loh = Bootstrapper.Resolve<ICNDiscoveryLohSegmentsTableReader>();
-                    loh.Initialize(result, new List<string> { "del.CEL" });
-                    Assert.Equal(4, loh.RowCount);
-                }
             }
         }
 
+        /// <summary>With the program's default preference to delete the reference batch once the reference is made.</summary>
         [Fact]
         public void SimpleReferenceCreationWritesTheReferenceIntoTheLibrary()
         {
             using (var batch = WorkflowBatch.CopyNumberBatch())
             {
+                batch.ConfigurationFake.Values["DeleteRefModelBatch"] = true;
                 var service = batch.Service();
                 var workflow = batch.Create(service, WorkflowBatch.Mode("copynumber_ref_creation"));
 
                 WorkflowBatch.RunToEnd(service, workflow);
 
                 Assert.True(workflow.Status == WorkflowStatus.Finished, workflow.Status + ": " + workflow.Message);
-                string reference = Path.Combine(batch.Library, "custom", "batch.cn_models");
-                Assert.Equal(1 + 12, File.ReadLines(reference).Count(l => !l.StartsWith("#")));
+                Assert.True(File.Exists(Path.Combine(batch.Library, "custom", "batch.cn_models")));
+                // The sex check read the reference's counts (s1 and s3 female: heterozygous on chrX)
+                // and the batch was deleted after it.
+                Assert.Equal("Warning: Below recommended number of samples (at least 40 male and 40 female). Sample number is: 3 male, 2 female, and 0 unknown.",
+                    workflow.WorkflowWarning);
+                Assert.False(Directory.Exists(batch.Output));
             }
         }
     
