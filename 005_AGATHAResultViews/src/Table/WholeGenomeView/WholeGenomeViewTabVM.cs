@@ -403,27 +403,24 @@ namespace AGATHA_ResultViews.Table.WholeGenomeView
         }
 
         /// <summary>
-        /// The dialog edits copies of the data types; OK (accepted once WGVTabConfigVM.Validate
-        /// passes) writes them back with ApplySettings, which reloads the tracks, and the data
-        /// types' settings are saved in the batch as WGVDataTypeVM.OnConfig saves them.
+        /// The dialog edits copies of the data types; OK (which the dialog accepts once the view's
+        /// WGVTabConfigVM.Validate passes) writes them back with ApplySettings, which reloads the
+        /// tracks, and the data types' settings are saved in the batch as WGVDataTypeVM.OnConfig
+        /// saves them.
         /// </summary>
         private void OnConfig()
         {
             using (var config = new WGVTabConfigVM(this))
             {
                 var view = new WGVTabConfigView { VM = config };
-                if (!_dialogService.ShowDialog("Whole Genome View Settings", view, DialogButtons.OKCancel, 500, 600, true, true, false)
-                    || !config.Validate(out _))
+                if (_dialogService.ShowDialog("Whole Genome View Settings", view, DialogButtons.OKCancel, 500, 600, true, true, false))
                 {
-                    return;
+                    config.ApplySettings(this);
+                    foreach (var dataType in DataTypes)
+                    {
+                        dataType.SaveSettings();
+                    }
                 }
-
-                config.ApplySettings(this);
-            }
-
-            foreach (var dataType in DataTypes)
-            {
-                dataType.SaveSettings();
             }
         }
 
