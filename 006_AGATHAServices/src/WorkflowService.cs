@@ -240,7 +240,7 @@ namespace AGATHA_Services
 				m_lockFile.Close();
 
             // An output folder left empty by the run is removed.
-            if (!Directory.EnumerateFileSystemEntries(workflow.OutputPath).Any())
+            if (Directory.Exists(workflow.OutputPath) && !Directory.EnumerateFileSystemEntries(workflow.OutputPath).Any())
             {
                 Directory.Delete(workflow.OutputPath, true);
             }

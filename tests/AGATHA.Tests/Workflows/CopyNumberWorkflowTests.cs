@@ -51,7 +51,7 @@ namespace AGATHA.Tests.Workflows
             }
         }
 
-        /// <summary>With the program's default preference to delete the reference batch once the reference is made.</summary>
+        /// <summary>With the program's default preference to delete the reference batch once the reference is made; the queue goes on after it.</summary>
         [Fact]
         public void SimpleReferenceCreationWritesTheReferenceIntoTheLibrary()
         {
@@ -70,6 +70,11 @@ namespace AGATHA.Tests.Workflows
                 Assert.Equal("Warning: Below recommended number of samples (at least 40 male and 40 female). Sample number is: 3 male, 2 female, and 0 unknown.",
                     workflow.WorkflowWarning);
                 Assert.False(Directory.Exists(batch.Output));
+
+                // The deleted batch freed its slot: the next workflow on the service runs.
+                var next = batch.Create(service, WorkflowBatch.Mode("copynumber_ref_creation"), Path.Combine(batch.Dir, "next"));
+                WorkflowBatch.RunToEnd(service, next);
+                Assert.True(next.Status == WorkflowStatus.Finished, next.Status + ": " + next.Message);
             }
         }
     
