@@ -99,6 +99,9 @@ namespace AGATHA_Resources
             if (e.Key == Key.Enter && _handleEnterKey && !(e.OriginalSource is TextBox textBox && textBox.AcceptsReturn))
             {
                 e.Handled = true;
+                // A text box pushes its text to its binding when it loses focus; Enter accepts
+                // while it still has it.
+                (Keyboard.FocusedElement as TextBox)?.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
                 Accept();
             }
             else if (e.Key == Key.Escape && _handleEscKey)
