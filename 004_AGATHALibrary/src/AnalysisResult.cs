@@ -463,8 +463,8 @@ namespace AGATHA_Library
         /// <summary>
         /// The sample table: the sample info of the batch joined by sample file name with the
         /// sample QC results (DQC), the QC genotyping report (its columns prefixed "qc_", shown as
-        /// "QC ") and the genotyping report, each where the batch has it. Null when the batch has
-        /// none of them.
+        /// "QC "), the genotyping report and the copy-number report, each where the batch has it,
+        /// their metrics typed as their readers type them. Null when the batch has none of them.
         /// </summary>
         public ITableReader GetSampleTableReader()
         {
@@ -491,12 +491,14 @@ namespace AGATHA_Library
                 Add(sampleInfo, null, null);
             }
 
-            Add(ReadTextPart(SuitcaseConstants.APT_GENO_QC_RESULTS), null, null);
-            Add(ReadTextPart(SuitcaseConstants.GENOTYPING_QC_REPORT), SampleTableColumnKeys.QC_Prefix, SampleTableColumnKeys.QC_Prefix_Display);
-            Add(ReadTextPart(SuitcaseConstants.GENOTYPING_REPORT), null, null);
+            Add(ReadTextPart(SuitcaseConstants.APT_GENO_QC_RESULTS, new QCResultTextTableReader()), null, null);
+            Add(ReadTextPart(SuitcaseConstants.GENOTYPING_QC_REPORT, new CNReportTextTableReader()), SampleTableColumnKeys.QC_Prefix, SampleTableColumnKeys.QC_Prefix_Display);
+            Add(ReadTextPart(SuitcaseConstants.GENOTYPING_REPORT, new CNReportTextTableReader()), null, null);
+            Add(ReadTextPart(FirstPartThatExists(SuitcaseConstants.AXIOMCN_REPORT, SuitcaseConstants.AXIOMCNVMIX_REPORT, SuitcaseConstants.AXIOMHMM_REPORT), new CNReportTextTableReader { MetricsAsNumbers = true }), null, null);
             if (readers.Count == 0) return null;
 
-            var sampleTable = new CombinedTableReader();
+            // The sample info's plate and well are kept where a report repeats them.
+            var sampleTable = new DuplicateColumnFilterReader();
             sampleTable.Initialize(readers, namePrefixes, displayPrefixes);
             foreach (var reader in readers)
                 reader.Dispose();
@@ -521,7 +523,7 @@ namespace AGATHA_Library
         /// </summary>
         public ITableReaderEx GetCNSegmentsTableReader()
         {
-            return ReadTextPart(FirstPartThatExists(SuitcaseConstants.AXIOMCN_REGION_CALLS, SuitcaseConstants.AXIOMCNVMIX_REGION_CALLS));
+            return ReadTextPart(FirstPartThatExists(SuitcaseConstants.AXIOMCN_REGION_CALLS, SuitcaseConstants.AXIOMCNVMIX_REGION_CALLS), new CNCallsTextTableReader());
         }
 
         public ITableReaderEx GetCNDiscoverySegmentsTableReader(Stream stream)
@@ -538,11 +540,12 @@ namespace AGATHA_Library
             return reader;
         }
 
-        private TextTableReader ReadTextPart(string name)
+        private TextTableReader ReadTextPart(string name, TextTableReader reader = null)
         {
             if (!PartExists(name)) return null;
 
-            var reader = new TextTableReader { FileName = GetFullPath(name) };
+            reader = reader ?? new TextTableReader();
+            reader.FileName = GetFullPath(name);
             reader.Initialize(GetStreamByName(name));
             return reader;
         }

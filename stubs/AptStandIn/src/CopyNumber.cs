@@ -125,11 +125,15 @@ namespace AptStandIn
 
         /// <summary>
         /// Copy-number calls: per sample MAPD and waviness in the report (passing where they are
-        /// within mapd-max and waviness-sd-max), per probeset and sample the copy number, per
-        /// sample and region (the fixed regions of the region file where the job names one, else
-        /// chrX, chrY and one region of the autosomes, see Regions) the call, per sample the
-        /// segments (runs of neighbouring probesets with the same copy number), and the data file
-        /// of them (WriteCnvFile).
+        /// within mapd-max and waviness-sd-max; the stand-in tunes with no control samples), with
+        /// its plate barcode from the genotyping report (report-file); per probeset and sample
+        /// the copy number; per sample and region (the fixed regions of the region file where the
+        /// job names one, else chrX, chrY and one region of the autosomes, see Regions) the
+        /// median log2 ratio and the copy number of it, with a region-info header line of each
+        /// region's place; per region the number of samples at each copy number and whether the
+        /// plates agree (Plate inlier status: Pass where every plate's most common copy number is
+        /// the batch's); per sample the segments (runs of neighbouring probesets with the same
+        /// copy number), and the data file of them (WriteCnvFile).
         /// </summary>
         public static void Run(Run run)
         {
@@ -139,6 +143,8 @@ namespace AptStandIn
             string outDir = job.Get("out-dir") ?? job.Require("output-dir");
             string name = AnalysisName(run);
             var (probesets, samples, signal) = Signals(run);
+            var barcodes = Plates(job.Get("report-file"));
+            string Barcode(int s) => barcodes.TryGetValue(samples[s], out string b) ? b : string.Empty;
             run.Stage("copy-number");
             var reference = Reference(job, probesets, signal);
             var (lr, mapd, wav) = Ratios(signal, reference);
@@ -147,36 +153,66 @@ namespace AptStandIn
             var headers = Outputs.Headers(run, ("analysis-name", name));
 
             run.Stage("writing");
-            Outputs.Table(Outputs.In(outDir, name + ".report.txt"), headers, new[] { "cel_files", "MAPD", "WavinessSd", "CN passes QC" },
+            Outputs.Table(Outputs.In(outDir, name + ".report.txt"), headers, new[]
+                {
+                    "cel_files", PlateBarcode, "MAPD", "CN passes MAPD", "WavinessSD", "CN passes WavinessSD", "CN passes QC",
+                    "Control chosen", "Control used", "Number of controls for CN tuning", "CN tuned using controls"
+                },
                 Enumerable.Range(0, ns).Select(s => new[]
                 {
-                    samples[s], Outputs.Format(mapd[s]), Outputs.Format(wav[s]), mapd[s] <= mapdMax && wav[s] <= wavMax ? "yes" : "no"
+                    samples[s], Barcode(s), Outputs.Format(mapd[s]), YesNo(mapd[s] <= mapdMax), Outputs.Format(wav[s]), YesNo(wav[s] <= wavMax),
+                    YesNo(mapd[s] <= mapdMax && wav[s] <= wavMax), "no", "no", "0", "no"
                 }));
             Outputs.Table(Outputs.In(outDir, name + ".cnpscalls.txt"), headers, new[] { "probeset_id" }.Concat(samples),
                 Enumerable.Range(0, np).Select(p => new[] { probesets[p] }.Concat(Enumerable.Range(0, ns).Select(s => State(lr[p, s]).ToString()))));
 
             var regions = Regions(job, probesets);
-            var calls = new List<string[]>();
-            for (int s = 0; s < ns; s++)
-            {
-                foreach (var region in regions)
+            var places = Place(job, probesets);
+            var ratio = regions.Select(r => Enumerable.Range(0, ns).Select(s => Median(r.Members.Select(p => lr[p, s]))).ToArray()).ToList();
+            var regionHeaders = headers.Concat(new[] { new KeyValuePair<string, string>("region-info-order", "ID:chromosome:start:stop") })
+                .Concat(regions.Select((r, i) => new KeyValuePair<string, string>("region-info-" + (i + 1),
+                    r.Name + ":" + places.Chr[r.Members[0]] + ":" + r.Members.Min(p => places.Position[p]) + ":" + r.Members.Max(p => places.Position[p]))));
+            Outputs.Table(Outputs.In(outDir, name + ".cnregioncalls.txt"), regionHeaders, new[] { "cel_files", "CN_Region", "CN_State", "MedianLog2Ratio" },
+                Enumerable.Range(0, ns).SelectMany(s => regions.Select((r, i) => new[] { samples[s], r.Name, State(ratio[i][s]).ToString(), Outputs.Format(ratio[i][s]) })));
+            Outputs.Table(Outputs.In(outDir, name + ".cnregions.summary.txt"), headers,
+                new[] { "CN_Region", "Plate inlier status" }.Concat(Enumerable.Range(0, 7).Select(c => "Number of CN " + c))
+                    .Concat(new[] { "Number of NoCall" }).Concat(Enumerable.Range(0, 6).Select(c => "Number of NoCall_" + c + "or" + (c + 1))),
+                regions.Select((r, i) =>
                 {
-                    double mean = region.Members.Average(p => lr[p, s]);
-                    calls.Add(new[] { samples[s], region.Name, State(mean).ToString(), Outputs.Format(mean), region.Members.Count.ToString() });
-                }
-            }
-            Outputs.Table(Outputs.In(outDir, name + ".cnregioncalls.txt"), headers, new[] { "sample_name", "cn_region", "call", "mean_log2ratio", "num_probesets" }, calls);
-            Outputs.Table(Outputs.In(outDir, name + ".cnregions.summary.txt"), headers, new[] { "cn_region" }.Concat(samples),
-                regions.Select(r => new[] { r.Name }.Concat(Enumerable.Range(0, ns).Select(s => State(r.Members.Average(p => lr[p, s])).ToString()))));
+                    var states = Enumerable.Range(0, ns).Select(s => State(ratio[i][s])).ToArray();
+                    int MostCommon(IEnumerable<int> values) => values.GroupBy(v => v).OrderByDescending(g => g.Count()).ThenBy(g => g.Key).First().Key;
+                    bool inlier = Enumerable.Range(0, ns).GroupBy(Barcode).All(plate => MostCommon(plate.Select(s => states[s])) == MostCommon(states));
+                    // Every sample has a call: the stand-in's copy numbers are whole numbers.
+                    return new[] { r.Name, inlier ? "Pass" : "Fail" }.Concat(Enumerable.Range(0, 7).Select(c => states.Count(x => x == c).ToString()))
+                        .Concat(Enumerable.Repeat("0", 7));
+                }));
 
             // Segments: per sample and chromosome, runs of neighbouring probesets with the same copy number.
-            var places = Place(job, probesets);
             var segments = Runs(places.Chromosomes, ns, (p, s) => State(lr[p, s]));
             Outputs.Table(Outputs.In(outDir, name + ".cnsegments.txt"), headers, new[] { "sample_name", "start_probeset", "end_probeset", "cn_state", "num_probesets" },
                 segments.Select(g => new[] { samples[g.Sample], probesets[g.Members[0]], probesets[g.Members.Last()], g.Value.ToString(), g.Members.Count.ToString() }));
             WriteCnvFile(job, Outputs.In(outDir, name + ".cnv.a5"), headers, probesets, samples, lr, places, segments, regions);
             run.Message("Called copy number of " + ns + " samples over " + regions.Count + " regions.");
         }
+
+        /// <summary>The report column of a sample's plate (the CEL header parameter of it).</summary>
+        private const string PlateBarcode = "zensaro-plate-barcode";
+
+        /// <summary>The plate barcode of each sample of a report (a genotyping or copy-number
+        /// report), none where the report or its barcode column is not there.</summary>
+        private static Dictionary<string, string> Plates(string reportFile)
+        {
+            var plates = new Dictionary<string, string>();
+            if (!File.Exists(reportFile))
+                return plates;
+            var report = TextTable.Read(reportFile);
+            int cel = report.ColumnIndex("cel_files"), plate = report.ColumnIndex(PlateBarcode);
+            if (cel >= 0 && plate >= 0)
+                report.Rows.ForEach(r => plates[r[cel]] = r[plate]);
+            return plates;
+        }
+
+        private static string YesNo(bool value) => value ? "yes" : "no";
 
         /// <summary>
         /// Where the stand-in places the probesets (it reads no genome annotation): on the
@@ -408,11 +444,17 @@ namespace AptStandIn
         }
 
         /// <summary>
-        /// Region metrics: per region of the region calls (fixed-cn-region-calls-file) the
-        /// number of samples and the share of them called at copy number 2. With a batch folder
-        /// (the best-practices reference workflow) it also writes the reference normals, one row
-        /// per sample and region, as the HDF5 table CN_reference_normal (cel_files, CN_Region,
-        /// normal_cn TRUE where the call is 2, normal_cn_state) into the batch's data folder.
+        /// Region metrics: per region of the region calls (fixed-cn-region-calls-file) its QC
+        /// rates, each against the stand-in's minimum of 90 percent: the share of samples with a
+        /// call (Cluster solution rate), of samples whose raw copy number 2 * 2^MedianLog2Ratio
+        /// is within 0.25 of their call (Integer CN_Raw rate), of plates (the plate barcodes of
+        /// the copy-number report beside the calls) whose most common call is the region's
+        /// (Plate inlier rate) and of samples with the region's most common call (Concordance).
+        /// With a batch folder (the best-practices reference workflow) it also writes the
+        /// reference normals, one row per sample and region, as the HDF5 table
+        /// CN_reference_normal (cel_files, CN_Region, normal_cn TRUE where the call is 2,
+        /// normal_cn_state, and normal_cn.original, the flag as the run set it) into the batch's
+        /// data folder.
         /// </summary>
         public static void RunRegionMetrics(Run run)
         {
@@ -422,18 +464,41 @@ namespace AptStandIn
             string outDir = job.Require("out-dir");
             string calls = job.Require("fixed-cn-region-calls-file");
             var table = TextTable.Read(calls);
-            int sample = table.RequireColumn("sample_name", calls), region = table.RequireColumn("cn_region", calls), call = table.RequireColumn("call", calls);
+            int sample = table.RequireColumn("cel_files", calls), region = table.RequireColumn("CN_Region", calls), call = table.RequireColumn("CN_State", calls);
+            int ratio = table.RequireColumn("MedianLog2Ratio", calls);
+            var plateOf = Plates(calls.EndsWith("cnregioncalls.txt") ? calls.Substring(0, calls.Length - "cnregioncalls.txt".Length) + "report.txt" : null);
             run.Stage("writing");
             string name = job.Get("analysis-name") ?? "CNVmixUtil";
-            Outputs.Table(Outputs.In(outDir, name + ".cnregions.qc.txt"), Outputs.Headers(run), new[] { "cn_region", "num_samples", "normal_rate" },
-                table.Rows.GroupBy(r => r[region]).Select(g => new[] { g.Key, g.Count().ToString(), Outputs.Format(100.0 * g.Count(r => r[call] == "2") / g.Count()) }));
+            const double minimum = 90;
+            string Rate(double share) => Outputs.Format(100 * share);
+            string Status(double share) => 100 * share >= minimum ? "Pass" : "Fail";
+            Outputs.Table(Outputs.In(outDir, name + ".cnregions.qc.txt"), Outputs.Headers(run), new[]
+                {
+                    "CN_Region", "Cluster solution status", "Integer rate status", "Plate inlier status", "Concordance status", "Cluster solution rate",
+                    "Minimum solution rate", "Integer CN_Raw rate", "Minimum integer CN_Raw rate", "Plate inlier rate", "Concordance", "Minimum concordance"
+                },
+                table.Rows.GroupBy(r => r[region]).Select(g =>
+                {
+                    var called = g.Where(r => int.TryParse(r[call], out _)).ToList();
+                    string common = called.GroupBy(r => r[call]).OrderByDescending(c => c.Count()).Select(c => c.Key).FirstOrDefault();
+                    double solution = (double)called.Count / g.Count();
+                    double integer = (double)called.Count(r => Math.Abs(2 * Math.Pow(2, TextTable.Number(r[ratio])) - int.Parse(r[call])) <= 0.25) / g.Count();
+                    var plates = called.GroupBy(r => plateOf.TryGetValue(r[sample], out string p) ? p : string.Empty).ToList();
+                    double inlier = plates.Count == 0 ? 0 : (double)plates.Count(p => p.GroupBy(r => r[call]).OrderByDescending(c => c.Count()).First().Key == common) / plates.Count;
+                    double concordance = (double)called.Count(r => r[call] == common) / g.Count();
+                    return new[]
+                    {
+                        g.Key, Status(solution), Status(integer), Status(inlier), Status(concordance),
+                        Rate(solution), Outputs.Format(minimum), Rate(integer), Outputs.Format(minimum), Rate(inlier), Rate(concordance), Outputs.Format(minimum)
+                    };
+                }));
             string batch = job.Get("batch-folder");
             if (!string.IsNullOrEmpty(batch))
             {
                 string normals = Path.Combine(batch, job.Get("batch-folder-data-dir") ?? "AxiomAnalysisSuiteData", "CN_reference_normal.a5");
                 Hdf5Table.WriteFile(normals, file => Hdf5Table.WriteTable(file, "CN_reference_normal",
-                    new[] { ("cel_files", "s256"), ("CN_Region", "s64"), ("normal_cn", "s8"), ("normal_cn_state", "i") },
-                    table.Rows.Select(r => new object[] { r[sample], r[region], r[call] == "2" ? "TRUE" : "FALSE", int.TryParse(r[call], out int c) ? c : -1 }).ToArray()));
+                    new[] { ("cel_files", "s256"), ("CN_Region", "s64"), ("normal_cn", "s8"), ("normal_cn_state", "i"), ("normal_cn.original", "s8") },
+                    table.Rows.Select(r => new object[] { r[sample], r[region], r[call] == "2" ? "TRUE" : "FALSE", int.TryParse(r[call], out int c) ? c : -1, r[call] == "2" ? "TRUE" : "FALSE" }).ToArray()));
             }
             run.Message("Region metrics written.");
         }

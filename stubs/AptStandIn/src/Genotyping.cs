@@ -213,6 +213,12 @@ namespace AptStandIn
             var cels = set.Cels;
             int np = set.Probesets.Count, ns = cels.Count;
             var headers = Outputs.Headers(run, ("analysis-name", analysisName), ("num-probesets", np.ToString()), ("num-samples", ns.ToString()));
+            // The job's SNP list and prior model (given for the genotyping node or for no node),
+            // under the keys that the Summary reads.
+            foreach (var (option, value) in new[] { ("probeset-ids", job.Get("probeset-ids")),
+                ("genotyping-node:snp-priors-input-file", job.Get("genotyping-node:snp-priors-input-file") ?? job.Get(":snp-priors-input-file")) })
+                if (!string.IsNullOrEmpty(value))
+                    headers.Add(new KeyValuePair<string, string>("zensaro-algorithm-param-apt-opt-" + option, value));
             var sampleColumns = new[] { "probeset_id" }.Concat(Enumerable.Range(0, ns).Select(set.SampleName)).ToList();
 
             run.Stage("writing-tables");
@@ -221,7 +227,7 @@ namespace AptStandIn
                 .Where(k => k.EndsWith("-plate-barcode", StringComparison.OrdinalIgnoreCase) || k.EndsWith("-plate-peg-wellposition", StringComparison.OrdinalIgnoreCase))
                 .Distinct(StringComparer.OrdinalIgnoreCase).ToList();
             Outputs.Table(Outputs.In(outDir, analysisName + ".report.txt"), headers,
-                new[] { "cel_files", "computed_gender", "call_rate", "total_call_rate", "het_rate", "total_het_rate", "hom_rate", "total_hom_rate" }.Concat(headerColumns),
+                new[] { "cel_files", "computed_sex", "call_rate", "total_call_rate", "het_rate", "total_het_rate", "hom_rate", "total_hom_rate" }.Concat(headerColumns),
                 Enumerable.Range(0, ns).Select(s => new[]
                 {
                     set.SampleName(s), set.Gender[s], Outputs.Format(set.CallRate(s)), Outputs.Format(set.CallRate(s)),
@@ -387,7 +393,8 @@ namespace AptStandIn
         /// Dish QC: per sample the mean contrast |AT - GC| / (AT + GC) of the non-polymorphic
         /// dish QC probesets (the genotyping probesets where the design has none): near 1 where
         /// the channels separate well, near 0 where they do not. Written as axiom_dishqc_DQC, with
-        /// the mean raw intensity beside it.
+        /// the mean raw intensity and the sex by the QC genotyping's rule (CallSet.Call) as
+        /// qc_computed_sex, the column that a genotyping of an imported batch counts.
         /// </summary>
         public static void Run(Run run)
         {
@@ -400,8 +407,9 @@ namespace AptStandIn
             var cels = CelFile.ReadAll(run, job.CelFiles());
             run.Stage("dish-qc");
             var probesets = design.DishQc.Any() ? design.DishQc.ToList() : design.Genotyping.ToList();
-            Outputs.Table(outFile, Outputs.Headers(run), new[] { "cel_files", "axiom_dishqc_DQC", "raw_intensity_mean" },
-                cels.Select(c => new[]
+            var sexes = CallSet.Call(run, cels, design, SpecialSnps.Read(job), job.Number("confidence-threshold", 0.15)).Gender;
+            Outputs.Table(outFile, Outputs.Headers(run), new[] { "cel_files", "axiom_dishqc_DQC", "raw_intensity_mean", "qc_computed_sex" },
+                cels.Select((c, s) => new[]
                 {
                     c.Name,
                     Outputs.Format(probesets.Average(p =>
@@ -409,7 +417,7 @@ namespace AptStandIn
                         double a = c.Mean(p.Atoms[0]), b = c.Mean(p.Atoms[1]);
                         return a + b > 0 ? Math.Abs(a - b) / (a + b) : 0;
                     })),
-                    Outputs.Format(c.Intensities.Length == 0 ? 0 : c.Intensities.Average(i => (double)i))
+                    Outputs.Format(c.Intensities.Length == 0 ? 0 : c.Intensities.Average(i => (double)i)), sexes[s]
                 }));
             run.Message("Dish QC done for " + cels.Count + " samples.");
         }

@@ -120,8 +120,9 @@ namespace AGATHA.Tests.AGATHALibrary
                 while (table.MoveNext()) rows[table.Current.ID] = table.Current.ColumnValues;
                 Assert.Equal(new[] { "a.CEL", "b.CEL" }, rows.Keys.OrderBy(k => k));
                 Assert.Equal("B1", rows["b.CEL"][columns["zensaro-plate-barcode"].ColumnIndex]);
-                Assert.Equal("91.0", rows["b.CEL"][columns["qc_call_rate"].ColumnIndex]?.ToString());
-                Assert.Equal("99.1", rows["a.CEL"][columns["call_rate"].ColumnIndex]?.ToString());
+                // The call rates are numbers, as the graphs and QC colours of the sample table read them.
+                Assert.Equal(91f, rows["b.CEL"][columns["qc_call_rate"].ColumnIndex]);
+                Assert.Equal(99.1f, rows["a.CEL"][columns["call_rate"].ColumnIndex]);
                 Assert.Null(rows["b.CEL"][columns["call_rate"].ColumnIndex]);
             }
         }

@@ -3,6 +3,11 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using AGATHA.Tests.Workflows;
+using AGATHA_Library;
+using AGATHA_ResultViews.Analysis;
 using AGATHA_ResultViews.CNPlot;
 using AGATHA_ResultViews.CNPlot.MegaRegion;
 using AGATHA_ResultViews.Table;
@@ -12,18 +17,21 @@ using AGATHA_ResultViews.Table.CNSegments;
 using AGATHA_ResultViews.Table.Column;
 using AGATHA_ResultViews.Table.Row;
 using AGATHA_ResultViews.WholeGenomeView.Lib.Table;
+using AxiomAPTAnalysisBL;
 using DataAccess;
 using DataAccess.Interfaces;
 using DataAccess.Services;
+using DataAccess.TextFile;
 using Xunit;
+using Zensaro.Data.Hdf5;
 
 namespace AGATHA.Tests.AGATHAResultViews
 {
     /// <summary>
-    /// The CN tables of the result viewer (CN summary, region QC, region calls per sample) and the
-    /// data of the CN region and mega region plots, over a batch whose CN files the tests write;
-    /// the CN discovery and LOH segments, and those of the whole genome view, over a copy-number
-    /// discovery batch that a workflow made.
+    /// The CN tables of the result viewer (CN summary, region calls per sample), the data of the
+    /// CN region and mega region plots and the CN plate QC, over a fixed-region batch that a
+    /// workflow made; the CN discovery and LOH segments, and those of the whole genome view, over
+    /// a copy-number discovery batch that a workflow made.
     /// </summary>
     public class CNTablesTests : CNTestBase, IClassFixture<CopyNumberDiscoveryBatch>
     {
@@ -34,12 +42,6 @@ namespace AGATHA.Tests.AGATHAResultViews
             _discovery = discovery;
         }
 
-        private static readonly string[] RegionCalls =
-        {
-            "cel_files\tCN_Region\tCN_State\tMedianLog2Ratio",
-            "a.CEL\tR1\t2\t0.1", "b.CEL\tR1\t3\t0.6", "b.CEL\tR2\t1\t-0.4", "a.CEL\tR2\t2\t0.0"
-        };
-
         private static string[] Column(ITableReaderEx reader, string name)
         {
             var column = reader.Columns.Single(c => c.Name == name);
@@ -49,49 +51,66 @@ namespace AGATHA.Tests.AGATHAResultViews
         private static string Row(ITableReaderEx reader, ITableRow row, params string[] names) =>
             string.Join(" ", names.Select(n => row.ColumnValues[reader.Columns.Single(c => c.Name == n).ColumnIndex]));
 
+        /// <summary>
+        /// A copy-number fixed-region batch that the workflow made with the stand-in (del.CEL has
+        /// one copy of region R1, AX-1 to AX-3), read by the viewer's readers of its CN files.
+        /// </summary>
         [Fact]
-        public void SummaryQCAndRegionCallTables_ReadTheBatchCNFiles_CallsOfSelectedSamplesOnly()
+        public void FixedRegionBatch_IsReadByTheCNTablesMegaRegionAndPlateQC()
         {
-            using (var result = CreateBatch())
+            using (var batch = WorkflowBatch.CopyNumberBatch())
             {
-                WritePart(result, @"CNData\AxiomCN.cnregions.summary.txt", "CN_Region\tPlate inlier status\tNumber of CN 2", "R1\tPass\t5", "R2\tFail\t3");
-                WritePart(result, @"CNData\CNVmixUtil.cnregions.qc.txt", "CN_Region\tRegion QC", "R2\t0.5", "R1\t0.9");
-                WritePart(result, @"CNData\AxiomCN.cnregioncalls.txt", RegionCalls);
+                var service = batch.Service();
+                var workflow = batch.Create(service, WorkflowBatch.Mode("copy_number_fixed"));
+                WorkflowBatch.RunToEnd(service, workflow);
+                Assert.True(workflow.Status == WorkflowStatus.Finished, workflow.Status + ": " + workflow.Message);
 
-                Assert.Equal(new[] { "R1", "R2" }, result.GetCNSummaryTableReader().Rows.Select(r => r.ID));
-                Assert.Equal(new[] { "R2", "R1" }, result.GetCNRegionQCTableReader().Rows.Select(r => r.ID));
+                using (var result = AnalysisResult.Open(batch.Output, null, true))
+                {
+                    // The CN summary: one row a region, with its sample counts.
+                    var summary = result.GetCNSummaryTableReader();
+                    Assert.Equal(new[] { "R1", "R2" }, summary.Rows.Select(r => r.ID));
+                    Assert.Equal(new[] { "1", "0" }, Column(summary, "Number of CN 1"));
 
-                var segments = new CNSegmentsTableReader();
-                segments.Initialize(result, new List<string> { "b.CEL" });
-                // The sample filename goes first, and the kept rows are numbered from 1.
-                Assert.Equal(("cel_files", 0), (segments.Columns[0].Name, segments.Columns[0].ColumnIndex));
-                Assert.Equal(new[] { "1", "2" }, segments.Rows.Select(r => r.ID));
-                Assert.Equal(new[] { "b.CEL", "b.CEL" }, Column(segments, "cel_files"));
-                Assert.Equal(new[] { "R1", "R2" }, Column(segments, "CN_Region"));
-                Assert.Equal(new[] { "3", "1" }, Column(segments, "CN_State"));
-            }
-        }
+                    // The region calls of the selected samples, with the ratio the CN plot plots as a number.
+                    var segments = new CNSegmentsTableReader();
+                    segments.Initialize(result, new List<string> { "del.CEL" });
+                    Assert.Equal(new[] { "cel_files", "CN_Region", "CN_State", "MedianLog2Ratio" }, segments.Columns.Select(c => c.Name));
+                    Assert.Equal(typeof(float), segments.Columns[3].Type);
+                    Assert.Equal(new[] { "R1", "R2" }, Column(segments, "CN_Region"));
+                    Assert.Equal(new[] { "1", "2" }, Column(segments, "CN_State"));
 
-        [Fact]
-        public void MegaRegionRows_KeepTheChosenRegions_WithEachSamplesCombinedStateAndBarcode()
-        {
-            using (var result = CreateBatch())
-            {
-                WritePart(result, @"CNData\AxiomCN.cnregioncalls.txt", RegionCalls);
-                var sampleTable = CreateFake<ITableVM>(out var fake);
-                fake.Values["FullCollection"] = new[] { new RowVM("a.CEL", 0), new RowVM("b.CEL", 1) };
-                fake.Values["AllColumns"] = new ObservableCollection<ColumnVM> { new TextColumn("zensaro-plate-barcode", result, "P1", "P2") };
+                    // The Mega Region plot places the regions by the region-info header lines.
+                    var readHeader = typeof(AGATHAAnalysisResultVM).GetMethod("ReadHeader", BindingFlags.NonPublic | BindingFlags.Instance);
+                    using (var reader = new StreamReader(Path.Combine(result.DirectoryPath, @"CNData\AxiomCNVMix.cnregioncalls.txt")))
+                    {
+                        var regions = (SimpleTable)readHeader.Invoke(RuntimeHelpers.GetUninitializedObject(typeof(AGATHAAnalysisResultVM)), new object[] { reader });
+                        Assert.Equal(new[] { "R1 1 1000", "R2 1 4000" }, regions.Rows.Select(r => r[0] + " " + r[1] + " " + r[2]));
+                    }
+                    var sampleTable = CreateFake<ITableVM>(out var fake);
+                    var cels = batch.Cels.Select(Path.GetFileName).ToArray();
+                    fake.Values["FullCollection"] = cels.Select((cel, i) => new RowVM(cel, i)).ToArray();
+                    fake.Values["AllColumns"] = new ObservableCollection<ColumnVM> { new TextColumn("zensaro-plate-barcode", result, cels.Select(_ => "P1").ToArray()) };
+                    var mega = new MegaRegionCNPlotTableReader();
+                    mega.Initialize(result, sampleTable, new[] { "R1", "R2" });
+                    // del.CEL's copy number differs between the regions.
+                    Assert.Equal("N/A", Row(mega, mega.Rows.First(r => (string)r.ColumnValues[0] == "del.CEL"), "Sample_CN_State"));
+                    Assert.Equal("2", Row(mega, mega.Rows.First(r => (string)r.ColumnValues[0] == "s1.CEL"), "Sample_CN_State"));
 
-                var reader = new MegaRegionCNPlotTableReader();
-                reader.Initialize(result, sampleTable, new[] { "r1", "R2" });
-                Assert.Equal(4, reader.RowCount);
-                // a.CEL is 2 in both regions; b.CEL is 3 in one and 1 in the other.
-                Assert.Equal(new[] { "2", "N/A", "N/A", "2" }, Column(reader, "Sample_CN_State"));
-                Assert.Equal(new[] { "P1", "P2", "P2", "P1" }, Column(reader, "zensaro-plate-barcode"));
+                    // The CN QC of each plate, in the Summary and as the plate QC summary of the
+                    // CN step (an array of the category that the step writes it for).
+                    var plates = new PlateSummaryCNMetricsTableReader();
+                    plates.Initialize(File.OpenRead(Path.Combine(result.DirectoryPath, @"CNData\AxiomCNVMix.report.txt")), null, null);
+                    Assert.Equal("P1", plates.Rows.Single().ID);
+                    Assert.Equal(5, plates.Rows.Single().ColumnValues[0]);
+                    workflow.AnalysisCategory = "cnvmix_gt";
+                    WorkflowHelper.CreatePlatebarcodeToCnSummaryMap(workflow);
+                    Assert.StartsWith("P1\t5\t", File.ReadAllLines(Path.Combine(result.DirectoryPath, @"CNData\CNQC_Plate_QCSummary.txt"))[1]);
 
-                reader.Initialize(result, sampleTable, new[] { "R2" });
-                Assert.Equal(new[] { "b.CEL", "a.CEL" }, Column(reader, "cel_files"));
-                Assert.Equal(new[] { "1", "2" }, Column(reader, "Sample_CN_State"));
+                    // The sample table joins the CN report, its MAPD a number for the QC colours and the Summary.
+                    using (var samples = result.GetSampleTableReader())
+                        Assert.Equal(typeof(float), samples.Columns.Single(c => c.Name == "MAPD").Type);
+                }
             }
         }
 

@@ -9,7 +9,8 @@ namespace AGATHA.Tests.Workflows
 {
     /// <summary>
     /// The copy-number workflows through the workflow service, on the analysis program stand-in:
-    /// discovery, fixed regions and the simple reference creation.
+    /// discovery and the reference creations (the fixed-region workflow is run and read by the
+    /// viewer's readers in CNTablesTests).
     /// </summary>
     public class CopyNumberWorkflowTests
     {
@@ -31,23 +32,6 @@ namespace AGATHA.Tests.Workflows
                 // The deleted stretch is one segment of copy number 1.
                 Assert.Equal("1", Row(batch, @"CNData\AxiomHMM.cnsegments.txt", "del.CEL", "AX-1")[3]);
                 Assert.Equal("AX-3", Row(batch, @"CNData\AxiomHMM.cnsegments.txt", "del.CEL", "AX-1")[2]);
-            }
-        }
-
-        [Fact]
-        public void CopyNumberFixedRegionsCallsTheLibraryRegions()
-        {
-            using (var batch = WorkflowBatch.CopyNumberBatch())
-            {
-                var service = batch.Service();
-                var workflow = batch.Create(service, WorkflowBatch.Mode("copy_number_fixed"));
-
-                WorkflowBatch.RunToEnd(service, workflow);
-
-                Assert.True(workflow.Status == WorkflowStatus.Finished, workflow.Status + ": " + workflow.Message);
-                Assert.Equal("1", Row(batch, @"CNData\AxiomCNVMix.cnregioncalls.txt", "del.CEL", "R1")[2]);
-                Assert.Equal("2", Row(batch, @"CNData\AxiomCNVMix.cnregioncalls.txt", "del.CEL", "R2")[2]);
-                Assert.Equal("2", Row(batch, @"CNData\AxiomCNVMix.cnregioncalls.txt", "s1.CEL", "R1")[2]);
             }
         }
 
@@ -136,9 +120,10 @@ namespace AGATHA.Tests.Workflows
                 {
                     reader.Open(batch.OutputFile(@"AxiomAnalysisSuiteData\CN_reference_normal.a5"));
                     var normals = reader.ReadDataTableToSimpleTable("/", "CN_reference_normal");
-                    // Step 1's reference normals (the viewer offers step 2 where they exist): del.CEL is not normal in R1.
+                    // Step 1's reference normals (the viewer offers step 2 where they exist): del.CEL is not normal in R1,
+                    // as the run set it (normal_cn.original, which the CN plot's Revert restores).
                     var row = normals.Rows.Single(r => r[0].ToString() == "del.CEL" && r[1].ToString() == "R1");
-                    Assert.Equal(("FALSE", 1), (row[2].ToString(), (int)row[3]));
+                    Assert.Equal(("FALSE", 1, "FALSE"), (row[2].ToString(), (int)row[3], row[normals.Columns.IndexOf("normal_cn.original")].ToString()));
                     File.WriteAllLines(Path.Combine(step2Output, "CNRef", "cnregion.ref_normals.txt"), new[] { "cel_files\tCN_Region\tCN_State" }
                         .Concat(normals.Rows.Select(r => r[0] + "\t" + r[1] + "\t" + (r[2].ToString() == "TRUE" ? r[3].ToString() : "NoCall"))));
                 }
