@@ -118,7 +118,7 @@ namespace AGATHA.Tests.AGATHAResultViews
                 id.Filters.Add(new StringFilterVM(null, StringFilterVM.EqualsMode, "ctrl.cel"));
                 Assert.Equal(new[] { "s10.CEL", "ctrl.CEL" }, Apply(id, rows));
 
-                var dqc = new FloatColumn("axiom_dishqc_DQC", result, dqcText.Select(v => float.Parse(v.ToString(), System.Globalization.CultureInfo.InvariantCulture)).ToArray());
+                var dqc = new FloatColumn("axiom_dishqc_DQC", result, dqcText.Cast<float>().ToArray());
                 dqc.FilterMode = ColumnFilterMode.And;
                 dqc.Filters.Add(new NumberFilterVM(SupportedColumnValueType.Float) { SelectedMode = NumberFilterVM.GreaterOrEqualMode, FilterString = "0.8" });
                 dqc.Filters.Add(new NumberFilterVM(SupportedColumnValueType.Float) { SelectedMode = NumberFilterVM.LessMode, FilterString = "0.9" });
