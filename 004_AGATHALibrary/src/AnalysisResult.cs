@@ -510,7 +510,7 @@ namespace AGATHA_Library
         /// </summary>
         public ITableReaderEx GetCNSummaryTableReader()
         {
-            return ReadTextPart(FirstPartThatExists(SuitcaseConstants.AXIOMCN_SUMMARY, SuitcaseConstants.AXIOMCNVMIX_SUMMARY));
+            return ReadTextPart(FirstPartThatExists(SuitcaseConstants.AXIOMCN_SUMMARY, SuitcaseConstants.AXIOMCNVMIX_SUMMARY), new CNRegionsSummaryTextTableReader());
         }
 
         public ITableReaderEx GetCNRegionQCTableReader()

@@ -67,10 +67,10 @@ namespace AGATHA.Tests.AGATHAResultViews
 
                 using (var result = AnalysisResult.Open(batch.Output, null, true))
                 {
-                    // The CN summary: one row a region, with its sample counts.
+                    // The CN summary: one row a region, with its sample counts as the numbers its colours read.
                     var summary = result.GetCNSummaryTableReader();
                     Assert.Equal(new[] { "R1", "R2" }, summary.Rows.Select(r => r.ID));
-                    Assert.Equal(new[] { "1", "0" }, Column(summary, "Number of CN 1"));
+                    Assert.Equal(new object[] { 1f, 0f }, summary.Rows.Select(r => r.ColumnValues[summary.Columns.Single(c => c.Name == "Number of CN 1").ColumnIndex]));
 
                     // The region calls of the selected samples, with the ratio the CN plot plots as a number.
                     var segments = new CNSegmentsTableReader();
