@@ -169,21 +169,20 @@ namespace AptStandIn
             var regions = Regions(job, probesets);
             var places = Place(job, probesets);
             var ratio = regions.Select(r => Enumerable.Range(0, ns).Select(s => Median(r.Members.Select(p => lr[p, s]))).ToArray()).ToList();
+            var state = ratio.Select(r => r.Select(State).ToArray()).ToList();
             var regionHeaders = headers.Concat(new[] { new KeyValuePair<string, string>("region-info-order", "ID:chromosome:start:stop") })
                 .Concat(regions.Select((r, i) => new KeyValuePair<string, string>("region-info-" + (i + 1),
                     r.Name + ":" + places.Chr[r.Members[0]] + ":" + r.Members.Min(p => places.Position[p]) + ":" + r.Members.Max(p => places.Position[p]))));
             Outputs.Table(Outputs.In(outDir, name + ".cnregioncalls.txt"), regionHeaders, new[] { "cel_files", "CN_Region", "CN_State", "MedianLog2Ratio" },
-                Enumerable.Range(0, ns).SelectMany(s => regions.Select((r, i) => new[] { samples[s], r.Name, State(ratio[i][s]).ToString(), Outputs.Format(ratio[i][s]) })));
+                Enumerable.Range(0, ns).SelectMany(s => regions.Select((r, i) => new[] { samples[s], r.Name, state[i][s].ToString(), Outputs.Format(ratio[i][s]) })));
             Outputs.Table(Outputs.In(outDir, name + ".cnregions.summary.txt"), headers,
                 new[] { "CN_Region", "Plate inlier status" }.Concat(Enumerable.Range(0, 7).Select(c => "Number of CN " + c))
                     .Concat(new[] { "Number of NoCall" }).Concat(Enumerable.Range(0, 6).Select(c => "Number of NoCall_" + c + "or" + (c + 1))),
                 regions.Select((r, i) =>
                 {
-                    var states = Enumerable.Range(0, ns).Select(s => State(ratio[i][s])).ToArray();
-                    int MostCommon(IEnumerable<int> values) => values.GroupBy(v => v).OrderByDescending(g => g.Count()).ThenBy(g => g.Key).First().Key;
-                    bool inlier = Enumerable.Range(0, ns).GroupBy(Barcode).All(plate => MostCommon(plate.Select(s => states[s])) == MostCommon(states));
+                    bool inlier = Enumerable.Range(0, ns).GroupBy(Barcode).All(plate => MostCommon(plate.Select(s => state[i][s])) == MostCommon(state[i]));
                     // Every sample has a call: the stand-in's copy numbers are whole numbers.
-                    return new[] { r.Name, inlier ? "Pass" : "Fail" }.Concat(Enumerable.Range(0, 7).Select(c => states.Count(x => x == c).ToString()))
+                    return new[] { r.Name, inlier ? "Pass" : "Fail" }.Concat(Enumerable.Range(0, 7).Select(c => state[i].Count(x => x == c).ToString()))
                         .Concat(Enumerable.Repeat("0", 7));
                 }));
 
@@ -213,6 +212,10 @@ namespace AptStandIn
         }
 
         private static string YesNo(bool value) => value ? "yes" : "no";
+
+        /// <summary>The most frequent of the values, the smallest of those tied; default where there are none.</summary>
+        private static T MostCommon<T>(IEnumerable<T> values) =>
+            values.GroupBy(v => v).OrderByDescending(g => g.Count()).ThenBy(g => g.Key).Select(g => g.Key).FirstOrDefault();
 
         /// <summary>
         /// Where the stand-in places the probesets (it reads no genome annotation): on the
@@ -480,11 +483,11 @@ namespace AptStandIn
                 table.Rows.GroupBy(r => r[region]).Select(g =>
                 {
                     var called = g.Where(r => int.TryParse(r[call], out _)).ToList();
-                    string common = called.GroupBy(r => r[call]).OrderByDescending(c => c.Count()).Select(c => c.Key).FirstOrDefault();
+                    string common = MostCommon(called.Select(r => r[call]));
                     double solution = (double)called.Count / g.Count();
                     double integer = (double)called.Count(r => Math.Abs(2 * Math.Pow(2, TextTable.Number(r[ratio])) - int.Parse(r[call])) <= 0.25) / g.Count();
                     var plates = called.GroupBy(r => plateOf.TryGetValue(r[sample], out string p) ? p : string.Empty).ToList();
-                    double inlier = plates.Count == 0 ? 0 : (double)plates.Count(p => p.GroupBy(r => r[call]).OrderByDescending(c => c.Count()).First().Key == common) / plates.Count;
+                    double inlier = plates.Count == 0 ? 0 : (double)plates.Count(p => MostCommon(p.Select(r => r[call])) == common) / plates.Count;
                     double concordance = (double)called.Count(r => r[call] == common) / g.Count();
                     return new[]
                     {
@@ -496,9 +499,10 @@ namespace AptStandIn
             if (!string.IsNullOrEmpty(batch))
             {
                 string normals = Path.Combine(batch, job.Get("batch-folder-data-dir") ?? "AxiomAnalysisSuiteData", "CN_reference_normal.a5");
+                string Normal(string[] r) => r[call] == "2" ? "TRUE" : "FALSE";
                 Hdf5Table.WriteFile(normals, file => Hdf5Table.WriteTable(file, "CN_reference_normal",
                     new[] { ("cel_files", "s256"), ("CN_Region", "s64"), ("normal_cn", "s8"), ("normal_cn_state", "i"), ("normal_cn.original", "s8") },
-                    table.Rows.Select(r => new object[] { r[sample], r[region], r[call] == "2" ? "TRUE" : "FALSE", int.TryParse(r[call], out int c) ? c : -1, r[call] == "2" ? "TRUE" : "FALSE" }).ToArray()));
+                    table.Rows.Select(r => new object[] { r[sample], r[region], Normal(r), int.TryParse(r[call], out int c) ? c : -1, Normal(r) }).ToArray()));
             }
             run.Message("Region metrics written.");
         }
