@@ -30,19 +30,25 @@ namespace AGATHA.Tests.Workflows
             return batch;
         }
 
+        /// <summary>Runs best practices on the batch through the workflow service; asserts that it finished.</summary>
+        private static void RunBestPractices(WorkflowBatch batch)
+        {
+            var service = batch.Service();
+            var workflow = batch.Create(service, WorkflowBatch.Mode("automated_qc"));
+            // The final classification reruns the job order that SNP QC wrote as "Temp\Ps_Classification.APT2Input".
+            batch.ShareFiles(workflow, "Temp\\Ps_Classification.APT2Input");
+
+            WorkflowBatch.RunToEnd(service, workflow);
+
+            Assert.True(workflow.Status == WorkflowStatus.Finished, workflow.Status + ": " + workflow.Message + string.Join("\n", batch.LoggedErrors));
+        }
+
         [Fact]
         public void BestPracticesWithPlateNormRegenotypesThePlatesAndUpdatesTheCalls()
         {
             using (var batch = TwoPlates(null))
             {
-                var service = batch.Service();
-                var workflow = batch.Create(service, WorkflowBatch.Mode("automated_qc"));
-                // The final classification reruns the job order that SNP QC wrote as "Temp\Ps_Classification.APT2Input".
-                batch.ShareFiles(workflow, "Temp\\Ps_Classification.APT2Input");
-
-                WorkflowBatch.RunToEnd(service, workflow);
-
-                Assert.True(workflow.Status == WorkflowStatus.Finished, workflow.Status + ": " + workflow.Message + string.Join("\n", batch.LoggedErrors));
+                RunBestPractices(batch);
                 // The normalized signals were genotyped again and classified.
                 Assert.True(File.Exists(batch.OutputFile(@"PlateNorm\PlateNorm.summary.txt")));
                 Assert.True(File.Exists(batch.OutputFile(@"PlateNorm\PlateNorm.calls.txt")));
@@ -72,14 +78,7 @@ namespace AGATHA.Tests.Workflows
             using (var batch = TwoPlates("5"))
             {
                 batch.ConfigurationFake.Values["DiskCleanup"] = true;
-                var service = batch.Service();
-                var workflow = batch.Create(service, WorkflowBatch.Mode("automated_qc"));
-                // The final classification reruns the job order that SNP QC wrote as "Temp\Ps_Classification.APT2Input".
-                batch.ShareFiles(workflow, "Temp\\Ps_Classification.APT2Input");
-
-                WorkflowBatch.RunToEnd(service, workflow);
-
-                Assert.True(workflow.Status == WorkflowStatus.Finished, workflow.Status + ": " + workflow.Message + string.Join("\n", batch.LoggedErrors));
+                RunBestPractices(batch);
                 // No step after the summary step ran, and the calls stay as genotyped (11: no call).
                 Assert.False(File.Exists(batch.OutputFile(@"Temp\PlateNorm_GenoTyping.APT2Input")));
                 Assert.False(File.Exists(batch.OutputFile(@"PlateNorm\PlateNorm.calls.txt")));
