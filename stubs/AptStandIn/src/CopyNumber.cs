@@ -133,7 +133,8 @@ namespace AptStandIn
         /// region's place; per region the number of samples at each copy number and whether the
         /// plates agree (Plate inlier status: Pass where every plate's most common copy number is
         /// the batch's); per sample the segments (runs of neighbouring probesets with the same
-        /// copy number), and the data file of them (WriteCnvFile).
+        /// copy number), in the batch root (the folder that holds out-dir, CNData), where the
+        /// program names that file, and the data file of them (WriteCnvFile).
         /// </summary>
         public static void Run(Run run)
         {
@@ -188,7 +189,7 @@ namespace AptStandIn
 
             // Segments: per sample and chromosome, runs of neighbouring probesets with the same copy number.
             var segments = Runs(places.Chromosomes, ns, (p, s) => State(lr[p, s]));
-            Outputs.Table(Outputs.In(outDir, name + ".cnsegments.txt"), headers, new[] { "sample_name", "start_probeset", "end_probeset", "cn_state", "num_probesets" },
+            Outputs.Table(Outputs.In(Path.GetDirectoryName(outDir), name + ".cnsegments.txt"), headers, new[] { "sample_name", "start_probeset", "end_probeset", "cn_state", "num_probesets" },
                 segments.Select(g => new[] { samples[g.Sample], probesets[g.Members[0]], probesets[g.Members.Last()], g.Value.ToString(), g.Members.Count.ToString() }));
             WriteCnvFile(job, Outputs.In(outDir, name + ".cnv.a5"), headers, probesets, samples, lr, places, segments, regions);
             run.Message("Called copy number of " + ns + " samples over " + regions.Count + " regions.");

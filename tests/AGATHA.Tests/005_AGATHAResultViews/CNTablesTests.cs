@@ -80,6 +80,9 @@ namespace AGATHA.Tests.AGATHAResultViews
                     Assert.Equal(new[] { "R1", "R2" }, Column(segments, "CN_Region"));
                     Assert.Equal(new[] { "1", "2" }, Column(segments, "CN_State"));
 
+                    // The CN data export names its segments file after the one in the batch root.
+                    Assert.Equal("AxiomCNVMix.cnsegments.txt", result.FirstPartThatExists("AxiomCN.cnsegments.txt", "AxiomCNVMix.cnsegments.txt"));
+
                     // The Mega Region plot places the regions by the region-info header lines.
                     var readHeader = typeof(AGATHAAnalysisResultVM).GetMethod("ReadHeader", BindingFlags.NonPublic | BindingFlags.Instance);
                     using (var reader = new StreamReader(Path.Combine(result.DirectoryPath, @"CNData\AxiomCNVMix.cnregioncalls.txt")))

@@ -70,6 +70,7 @@ namespace AGATHA_ResultViews.Table.CNSegments
             _configurationService = configurationService;
             _logger = loggingService;
             Table = new CNSegmentsTableVM(_sampleTableVM, analysisResult, dialogService, configurationService, libraryService);
+            Table.ExportCommands.Add(new NamedGenericCommand("CN Data Folder", ExportCNDataFolder));
             // The table is loaded once up front; later reloads come only from the sample-table
             // events below, and only while syncing.
             Table.Initialize(false);
