@@ -30,8 +30,9 @@ namespace AGATHA.Tests.Workflows
                 Assert.True(workflow.Status == WorkflowStatus.Finished, workflow.Status + ": " + workflow.Message);
                 Assert.True(File.Exists(batch.OutputFile("AxiomGT1.calls.txt")));
                 // The deleted stretch is one segment of copy number 1.
-                Assert.Equal("1", Row(batch, "AxiomHMM.cnsegments.txt", "del.CEL", "AX-1")[3]);
-                Assert.Equal("AX-3", Row(batch, "AxiomHMM.cnsegments.txt", "del.CEL", "AX-1")[2]);
+                var segment = Row(batch, "AxiomHMM.cnsegments.txt", "del.CEL", "AX-1");
+                Assert.Equal("1", segment[3]);
+                Assert.Equal("AX-3", segment[2]);
             }
         }
 
