@@ -60,10 +60,7 @@ namespace AGATHA.Tests.AGATHAResultViews
         {
             using (var batch = WorkflowBatch.CopyNumberBatch())
             {
-                var service = batch.Service();
-                var workflow = batch.Create(service, WorkflowBatch.Mode("copy_number_fixed"));
-                WorkflowBatch.RunToEnd(service, workflow);
-                Assert.True(workflow.Status == WorkflowStatus.Finished, workflow.Status + ": " + workflow.Message);
+                var workflow = batch.RunFinished("copy_number_fixed");
 
                 using (var result = AnalysisResult.Open(batch.Output, null, true))
                 {

@@ -78,10 +78,7 @@ namespace AGATHA.Tests.AGATHAViewerTests
             using (var batch = new WorkflowBatch())
             {
                 batch.AddStandardCels();
-                var service = batch.Service();
-                var workflow = batch.Create(service, WorkflowBatch.Mode("automated_qc"));
-                WorkflowBatch.RunToEnd(service, workflow);
-                Assert.True(workflow.Status == WorkflowStatus.Finished, workflow.Status + ": " + workflow.Message);
+                batch.RunFinished("automated_qc");
 
                 RegisterViewerTypes();
 

@@ -22,12 +22,7 @@ namespace AGATHA.Tests.Workflows
         {
             using (var batch = WorkflowBatch.CopyNumberBatch())
             {
-                var service = batch.Service();
-                var workflow = batch.Create(service, WorkflowBatch.Mode("copy_number_discovery"));
-
-                WorkflowBatch.RunToEnd(service, workflow);
-
-                Assert.True(workflow.Status == WorkflowStatus.Finished, workflow.Status + ": " + workflow.Message);
+                batch.RunFinished("copy_number_discovery");
                 Assert.True(File.Exists(batch.OutputFile("AxiomGT1.calls.txt")));
                 // The deleted stretch is one segment of copy number 1.
                 var segment = Row(batch, "AxiomHMM.cnsegments.txt", "del.CEL", "AX-1");

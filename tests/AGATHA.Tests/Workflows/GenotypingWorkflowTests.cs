@@ -21,12 +21,7 @@ namespace AGATHA.Tests.Workflows
             {
                 batch.ConfigurationFake.Values["DiskCleanup"] = true;
                 batch.AddStandardCels();
-                var service = batch.Service();
-                var workflow = batch.Create(service, WorkflowBatch.Mode("automated_qc"));
-
-                WorkflowBatch.RunToEnd(service, workflow);
-
-                Assert.True(workflow.Status == WorkflowStatus.Finished, workflow.Status + ": " + workflow.Message + string.Join("\n", batch.LoggedErrors));
+                batch.RunFinished("automated_qc");
                 // The sample whose alleles do not separate fails dish QC and is not genotyped.
                 Assert.Contains("bad.CEL", batch.Lines(@"QC\Geno-qcResults.txt").Single(l => l.StartsWith("bad.CEL")));
                 Assert.Equal(new[] { "s1.CEL", "s2.CEL", "s3.CEL", "s4.CEL" }, File.ReadAllLines(batch.OutputFile("genotyping_cel_files.txt")).Skip(1).Select(Path.GetFileName));
@@ -54,12 +49,7 @@ namespace AGATHA.Tests.Workflows
             using (var batch = new WorkflowBatch())
             {
                 batch.AddStandardCels();
-                var service = batch.Service();
-                var workflow = batch.Create(service, WorkflowBatch.Mode("sample_qc"));
-
-                WorkflowBatch.RunToEnd(service, workflow);
-
-                Assert.True(workflow.Status == WorkflowStatus.Finished, workflow.Status + ": " + workflow.Message);
+                batch.RunFinished("sample_qc");
                 // The QC genotyping ran on the four samples that passed dish QC, with their sex.
                 var report = batch.Lines(@"QC\GenotypingQC.report.txt").Where(l => !l.StartsWith("#")).Skip(1).Select(l => l.Split('\t')).ToList();
                 Assert.Equal(new[] { "s1.CEL female", "s2.CEL male", "s3.CEL female", "s4.CEL male" }, report.Select(r => r[0] + " " + r[1]));
@@ -80,12 +70,7 @@ namespace AGATHA.Tests.Workflows
             using (var batch = new WorkflowBatch())
             {
                 batch.AddStandardCels();
-                var service = batch.Service();
-                var workflow = batch.Create(service, WorkflowBatch.Mode("probeset_genotyping"));
-
-                WorkflowBatch.RunToEnd(service, workflow);
-
-                Assert.True(workflow.Status == WorkflowStatus.Finished, workflow.Status + ": " + workflow.Message);
+                batch.RunFinished("probeset_genotyping");
                 Assert.False(File.Exists(batch.OutputFile(@"QC\Geno-qcResults.txt")));
                 using (var result = AnalysisResult.Open(batch.Output, null, true))
                 {
@@ -103,12 +88,7 @@ namespace AGATHA.Tests.Workflows
             using (var batch = new WorkflowBatch())
             {
                 batch.AddStandardCels(false);
-                var service = batch.Service();
-                var workflow = batch.Create(service, WorkflowBatch.Mode("summary_only"));
-
-                WorkflowBatch.RunToEnd(service, workflow);
-
-                Assert.True(workflow.Status == WorkflowStatus.Finished, workflow.Status + ": " + workflow.Message);
+                batch.RunFinished("summary_only");
                 // Two rows (A and B signal) a genotyping probeset; s1 is AA at AX-1.
                 var summary = batch.Lines("AxiomGT1.summary.txt").Where(l => !l.StartsWith("#")).ToList();
                 Assert.Equal(1 + 2 * 12, summary.Count);

@@ -315,14 +315,14 @@ namespace AGATHA.Tests.Workflows
             Thread.Sleep(300);
         }
 
-        /// <summary>Runs a workflow of the mode into Output, as RunToEnd does; throws unless it finished.</summary>
-        public void RunFinished(string mode)
+        /// <summary>Runs a workflow of the mode into Output, as RunToEnd does, and asserts that it finished; returns the workflow.</summary>
+        public IWorkflowInfo RunFinished(string mode)
         {
             var service = Service();
             var workflow = Create(service, Mode(mode));
             RunToEnd(service, workflow);
-            if (workflow.Status != WorkflowStatus.Finished)
-                throw new InvalidOperationException("The batch did not finish: " + workflow.Message);
+            Xunit.Assert.True(workflow.Status == WorkflowStatus.Finished, workflow.Status + ": " + workflow.Message + string.Join("\n", LoggedErrors));
+            return workflow;
         }
 
         /// <summary>
