@@ -181,7 +181,8 @@ namespace AptStandIn
                     .Concat(new[] { "Number of NoCall" }).Concat(Enumerable.Range(0, 6).Select(c => "Number of NoCall_" + c + "or" + (c + 1))),
                 regions.Select((r, i) =>
                 {
-                    bool inlier = Enumerable.Range(0, ns).GroupBy(Barcode).All(plate => MostCommon(plate.Select(s => state[i][s])) == MostCommon(state[i]));
+                    int common = MostCommon(state[i]);
+                    bool inlier = Enumerable.Range(0, ns).GroupBy(Barcode).All(plate => MostCommon(plate.Select(s => state[i][s])) == common);
                     // Every sample has a call: the stand-in's copy numbers are whole numbers.
                     return new[] { r.Name, inlier ? "Pass" : "Fail" }.Concat(Enumerable.Range(0, 7).Select(c => state[i].Count(x => x == c).ToString()))
                         .Concat(Enumerable.Repeat("0", 7));

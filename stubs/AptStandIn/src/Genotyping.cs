@@ -326,9 +326,7 @@ namespace AptStandIn
                 .Select(n => Path.Combine(batchFolder, n)).FirstOrDefault(n => File.Exists(n + ".index.txt") && File.Exists(n + ".bin"));
             if (name == null)
                 return null;
-            var table = TextTable.Read(name + ".index.txt");
-            int alleles = int.Parse(table.Headers.First(h => h.Key == "max-alleles").Value);
-            var names = table.Headers.Where(h => h.Key.StartsWith("cel-name-")).OrderBy(h => int.Parse(h.Key.Substring("cel-name-".Length))).Select(h => h.Value).ToArray();
+            var (table, alleles, names) = ReadIndex(name + ".index.txt");
             int np = table.Rows.Count, ns = names.Length;
             var set = new CallSet
             {
@@ -357,6 +355,15 @@ namespace AptStandIn
             return set;
         }
 
+        /// <summary>The index of a genotype matrix: its rows (probesetid, rowindex, offset), the
+        /// number of alleles of each record and the CEL names in column order.</summary>
+        private static (TextTable Table, int Alleles, string[] Names) ReadIndex(string index)
+        {
+            var table = TextTable.Read(index);
+            return (table, int.Parse(table.Headers.First(h => h.Key == "max-alleles").Value),
+                table.Headers.Where(h => h.Key.StartsWith("cel-name-")).OrderBy(h => int.Parse(h.Key.Substring("cel-name-".Length))).Select(h => h.Value).ToArray());
+        }
+
         /// <summary>
         /// Sets the call byte of the given samples of the given probesets in the batch's genotype
         /// matrix (AxiomAnalysisSuiteData\All_genotypes_by_snps.CHP.bin and its index).
@@ -367,8 +374,7 @@ namespace AptStandIn
             string index = Path.Combine(batchFolder, "AxiomAnalysisSuiteData\\All_genotypes_by_snps.CHP.index.txt");
             if (!File.Exists(bin) || !File.Exists(index))
                 throw new StandInException("The genotype matrix of the batch \"" + batchFolder + "\" was not found.");
-            var table = TextTable.Read(index);
-            int alleles = int.Parse(table.Headers.First(h => h.Key == "max-alleles").Value);
+            var (table, alleles, _) = ReadIndex(index);
             int sampleSize = 5 + 4 * alleles;
             using (var stream = new FileStream(bin, FileMode.Open, FileAccess.ReadWrite))
             {

@@ -207,10 +207,8 @@ namespace AptStandIn
         {
             string bin = Path.Combine(batchFolder, "AxiomAnalysisSuiteData\\All_genotypes_by_snps.CHP.bin");
             string index = Path.Combine(batchFolder, "AxiomAnalysisSuiteData\\All_genotypes_by_snps.CHP.index.txt");
-            var table = TextTable.Read(index);
-            int alleles = int.Parse(table.Headers.First(h => h.Key == "max-alleles").Value);
+            var (table, alleles, names) = ReadIndex(index);
             int sampleSize = 5 + 4 * alleles;
-            var names = table.Headers.Where(h => h.Key.StartsWith("cel-name-")).ToDictionary(h => int.Parse(h.Key.Substring("cel-name-".Length)) - 1, h => h.Value);
             var rowOf = Enumerable.Range(0, set.Probesets.Count).ToDictionary(p => set.Probesets[p].Id);
             var columnOf = Enumerable.Range(0, set.SampleNames.Length).ToDictionary(s => set.SampleNames[s]);
             using (var stream = new FileStream(bin, FileMode.Open, FileAccess.ReadWrite))
@@ -221,11 +219,11 @@ namespace AptStandIn
                     if (!probesets.Contains(row[0]) || !rowOf.TryGetValue(row[0], out int p))
                         continue;
                     long offset = long.Parse(row[2]);
-                    foreach (var name in names)
+                    for (int column = 0; column < names.Length; column++)
                     {
-                        if (!columnOf.TryGetValue(name.Value, out int s))
+                        if (!columnOf.TryGetValue(names[column], out int s))
                             continue;
-                        stream.Position = offset + (long)name.Key * sampleSize;
+                        stream.Position = offset + (long)column * sampleSize;
                         int call = set.Calls[p, s];
                         writer.Write((byte)(call == CallSet.AA ? 6 : call == CallSet.AB ? 8 : call == CallSet.BB ? 7 : 11));
                         writer.Write((float)set.Confidence[p, s]);
