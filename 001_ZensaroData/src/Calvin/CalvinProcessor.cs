@@ -1371,6 +1371,9 @@ namespace Zensaro.Data.Calvin
                 throw new Exception(String.Format("dataSetBytes length ({0}) does not match the expected length. rowSize={1}, rowCount={2}.", dataSetBytes.Length, rowSize, rowCount));
             }
 
+            //Append to the end of the file
+            stream.Position = stream.Length;
+
             //Determine Data Group
             DataGroupInfo dataGroupInfo = null;
             foreach (DataGroupInfo dg in this.DataGroupInfos)
@@ -1858,8 +1861,8 @@ namespace Zensaro.Data.Calvin
                 // write back all rows in the match range
                 // this may overwrite undirty and uncommited rows as well, but there is no penalty
                 int rowsToWrite = j - i + 1;
-                stream.Position = dataSetInfo.DataOffset + dataSetInfo.RowSize * bufferRowIndex;
-                stream.Write(buffer, 0, dataSetInfo.RowSize * rowsToWrite);
+                stream.Position = dataSetInfo.DataOffset + dataSetInfo.RowSize * (bufferRowIndex + i);
+                stream.Write(buffer, dataSetInfo.RowSize * i, dataSetInfo.RowSize * rowsToWrite);
 
                 //Clean the dirty rows
                 for (int k = 0; k < bufferRowCount; k++)
