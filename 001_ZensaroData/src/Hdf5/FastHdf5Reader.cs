@@ -376,7 +376,7 @@ namespace Zensaro.Data.Hdf5
                 // Get dataset information.
                 dataTypeID = H5D.getType(datasetID);
                 dataSpaceID = H5D.getSpace(datasetID);
-                var dims = (int)H5S.getSimpleExtentDims(dataSpaceID).Sum();
+                var dims = (int)H5S.getSimpleExtentDims(dataSpaceID)[0];
                 var dataTypeSize = H5T.getSize(dataTypeID);
                 var dataTypeClass = H5T.getClass(dataTypeID);
                 ITableColumnReader[] colReaders;
@@ -619,7 +619,7 @@ namespace Zensaro.Data.Hdf5
                 // so a column's position does not depend on which columns were requested.
                 var field = new CompoundTableField(dataTypeID, i, byteOffset);
                 // The running total must grow for every member, not only for selected ones.
-                // Otherwise later columns would read from the wrong position.
+                // Columns are read at the member's declared offset, which also counts any padding.
                 byteOffset = byteOffset + field.Size;
                 // Names are matched exactly and case-sensitively. A requested name that matches no
                 // member is skipped without error, so the result can be shorter than the request,
@@ -628,7 +628,7 @@ namespace Zensaro.Data.Hdf5
                 {
                     H5TableColumnType fieldType = GetColumnType(field.Class, field.IsVariableString, field.Size,
                                                                   field.Sign);
-                    colReaders.Add(GetColumnReader(fieldType, field.Size, field.ByteOffset, rowCount, field.Name, field.Order == H5T.Order.BE));
+                    colReaders.Add(GetColumnReader(fieldType, field.Size, field.Offset, rowCount, field.Name, field.Order == H5T.Order.BE));
 
                 }
             }
@@ -1045,10 +1045,9 @@ namespace Zensaro.Data.Hdf5
                                             "Expecting dimension's length to be greater than 0. DataGroup={0} DataSet={1}", dataGroupName, dataSetName));
                 }
 
-                float[] data = new float[dims[0]];
-                // The library converts from the stored float type to the native float. Only the
-                // first extent sizes the array, so a multi-dimensional dataset is larger than this
-                // array.
+                float[] data = new float[dims.Aggregate(1L, (a, b) => a * b)];
+                // The library converts from the stored float type to the native float. The array
+                // holds every element, the product of all extents.
                 H5D.read(datasetID, new H5DataTypeId(H5T.H5Type.NATIVE_FLOAT), new H5Array<float>(data)); // read into the float array
                 return data;
 
@@ -1254,7 +1253,7 @@ namespace Zensaro.Data.Hdf5
                                             "Expecting dimension's length to be greater than 0. DataGroup={0} DataSet={1}", dataGroupName, dataSetName));
                 }
 
-                int[] data = new int[dims[0]];
+                int[] data = new int[dims.Aggregate(1L, (a, b) => a * b)];
                 // The library converts from the stored integer type to the native int. Values out
                 // of range are handled by HDF5's conversion rules.
                 H5D.read(datasetID, new H5DataTypeId(H5T.H5Type.NATIVE_INT), new H5Array<int>(data)); // read into the int array
