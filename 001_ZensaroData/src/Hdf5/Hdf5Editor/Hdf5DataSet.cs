@@ -45,11 +45,11 @@ namespace Zensaro.Data.Hdf5.Hdf5Editor
             {
                 throw new Exception(Dims.Length + " dims Data Sets are not supported.");
             }
-            // Dims[0] is the row count. SpaceSize adds up member sizes, so 100 rows of 12 bytes
-            // give 1200 bytes.
+            // Dims[0] is the row count. SpaceSize uses the full type size, padding included, so
+            // 100 rows of 12 bytes give 1200 bytes.
             long count = Dims[0];
             Fields = GetInfo();
-            TypeSize = Fields.Sum(f => f.Size);
+            TypeSize = H5T.getSize(TypeID);
             SpaceSize = TypeSize*count;
         }
 
@@ -69,7 +69,7 @@ namespace Zensaro.Data.Hdf5.Hdf5Editor
             }
             long count = Dims[0];
             Fields = GetInfo();
-            TypeSize = Fields.Sum(f => f.Size);
+            TypeSize = H5T.getSize(TypeID);
             SpaceSize = TypeSize * count;
         }
 
@@ -126,6 +126,10 @@ namespace Zensaro.Data.Hdf5.Hdf5Editor
         /// </summary>
         public CompoundTableField[] GetInfo()
         {
+            if (H5T.getClass(TypeID) != H5T.H5TClass.COMPOUND)
+            {
+                return new CompoundTableField[0];
+            }
             long fields = H5TB.getTableInfo(ParentGroup.GroupID, DataSetName).nFields;
             var compoundTableInfo = new CompoundTableField[fields];
 
