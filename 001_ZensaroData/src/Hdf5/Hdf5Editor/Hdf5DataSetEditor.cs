@@ -154,9 +154,12 @@ namespace Zensaro.Data.Hdf5.Hdf5Editor
                         return finalArr;
                     }
                 case H5T.H5TClass.TIME:
-                    // TIME values are returned as raw ASCII bytes without matching them to the
-                    // member size.
-                    return Encoding.ASCII.GetBytes(value);
+                    // TIME values are returned as ASCII bytes cut or zero-padded to the member
+                    // size.
+                    var timeArr = new byte[size];
+                    var timeSrc = Encoding.ASCII.GetBytes(value);
+                    Array.Copy(timeSrc, timeArr, Math.Min(timeSrc.Length, size));
+                    return timeArr;
                 case H5T.H5TClass.FLOAT:
                     // Parsing uses the current culture, so the decimal separator depends on the
                     // machine settings. Bad input throws FormatException.
