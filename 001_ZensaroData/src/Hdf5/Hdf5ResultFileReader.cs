@@ -173,8 +173,7 @@ namespace Zensaro.Data.Hdf5
         {
             value = null;
             DataTable dt = null;
-            // With a group, a table without key and val still returns true with a null value, and
-            // the last matching row wins.
+            // With a group, the last matching row wins.
             if(!string.IsNullOrEmpty(groupName))
             {
                 dt = GetParameterTable(groupName);
@@ -191,7 +190,7 @@ namespace Zensaro.Data.Hdf5
                             }
                         }    
                     }
-                    return true;
+                    return value != null;
                 }
             }
             else
@@ -221,8 +220,7 @@ namespace Zensaro.Data.Hdf5
             List<KeyValuePair<string, string>> allParam = new List<KeyValuePair<string, string>>();
             if (string.IsNullOrEmpty(groupName))
             {
-                // Tables without key and val columns are skipped here, but not when a group is
-                // named.
+                // Tables without key and val columns are skipped.
                 foreach (DataTable table in _parameters.Tables)
                 {
                     if (table.Columns.Contains("key") && table.Columns.Contains("val"))
@@ -239,7 +237,7 @@ namespace Zensaro.Data.Hdf5
             else
             {
                 DataTable table = GetParameterTable(groupName);
-                if(table != null)
+                if(table != null && table.Columns.Contains("key") && table.Columns.Contains("val"))
                 {
                     foreach (DataRow dr in table.Rows)
                     {
