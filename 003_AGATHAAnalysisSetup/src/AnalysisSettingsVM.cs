@@ -318,7 +318,7 @@ namespace AGATHA_AnalysisSetup
             ResourcesUtils.ClearObservableCollection(Configurations);
             _ignoreCurrentConfigurationChanged = false;
 
-            Steps = null;
+            Steps = new List<StepVM<FileParameterVM>>(0);
             if (CurrentArrayType == null)
             {
                 Steps = null;
