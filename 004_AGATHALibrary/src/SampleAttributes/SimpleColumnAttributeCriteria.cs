@@ -80,7 +80,7 @@ namespace AGATHA_Library.SampleAttributes
                 if (columnIndex < 0)
                     CurrentColumnIndex = columnIndex;
                 else
-                    CurrentColumnIndex = columnIndex + firstRowLength.Value - tableReader.Columns.Length;
+                    CurrentColumnIndex = columnIndex + (firstRowLength ?? tableReader.Columns.Length) - tableReader.Columns.Length;
             }
 
             // When the reader or its columns are null, the index from any earlier initialization
