@@ -464,9 +464,8 @@ namespace AGATHA_ResultViews
 		}
 
 		/// <summary>
-		/// Reloading assumes the default tabs already exist with their names. The scatter and DQC
-		/// or QC_CR plate casts throw if a tab was closed, and only the MAPD lookup is
-		/// null-guarded.
+		/// Reloading assumes the default tabs already exist with their names. The DQC and QC_CR
+		/// plate casts throw if a tab was closed; the scatter and MAPD lookups are null-guarded.
 		/// </summary>
 		private void ReloadDefaultGraphs(List<GraphSettings> graphSettings)
 		{
@@ -482,7 +481,7 @@ namespace AGATHA_ResultViews
 					if (graphSettings.Count == 0 || graphSettings.Any((GraphSettings g) => g.TabName == "SP: QC_CR vs DQC"))
 					{
 						ScatterPlotVM scatterPlotVM = (ScatterPlotVM)TabCollection.FirstOrDefault((TabVM x) => x.TabName == "SP: QC_CR vs DQC");
-						if (scatterPlotVM.ColorPicker != null)
+						if (scatterPlotVM?.ColorPicker != null)
 						{
 							Tuple<string, ColumnVM> colorGenderColumn = scatterPlotVM.ColorPicker.Columns.FirstOrDefault((Tuple<string, ColumnVM> c) => c.Item2 != null && c.Item2.ColumnKey == "qc_computed_gender");
 							if (colorGenderColumn != null)
@@ -490,7 +489,7 @@ namespace AGATHA_ResultViews
 								scatterPlotVM.ColorPicker.ColorColumn = colorGenderColumn.Item2;
 							}
 						}
-						if (scatterPlotVM.ShapePicker != null)
+						if (scatterPlotVM?.ShapePicker != null)
 						{
 							Tuple<string, ColumnVM> shapeGenderColumn = scatterPlotVM.ShapePicker.Columns.FirstOrDefault((Tuple<string, ColumnVM> c) => c.Item2 != null && c.Item2.ColumnKey == "qc_computed_gender");
 							if (shapeGenderColumn != null)
@@ -691,10 +690,10 @@ namespace AGATHA_ResultViews
 			}
 			else
 			{
-				// A region missing from the annotations yields a null row here, which the
-				// chromosome checks below would dereference.
+				// A region missing from the annotations yields a null row here, which is reported
+				// as an unknown chromosome.
 				List<object[]> regionAnnotations = cnRegions.Select((string cnRegion) => annotations.Rows.FirstOrDefault((object[] x) => x[0].ToString().Trim() == cnRegion)).ToList();
-				if (regionAnnotations.Any((object[] x) => Convert.ToString(x[1]) == null))
+				if (regionAnnotations.Any((object[] x) => x == null || Convert.ToString(x[1]) == null))
 				{
 					DialogService.ShowMessage("Mega Region Plot can not be created with CN Regions from unknown chromosome", "Mega Region CN Plot", DialogButtons.OK, isModal: false);
 					return;
@@ -1152,9 +1151,10 @@ namespace AGATHA_ResultViews
 				int progressCounter = 0;
 				double length = Convert.ToDouble(streamReader.BaseStream.Length);
 				// Per-row updates are buffered while the file is applied and DoUpdate is restored
-				// only after the loop. An exception thrown mid-file leaves DoUpdate false, because
-				// there is no finally.
+				// in finally, even when an exception is thrown mid-file.
 				dataReader.DoUpdate = false;
+				try
+				{
 				int changedCount = 0;
 				IList<string> allowedCalls = null;
 				sbyte callCode = 0;
@@ -1267,9 +1267,13 @@ namespace AGATHA_ResultViews
 						DialogService.Progress = (double)streamReader.BaseStream.Position / length;
 					}
 				}
-				dataReader.DoUpdate = true;
 				_loggingService.LogMessage("@@@@@@@@@change call time in ms  " + stopwatch.ElapsedMilliseconds + " for " + changedCount + " probesets.");
 				DialogService.Progress = 1.0;
+				}
+				finally
+				{
+					dataReader.DoUpdate = true;
+				}
 			}
 			return txtFilePath;
 		}
@@ -1559,9 +1563,8 @@ namespace AGATHA_ResultViews
 						{
 							throw new Exception("The file Ps.performance.txt does not exist. Please run regenerate snp metric.");
 						}
-						// psPerformanceFilePath is still null at this point, so GetFileName yields
-						// null and the temp file path is taken as it stands.
-						psPerformanceFilePath = Path.Combine(ConfigurationService.GetNewTempFilePath(), Path.GetFileName(psPerformanceFilePath));
+						// The performance file is extracted to a new temp file path.
+						psPerformanceFilePath = ConfigurationService.GetNewTempFilePath();
 						AnalysisResult.ExtractByName("SNPolisher\\Ps.performance.txt", psPerformanceFilePath);
 					}
 					ThresholdConfiguration thresholdConfiguration = ((reanalyzeVm.ThresholdSettings != null) ? reanalyzeVm.ThresholdSettings.GetCurrentConfig() : AnalysisResult.GetThresholdConfiguration());

@@ -1060,7 +1060,7 @@ namespace AGATHA_ResultViews.Analysis
                 // field. Field 1 is taken as the chromosome and field 2 as the start position.
                 var regions = selectedRows.Select(cnRegion => annotations.Rows.FirstOrDefault(x => x[0].ToString().Trim() == cnRegion)).ToList();
 
-                if (regions.Any(x => Convert.ToString(x[1]) == null))
+                if (regions.Any(x => x == null || Convert.ToString(x[1]) == null))
                 {
                     DialogService.ShowMessage($"Mega Region Plot can not be created with CN Regions from unknown chromosome", "Mega Region CN Plot", DialogButtons.Ok);
                     return;
@@ -1572,9 +1572,11 @@ namespace AGATHA_ResultViews.Analysis
                 var updateCount = 0;
                 double fileSize = Convert.ToDouble(textReader.BaseStream.Length);
                 double progress;
-                // Updates are batched while the file is read and switched back on after the last
-                // row.
+                // Updates are batched while the file is read and switched back on in finally, even
+                // when an exception is thrown mid-file.
                 reader.DoUpdate = false;
+                try
+                {
                 var count = 0;
 
                 ICollection<string> callsListbasedOnNumallele = null;
@@ -1703,9 +1705,13 @@ namespace AGATHA_ResultViews.Analysis
                     }
                 }
 
-                reader.DoUpdate = true;
                 LoggingService.Information("@@@@@@@@@change call time in ms  " + timer.ElapsedMilliseconds + " for " + updateCount + " probesets.");
                 DialogService.Progress = 1;
+                }
+                finally
+                {
+                    reader.DoUpdate = true;
+                }
             }
             return txtFilePath;
         }
