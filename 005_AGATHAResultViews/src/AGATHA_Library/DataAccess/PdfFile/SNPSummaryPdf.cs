@@ -46,8 +46,11 @@ namespace AGATHA_Library.DataAccess.PdfFile
 				// Space in points taken from each cell so that images fit inside the cell bounds.
 				float remainderSpace = 15;
 
-				double rowSize = (document.DefaultPageSetup.PageWidth.Point) / (double)RowCount - remainderSpace;
-				double columnSize = (document.DefaultPageSetup.PageHeight.Point) / (double)ColCount - remainderSpace;
+				Unit pageWidth;
+				Unit pageHeight;
+				PageSetup.GetPageSize(PageFormat.A2, out pageWidth, out pageHeight);
+				double rowSize = (pageWidth.Point) / (double)RowCount - remainderSpace;
+				double columnSize = (pageHeight.Point) / (double)ColCount - remainderSpace;
 				// Images are square, so the smaller of the two cell dimensions is used for both
 				// sides.
 				double imageSize = (columnSize > rowSize) ? rowSize : columnSize;
