@@ -648,6 +648,8 @@ namespace AGATHA_ResultViews.AlleleTranslation
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                _dialogService.ShowMessage("Allele translation failed:\n" + ex.Message, "Allele Translation", DialogButtons.Ok);
+                return;
             }
             finally
             {
@@ -689,8 +691,8 @@ namespace AGATHA_ResultViews.AlleleTranslation
 
             }
 
-            // This runs after the finally block whatever the outcome, including cancel and
-            // failure.
+            // This runs after the finally block, including cancel and failure, but not after an
+            // exception.
             ResourcesUtils.OpenFolderInExplorer(Path.Combine(OutputFolder, OutputName));
         }
 
