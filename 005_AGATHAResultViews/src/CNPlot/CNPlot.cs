@@ -297,10 +297,16 @@ namespace AGATHA_ResultViews.CNPlot
             // Listens through the Control-level descriptor, which matches where these properties
             // are defined.
             var descriptor = DependencyPropertyDescriptor.FromProperty(dependencyProperty, typeof (Control));
-            descriptor?.AddValueChanged(this, (sender, args) =>
+            EventHandler handler = (sender, args) =>
             {
                 InvalidateVisual();
-            });
+            };
+            Loaded += (sender, args) =>
+            {
+                descriptor?.RemoveValueChanged(this, handler);
+                descriptor?.AddValueChanged(this, handler);
+            };
+            Unloaded += (sender, args) => descriptor?.RemoveValueChanged(this, handler);
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
