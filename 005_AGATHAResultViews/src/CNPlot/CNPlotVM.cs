@@ -557,8 +557,11 @@ namespace AGATHA_ResultViews.CNPlot
         protected virtual void OnTabClosed()
         {
             // Unsubscribing stops the samples table from holding and updating this closed tab.
-            _samplesTable.Collection.SelectionChanged -= Samples_SelectionChanged;
-            _samplesTable.Collection.CollectionChanged -= Samples_CollectionChanged;
+            if (_samplesTable is not null)
+            {
+                _samplesTable.Collection.SelectionChanged -= Samples_SelectionChanged;
+                _samplesTable.Collection.CollectionChanged -= Samples_CollectionChanged;
+            }
             TabClosed?.Invoke(this, EventArgs.Empty);
         }
     }
