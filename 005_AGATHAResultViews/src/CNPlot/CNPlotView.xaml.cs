@@ -73,10 +73,12 @@ namespace AGATHA_ResultViews.CNPlot
 
                 // The PNG is decoded into a System.Drawing bitmap so the clipboard receives it
                 // under DataFormats.Bitmap.
-                System.Drawing.Image image = new Bitmap(stream);
-                var image2 = new DataObject();
-                image2.SetData(DataFormats.Bitmap, image);
-                Clipboard.SetDataObject(image2);
+                using (System.Drawing.Image image = new Bitmap(stream))
+                {
+                    var image2 = new DataObject();
+                    image2.SetData(DataFormats.Bitmap, image);
+                    Clipboard.SetDataObject(image2, true);
+                }
             }
         }
 
