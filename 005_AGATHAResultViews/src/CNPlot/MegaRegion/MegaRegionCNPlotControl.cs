@@ -158,8 +158,12 @@ namespace AGATHA_ResultViews.CNPlot.MegaRegion
                         continue;
                     }
                     // A null sample name is not a legal dictionary key. A row whose sample name
-                    // cannot be read throws here.
+                    // cannot be read is drawn but joins no line.
                     var sampleName = GetSampleName(graph, row);
+                    if (sampleName == null)
+                    {
+                        continue;
+                    }
                     if (!linePoints.ContainsKey(sampleName))
                     {
                         linePoints[sampleName] = new List<Point>();
@@ -208,6 +212,10 @@ namespace AGATHA_ResultViews.CNPlot.MegaRegion
                     continue;
                 }
                 var sampleName = GetSampleName(graph, row);
+                if (sampleName == null)
+                {
+                    continue;
+                }
                 if (!linePoints.ContainsKey(sampleName))
                 {
                     linePoints[sampleName] = new List<Point>();
