@@ -48,7 +48,7 @@ namespace AGATHA_ResultViews.CNPlot.MegaRegion
             // Setting Title filters the table to that plate and re-syncs selection, so it must run
             // after _sampleTableVM is assigned. With no barcodes it is null, and the filter then
             // gets a null value.
-            Title = BarcodeList.FirstOrDefault();
+            Title = BarcodeList?.FirstOrDefault();
 
             ShowLinesCommand = new GenericCommand(ShowLines, true);
 
@@ -363,8 +363,8 @@ namespace AGATHA_ResultViews.CNPlot.MegaRegion
         public void SampleTableSelectionChanged(object sender, EventArgs e)
         {
             // Each selected sample row is expanded into every plot row whose cel_files value
-            // matches its ID, ignoring case. If GetSampleRows returns null, SelectMany throws.
-            Table.Collection.SetSelection(_sampleTableVM.Collection.SelectedRows.SelectMany(row => GetSampleRows(row.ID)));
+            // matches its ID, ignoring case. If GetSampleRows returns null, the row adds none.
+            Table.Collection.SetSelection(_sampleTableVM.Collection.SelectedRows.SelectMany(row => GetSampleRows(row.ID) ?? Enumerable.Empty<RowVM>()));
         }
 
         public void AddSamplesToSelection(IEnumerable<string> sampleNames, bool add = true)
