@@ -127,9 +127,13 @@ namespace AGATHA_ResultViews.CNPlot
                         Locations.Add(new Tuple<RowVM, System.Drawing.Rectangle, System.Drawing.Point>(row, location, pt));
                         if (sampleLinePoints != null)
                         {
-                            // A null sample name would throw as a dictionary key, so lines assume
-                            // the retriever always yields a name.
+                            // A null sample name would throw as a dictionary key, so such rows
+                            // add no line point.
                             var sampleName = GetSampleName(graph, row);
+                            if (sampleName == null)
+                            {
+                                continue;
+                            }
                             if (!sampleLinePoints.ContainsKey(sampleName))
                             {
                                 sampleLinePoints[sampleName] = new List<Point>();
@@ -163,6 +167,10 @@ namespace AGATHA_ResultViews.CNPlot
                     if (sampleLinePoints != null)
                     {
                         var sampleName = GetSampleName(graph, row);
+                        if (sampleName == null)
+                        {
+                            continue;
+                        }
                         if (!sampleLinePoints.ContainsKey(sampleName))
                         {
                             sampleLinePoints[sampleName] = new List<Point>();
