@@ -23,9 +23,9 @@ namespace AGATHA_ResultViews.ClusterGraph
 		/// Two bitmaps are kept by size so toggling between two sizes reuses both; a third size
 		/// replaces them in alternation.
 		/// </summary>
-		private static WriteableBitmap _cachedBitmap1 = BitmapFactory.New(1, 1);
-		private static WriteableBitmap _cachedBitmap2 = BitmapFactory.New(1, 1);
-		private static bool _useCachedBitmap1 = true;
+		private WriteableBitmap _cachedBitmap1 = BitmapFactory.New(1, 1);
+		private WriteableBitmap _cachedBitmap2 = BitmapFactory.New(1, 1);
+		private bool _useCachedBitmap1 = true;
 
 		protected override void OnRender(DrawingContext drawingContext)
 		{
