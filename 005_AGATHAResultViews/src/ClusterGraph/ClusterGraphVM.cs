@@ -845,11 +845,15 @@ namespace AGATHA_ResultViews.ClusterGraph
 
             // When PLIER ran, there is no variability in the X dimension, so make a wider range
             if (rangeX.Min == rangeX.Max)
-                rangeX = new GraphRange(rangeX.Max + Math.Abs(rangeX.Max), rangeX.Max - Math.Abs(rangeX.Min));
+                rangeX = rangeX.Max == 0
+                    ? GraphConstants.DEFAULT_LOG_RANGE
+                    : new GraphRange(rangeX.Max + Math.Abs(rangeX.Max), rangeX.Max - Math.Abs(rangeX.Min));
 
             // This might happen if the selected axis is not present
             if (rangeY.Min == rangeY.Max)
-                rangeY = new GraphRange(rangeY.Max + Math.Abs(rangeY.Max), rangeY.Max - Math.Abs(rangeY.Min));
+                rangeY = rangeY.Max == 0
+                    ? GraphConstants.DEFAULT_STRENGTH_RANGE
+                    : new GraphRange(rangeY.Max + Math.Abs(rangeY.Max), rangeY.Max - Math.Abs(rangeY.Min));
 
             rangeX = GraphHelper.RoundToNiceRange(rangeX);
             rangeY = GraphHelper.RoundToNiceRange(rangeY);
