@@ -59,6 +59,7 @@ namespace AGATHA_ResultViews.ClusterGraph
                 return;
             }
 
+            _currentAssignments.Clear();
             // Predefined shapes go first so the free-shape pass skips the shapes they hold.
             AssignPredefinedShapes(GroupManager.Groups);
             AssignRestWithShapeReuse(GroupManager.Groups);
