@@ -97,12 +97,12 @@ namespace AGATHA_ResultViews.ColorManager
                 if (_middleOffset == value) return;
                 _middleOffset = value;
                 // Moving the midpoint switches to a custom range so the threshold stays where it
-                // is in value terms. CustomMin takes AutoMin, but CustomMax keeps its own value.
+                // is in value terms. CustomMin takes AutoMin and CustomMax takes AutoMax.
                 if (_autoScale)
                 {
                     _autoScale = false;
                     CustomMin = AutoMin;
-                    CustomMax = CustomMax;
+                    CustomMax = AutoMax;
                     
                     OnPropertyChanged("AutoScale");
                 }
