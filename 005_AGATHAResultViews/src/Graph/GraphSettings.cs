@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using DataAccess;
 
@@ -97,6 +100,7 @@ namespace AGATHA_ResultViews.Graph
                 using (MemoryStream memoryStream = new MemoryStream(Utils.DecodeBytes(encodedBase64String)))
                 {
                     BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Binder = new GraphSettingsBinder();
                     return (List<GraphSettings>)formatter.Deserialize(memoryStream);
                 }                
             }
@@ -118,6 +122,7 @@ namespace AGATHA_ResultViews.Graph
                 using (MemoryStream memoryStream = new MemoryStream(Utils.DecodeBytes(settingsSerialized)))
                 {
                     BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Binder = new GraphSettingsBinder();
                     return (GraphSettings)formatter.Deserialize(memoryStream);
                 }
             }
@@ -172,5 +177,31 @@ namespace AGATHA_ResultViews.Graph
         }
 
         #endregion
+
+        /// <summary>
+        /// Restricts deserialization to the types that make up stored graph settings.
+        /// </summary>
+        private sealed class GraphSettingsBinder : SerializationBinder
+        {
+            static readonly Type[] AllowedTypes =
+            {
+                typeof(GraphSettings), typeof(GraphSettingsWithThresholdLine), typeof(GraphSettingsWithPlates), typeof(PlateSettings),
+                typeof(GraphType), typeof(List<GraphSettings>), typeof(GraphSettings[]), typeof(Dictionary<string, PlateSettings>),
+                typeof(KeyValuePair<string, PlateSettings>), typeof(KeyValuePair<string, PlateSettings>[]),
+                // the comparer a Dictionary<string, ...> stores
+                typeof(EqualityComparer<string>).Assembly.GetType("System.Collections.Generic.GenericEqualityComparer`1").MakeGenericType(typeof(string))
+            };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                // Compared without assembly names, so settings saved by another version still bind.
+                Type allowed = AllowedTypes.FirstOrDefault(t => WithoutAssemblies(t.FullName) == WithoutAssemblies(typeName ?? ""));
+                if (allowed == null)
+                    throw new SerializationException("Unexpected type in graph settings: " + typeName);
+                return allowed;
+            }
+
+            static string WithoutAssemblies(string typeName) => Regex.Replace(typeName, @",[^\[\],]+", "");
+        }
     }
 }
