@@ -3,6 +3,8 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Windows.Input;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using AGATHA_ResultViews.ColorManager;
 using AGATHA_ResultViews.Common;
@@ -639,6 +641,7 @@ namespace AGATHA_ResultViews.Graph
                 if (String.IsNullOrWhiteSpace(settingString)) { return null; }
 
                 BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Binder = new ScaleSettingsBinder();
 
                 try
                 {
@@ -651,6 +654,29 @@ namespace AGATHA_ResultViews.Graph
                 {
                     return null;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Restricts the types that may be read back from stored scale settings
+        /// </summary>
+        private sealed class ScaleSettingsBinder : SerializationBinder
+        {
+            static readonly Type[] AllowedTypes =
+            {
+                typeof(ScaleSettings), typeof(GraphRange), typeof(AxisDataType), typeof(bool), typeof(int),
+                typeof(long), typeof(float), typeof(double), typeof(decimal), typeof(string)
+            };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                string simpleName = new AssemblyName(assemblyName).Name;
+                Type allowed = AllowedTypes.FirstOrDefault(t => t.FullName == typeName && t.Assembly.GetName().Name == simpleName);
+                if (allowed == null)
+                {
+                    throw new SerializationException("Unexpected type in scale settings.");
+                }
+                return allowed;
             }
         }
 
