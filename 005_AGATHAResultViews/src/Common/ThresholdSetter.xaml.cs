@@ -305,6 +305,7 @@ namespace AGATHA_ResultViews.Common
             double? height = thresholdSetter.ActualHeight - thresholdSetter.GridSplitter?.ActualHeight;
             double ratio = rangeLength / (height ?? 0);
             thresholdSetter.SetValue(RenderRatioProperty, ratio);
+            thresholdSetter.RecalculateRatio();
         }
 
         #endregion

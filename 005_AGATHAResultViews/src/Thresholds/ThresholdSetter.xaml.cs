@@ -295,6 +295,7 @@ namespace AGATHA_ResultViews.Thresholds
             double divisor = (sender.ActualHeight - sender.GridSplitter?.ActualHeight) ?? 0.0;
             double denominator = dividend/divisor;
             sender.SetValue(RenderRatioProperty, denominator);
+            sender.RecalculateRatio();
         }
 
         #endregion
