@@ -1232,6 +1232,9 @@ namespace AGATHA_ResultViews.FormatResults.GenotypeExport
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                _loggingService.Error(ex.Message);
+                _dialogService.Message = null;
+                _dialogService.ShowMessage(ex.Message, "Export Genotyping Data", DialogButtons.Ok);
             }
             finally
             {
