@@ -1025,9 +1025,11 @@ namespace AGATHA_ResultViews
             }
             catch (Exception e)
             {
-                // Any exception here is written only to the console, and no dialog or open folder
-                // follows.
+                // Any exception here is logged and shown to the user, and no open folder follows.
                 Console.WriteLine(e);
+                _loggingService.LogMessage(e.ToString());
+                _dialogService.Message = null;
+                _dialogService.ShowMessage(e.Message, "Export Genotyping Data", DialogButtons.Ok);
                 return;
             }
             finally
