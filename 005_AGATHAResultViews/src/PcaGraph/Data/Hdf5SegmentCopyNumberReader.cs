@@ -52,13 +52,16 @@ namespace AGATHA_ResultViews.PcaGraph.Data
             if (parentGrp.TypeInString == "DATASET")
                 grpNames.Add(parentGrp.Name);
 
-            // With withChildren false, only the start node itself is checked, so a GROUP start
-            // adds nothing.
-            if (withChildren && parentGrp.TypeInString == "GROUP" && parentGrp.Children != null)
+            // With withChildren false, only the direct DATASET children of a GROUP start are
+            // collected.
+            if (parentGrp.TypeInString == "GROUP" && parentGrp.Children != null)
             {
                 foreach (var grp in parentGrp.Children)
                 {
-                    IterateDataGroupNames(grp, ref grpNames, true);
+                    if (withChildren)
+                        IterateDataGroupNames(grp, ref grpNames, true);
+                    else if (grp.TypeInString == "DATASET")
+                        grpNames.Add(grp.Name);
                 }
             }
         }
