@@ -204,21 +204,28 @@ namespace AGATHA_ResultViews.PcaGraph.Data
         }
 
         /// <summary>
-        /// Opens the file without closing it, and throws if sample is not in Samples; NaN ratios
+        /// Opens the file and closes it again, and throws if sample is not in Samples; NaN ratios
         /// come back as 0 so the output has no gaps.
         /// </summary>
         public double[] ReadSampleLog2Ratio(string sample, IReadOnlyList<int> indicies)
         {
             var ret = new double[indicies.Count];
-            _reader.Open(_fileName);
-            var alleleDifferenceTable =
-                _reader.ReadDataTableToSimpleTable("AllelicDifferences", Samples[sample].SampeDataSetName);
-            var iLog2Ratio = alleleDifferenceTable.Columns.IndexOf("Log2Ratio");
-            for (int i = 0; i < indicies.Count; i++)
+            try
             {
-                var index = indicies[i];
-                var value = Convert.ToDouble(alleleDifferenceTable.Rows[index][iLog2Ratio]);
-                ret[i] = double.IsNaN(value) ? 0 : value;
+                _reader.Open(_fileName);
+                var alleleDifferenceTable =
+                    _reader.ReadDataTableToSimpleTable("AllelicDifferences", Samples[sample].SampeDataSetName);
+                var iLog2Ratio = alleleDifferenceTable.Columns.IndexOf("Log2Ratio");
+                for (int i = 0; i < indicies.Count; i++)
+                {
+                    var index = indicies[i];
+                    var value = Convert.ToDouble(alleleDifferenceTable.Rows[index][iLog2Ratio]);
+                    ret[i] = double.IsNaN(value) ? 0 : value;
+                }
+            }
+            finally
+            {
+                _reader.Close();
             }
 
             return ret;
