@@ -235,10 +235,10 @@ namespace AGATHA_ResultViews.PlateView
         {
             return new GraphSettingsWithPlates(tabName, columnX, columnY, graphType, isDefault, _usePlateName)
             {
-                PlateSettings = Plates.Where(plate => plate.Format == PlateFormat.Plate384).ToDictionary(plate => plate.Barcode,
-                    plate => new PlateSettings()
+                PlateSettings = Plates.Where(plate => plate.Format == PlateFormat.Plate384).GroupBy(plate => plate.Barcode).ToDictionary(group => group.Key,
+                    group => new PlateSettings()
                     {
-                        IsExpanded = plate.IsExpanded
+                        IsExpanded = group.First().IsExpanded
                     })
             };
         }
