@@ -100,13 +100,7 @@ namespace AGATHA_ResultViews.PlateView
                         float height = 0;
                         bool? heightOk = heightRetriever?.TryGetValue(row, out height);
 
-                        if (widthOk == true && heightOk == true && height < WidthHeightLimit)
-                        {
-                            // Found one- it's a 384-well plate
-                            format = PlateFormat.Plate384;
-                            break;
-                        }
-                        if (width < WidthHeightLimit)
+                        if (widthOk == true && heightOk == true && width < WidthHeightLimit && height < WidthHeightLimit)
                         {
                             // Found one- it's a 384-well plate
                             format = PlateFormat.Plate384;
