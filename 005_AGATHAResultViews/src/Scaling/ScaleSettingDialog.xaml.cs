@@ -205,8 +205,8 @@ namespace AGATHA_ResultViews.Scaling
 
                     OnPropertyChanged("AxisType");
 
-                    // Writes Allele back to the settings source whatever value was chosen here.
-                    _scaleSettingsInfo.AxisType = Graph.AxisDataType.Allele;
+                    // Writes the chosen value back to the settings source.
+                    _scaleSettingsInfo.AxisType = _axisDataType;
                     // Choosing Allele forces auto scale; with AutoScale already true, the ranges
                     // are not reset.
                     if(_axisDataType == Graph.AxisDataType.Allele)
