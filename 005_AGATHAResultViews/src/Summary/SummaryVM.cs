@@ -50,7 +50,7 @@ namespace AGATHA_ResultViews.Summary
 
         /// <summary>
         /// Set only in CreateView, so it stays null until the view is first created. ExportToPdf
-        /// and OnSNPMetricsRegenerated call Reload on it without a null check.
+        /// calls Reload on it without a null check.
         /// </summary>
         private IReloadableView _view;
         /// <summary>
@@ -442,7 +442,7 @@ namespace AGATHA_ResultViews.Summary
         {
             // This is raised when a QC threshold change regenerates the SNP metrics, so the
             // summary figures stay consistent with that tab.
-            _view.Reload();
+            _view?.Reload();
         }
 
         /// <summary>
