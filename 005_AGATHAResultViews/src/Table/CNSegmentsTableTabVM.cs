@@ -254,9 +254,9 @@ namespace AGATHA_ResultViews.Table
                             cnRegionLine = streamReader.ReadLine();
                         }
 
-                        // Matches by prefix, so a sample name that is the start of another
-                        // sample's name also selects that sample's rows.
-                        if (selectedSamples.Any(sampleName => cnRegionLine?.StartsWith(sampleName) ?? false))
+                        // Matches by the first tab-delimited field, so only rows whose sample
+                        // name equals a selected name are copied.
+                        if (selectedSamples.Any(sampleName => cnRegionLine?.StartsWith(sampleName + "\t") ?? false))
                         {
                             streamWriter.WriteLine(cnRegionLine);
                         }

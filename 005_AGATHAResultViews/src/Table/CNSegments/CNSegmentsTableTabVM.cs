@@ -320,9 +320,9 @@ namespace AGATHA_ResultViews.Table.CNSegments
                                     line = reader.ReadLine();
                                 }
 
-                                // Matching is by line prefix, so a sample name that is the prefix
-                                // of another sample's name also pulls in that sample's lines.
-                                if (selectedSamples.Any(sampleName => line?.StartsWith(sampleName) ?? false))
+                                // Matching is by the first tab-delimited field, so only rows whose
+                                // sample name equals a selected name are copied.
+                                if (selectedSamples.Any(sampleName => line?.StartsWith(sampleName + "\t") ?? false))
                                 {
                                     writer.WriteLine(line);
                                 }
