@@ -313,7 +313,7 @@ namespace AGATHA_ResultViews.Table.CNSegments
                             }
 
                             // Copy only the lines of the selected samples.
-                            while (!reader.EndOfStream)
+                            while (!reader.EndOfStream || !string.IsNullOrEmpty(line))
                             {
                                 if (string.IsNullOrEmpty(line))
                                 {

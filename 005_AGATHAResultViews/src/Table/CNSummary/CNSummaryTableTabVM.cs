@@ -374,7 +374,7 @@ namespace AGATHA_ResultViews.Table.CNSummary
                         }
 
                         //Finally, just write out the selected rows
-                        while (!inCalledRegionsReader.EndOfStream)
+                        while (!inCalledRegionsReader.EndOfStream || !string.IsNullOrEmpty(commentLine))
                         {
                             if (string.IsNullOrEmpty(commentLine))
                                 commentLine = inCalledRegionsReader.ReadLine();
