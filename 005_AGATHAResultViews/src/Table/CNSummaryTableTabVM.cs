@@ -274,6 +274,8 @@ namespace AGATHA_ResultViews.Table
                     var targetCnrCallsFilePath = Path.Combine(targetParentFolderPath, summaryCnrCallsFilename);
                     var targetAmpFilePath = Path.Combine(targetParentFolderPath, txtFilename);
 
+                    File.Copy(_analysisResult.FirstFilenameThatExists(txtSummaryFilenames), targetAmpFilePath);
+
                     const string regionInfoPrefix = @"#%region-info-";
 
                     // Matches lines such as "#%region-info-12=..." case-insensitively. The order

@@ -247,7 +247,7 @@ namespace AGATHA_ResultViews.Table.CNSummary
                 }
 
                 // These two names take the first of AxiomCN or AxiomCNVMix that exists; they name
-                // the output files, and only the region-calls one is written.
+                // the output files.
                 string inputRegionsFileName = Path.GetFileName(_analysisResult.FirstPartThatExists(new[] {@"CNData\AxiomCN.cnregions.summary.txt",
 		                                                                                         @"CNData\AxiomCNVMix.cnregions.summary.txt" }));
 				string inputCalledRegionsFileName = Path.GetFileName(_analysisResult.FirstPartThatExists(new[] { @"CNData\AxiomCN.cnregioncalls.txt",
@@ -295,6 +295,7 @@ namespace AGATHA_ResultViews.Table.CNSummary
                 }
                 string outCalledRegionsPath = Path.Combine(folderPath, inputCalledRegionsFileName);
                 string outRegionsPath = Path.Combine(folderPath, inputRegionsFileName);
+                _fileService.Copy(inRegionsPath, outRegionsPath);
 
                 //List of all selected rows
                 var selectedRows = Table.Collection.SelectedRows.Select(row => row.ID).ToList();
