@@ -82,9 +82,9 @@ namespace AGATHA_ResultViews.Table.CellBackgroundConverter
                 }
             }
 
-            // A null value here makes ContainsKey throw, because a dictionary does not accept null
+            // A null value gets the default brush, because a dictionary does not accept null
             // keys.
-            if (!_valueBrushes.ContainsKey(value))
+            if (value == null || !_valueBrushes.ContainsKey(value))
             {
                 return DefaultBrush;
             }
