@@ -292,7 +292,7 @@ namespace AGATHA_ResultViews.Table.Column
     {
         /// <summary>
         /// This array is expected to run in parallel with the column values at the same length.
-        /// Clone is inherited and builds a plain IntNormalColumnVM, so copies lose this array.
+        /// Clone is overridden so copies keep this array.
         /// </summary>
         private readonly bool[] _hasValues;
 
@@ -309,6 +309,11 @@ namespace AGATHA_ResultViews.Table.Column
         /// An <see cref="IValueRetriever{Int32}"/> that retrieves the column values as integers, distinguishing between actual values and nulls.
         /// </returns>
         public override IValueRetriever<int> GetIntValueRetriever() => new NullableColumnValueRetriever<int>(_columnValues, _hasValues);
+
+        public override ColumnVM Clone()
+        {
+            return new IntNullableColumnVM(ColumnKey, ColumnName, _dialogService, _analysisResult, _columnValues, _hasValues);
+        }
     }
 
     /// <summary>
@@ -318,8 +323,8 @@ namespace AGATHA_ResultViews.Table.Column
     public class BoolNullableColumnVM : BoolNormalColumnVM
     {
         /// <summary>
-        /// This array runs in parallel with the values. Clone is not overridden, so copies become
-        /// non-nullable BoolNormalColumnVM columns.
+        /// This array runs in parallel with the values. Clone is overridden, so copies stay
+        /// nullable BoolNullableColumnVM columns.
         /// </summary>
         private readonly bool[] _hasValues;
 
@@ -336,6 +341,11 @@ namespace AGATHA_ResultViews.Table.Column
         /// An <see cref="IValueRetriever{Boolean}"/> that retrieves the column values as booleans, distinguishing between actual values and nulls.
         /// </returns>
         public override IValueRetriever<bool> GetBoolValueRetriever() => new NullableColumnValueRetriever<bool>(_columnValues, _hasValues);
+
+        public override ColumnVM Clone()
+        {
+            return new BoolNullableColumnVM(ColumnKey, ColumnName, _dialogService, _analysisResult, _columnValues, _hasValues);
+        }
     }
 
     /// <summary>
@@ -345,8 +355,8 @@ namespace AGATHA_ResultViews.Table.Column
     public class LongNullableColumnVM : LongNormalColumnVM
     {
         /// <summary>
-        /// This array runs in parallel with the values. The inherited Clone drops it and returns a
-        /// LongNormalColumnVM.
+        /// This array runs in parallel with the values. Clone is overridden so copies keep it and
+        /// stay LongNullableColumnVM columns.
         /// </summary>
         private readonly bool[] _hasValues;
 
@@ -363,5 +373,10 @@ namespace AGATHA_ResultViews.Table.Column
         /// An <see cref="IValueRetriever{Int64}"/> that retrieves the column values as long integers, distinguishing between actual values and nulls.
         /// </returns>
         public override IValueRetriever<long> GetLongValueRetriever() => new NullableColumnValueRetriever<long>(_columnValues, _hasValues);
+
+        public override ColumnVM Clone()
+        {
+            return new LongNullableColumnVM(ColumnKey, ColumnName, _dialogService, _analysisResult, _columnValues, _hasValues);
+        }
     }
 }
