@@ -48,6 +48,7 @@ namespace AGATHA_ResultViews.Table {
             ClearFiltersCommand = new GenericCommand(ClearFilters);
             CopyColumnCommand = new GenericCommand(CopyColumn);
             Filters = new ObservableCollection<FilterVM>();
+            Filters.CollectionChanged += Filters_CollectionChanged;
             _columnWidth = DefaultWidth;
         }
         public bool IsAnnotation { get; set; }
@@ -657,6 +658,10 @@ namespace AGATHA_ResultViews.Table {
             // length.
             return new NullableColumnValueRetriever<int>(_columnValues, _hasValues);
         }
+
+        public override ColumnVM Clone() {
+            return new IntNullableColumnVM(ColumnKey, ColumnName, _dialogService, _analysisResult, _columnValues, _hasValues);
+        }
     }
     
     /// <summary>
@@ -679,6 +684,10 @@ namespace AGATHA_ResultViews.Table {
         public override IValueRetriever<bool> GetBoolValueRetriever() {
             return new NullableColumnValueRetriever<bool>(_columnValues, _hasValues);
         }
+
+        public override ColumnVM Clone() {
+            return new BoolNullableColumnVM(ColumnKey, ColumnName, _dialogService, _analysisResult, _columnValues, _hasValues);
+        }
     }
     /// <summary>
     /// Long column with presence flags. Its string and float retrievers build on the overridden
@@ -692,6 +701,10 @@ namespace AGATHA_ResultViews.Table {
 
         public override IValueRetriever<long> GetLongValueRetriever() {
             return new NullableColumnValueRetriever<long>(_columnValues, _hasValues);
+        }
+
+        public override ColumnVM Clone() {
+            return new LongNullableColumnVM(ColumnKey, ColumnName, _dialogService, _analysisResult, _columnValues, _hasValues);
         }
     }
 }

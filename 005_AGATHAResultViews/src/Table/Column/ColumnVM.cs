@@ -64,9 +64,8 @@ namespace AGATHA_ResultViews.Table.Column
             ClearFiltersCommand = new GenericCommand(() => ClearFilters(), true);
             CopyColumnCommand = new GenericCommand(() => CopyColumn(), true);
 
-            // Nothing in the code shown subscribes Filters_CollectionChanged to this collection,
-            // so a filter's OnRequestRemove is only hooked up if a handler is attached elsewhere.
             Filters = new ObservableCollection<Filter.FilterVM>();
+            Filters.CollectionChanged += Filters_CollectionChanged;
 
             // DefaultWidth is virtual and runs here, inside the base constructor, so an override
             // sees the subclass before its own constructor body has run. The ID override reads
