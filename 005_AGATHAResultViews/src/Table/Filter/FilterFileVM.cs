@@ -68,9 +68,9 @@ namespace AGATHA_ResultViews.Table.Filter
             if (SelectedMode != StringFilterVM.InListMode && SelectedMode != StringFilterVM.NotInListMode)
                 return base.GetListComparer(filterString);
 
-            // Both the text and the file must be absent to get the empty set; a blank string with
-            // an existing file, or text with a missing file, goes on to open FilterFilePath.
-            if (string.IsNullOrWhiteSpace(filterString) && !File.Exists(FilterFilePath))
+            // The list modes read only the file: a missing file gives the empty set, and an
+            // existing file goes on to open FilterFilePath.
+            if (!File.Exists(FilterFilePath))
             {
                 FilterString = null;
                 return new CaseInsensitiveSetComparer(new HashSet<string>());
