@@ -661,10 +661,9 @@ namespace AGATHA_ResultViews.Table
             _analysisResult = analysisResult;
             if (!string.IsNullOrEmpty(_filterString))
             {
-                // selectedMode must be non-null here whenever a filter string is given, or this
-                // throws.
-                if (selectedMode.Equals("In ProbeSet List", StringComparison.OrdinalIgnoreCase) ||
-                    selectedMode.Equals("Not In ProbeSet List", StringComparison.OrdinalIgnoreCase))
+                // The mode checked here is the one already defaulted by the base constructor.
+                if (_selectedMode.Equals("In ProbeSet List", StringComparison.OrdinalIgnoreCase) ||
+                    _selectedMode.Equals("Not In ProbeSet List", StringComparison.OrdinalIgnoreCase))
                 {
                     // Replaces the name with the stored spelling of the saved list, or null if no
                     // list has that name case-insensitively.
@@ -775,9 +774,9 @@ namespace AGATHA_ResultViews.Table
 
         protected override IListComparer GetListComparer(string filterString)
         {
-            // Falls back to an empty list only when both the string is blank and the file is
-            // absent; otherwise the file at FilterFilePath is opened.
-            if (string.IsNullOrWhiteSpace(filterString) && !File.Exists(FilterFilePath))
+            // Falls back to an empty list whenever the file is absent; otherwise the file at
+            // FilterFilePath is opened.
+            if (!File.Exists(FilterFilePath))
             {
                 FilterString = null;
                 return new ProbesetListComparer(new HashSet<string>());

@@ -38,9 +38,8 @@ namespace AGATHA_ResultViews.Table.Filter
             // casing, or null if no such list exists.
             if (!string.IsNullOrEmpty(this._filterString))
             {
-                // This runs only when the filter string is not empty, which means selectedMode
-                // must be non-null then or the call throws.
-                if (selectedMode.Equals(InProbesetListMode, StringComparison.OrdinalIgnoreCase) || selectedMode.Equals(NotInProbesetListMode, StringComparison.OrdinalIgnoreCase))
+                // The mode checked here is the one already defaulted by the base constructor.
+                if (_selectedMode.Equals(InProbesetListMode, StringComparison.OrdinalIgnoreCase) || _selectedMode.Equals(NotInProbesetListMode, StringComparison.OrdinalIgnoreCase))
                 {
                     this._filterString = SNPListCollection.FirstOrDefault(s => s.Equals(this._filterString, StringComparison.OrdinalIgnoreCase));
                 }
