@@ -31,9 +31,14 @@ namespace AGATHA_ResultViews.Table
         public bool TryGetValue(RowVM row, out T value)
         {
             value = default(T);
-            // Runs the key retriever once per candidate row. It throws, instead of returning
-            // false, when the row has no key. The == is string equality.
-            RowVM joinedRow = _rows.FirstOrDefault(val => GetValue(row, _fkRetriever) == val.ID);
+            string fk;
+            if (!_fkRetriever.TryGetValue(row, out fk))
+            {
+                return false;
+            }
+            // Reads the key once and returns false when the row has no key.
+            // The == is string equality.
+            RowVM joinedRow = _rows.FirstOrDefault(val => fk == val.ID);
             return !(joinedRow == null) && _valueRetriever.TryGetValue(joinedRow, out value);
         }
 
