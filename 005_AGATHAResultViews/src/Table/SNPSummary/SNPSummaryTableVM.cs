@@ -111,6 +111,8 @@ namespace AGATHA_ResultViews.Table.SNPSummary
             }
 
             DialogService.BeginProcess(true);
+            try
+            {
             await Task.Run(() =>
                 {
                     var annotationReader = Bootstrapper.Resolve<IAnnotationTableReader>();
@@ -131,6 +133,11 @@ namespace AGATHA_ResultViews.Table.SNPSummary
                         AnalysisResult.SetAnnotationInformation(annotationFilePath, annotationFileInfo);
                     }
                 });
+            }
+            catch (Exception)
+            {
+                // If the annotation file cannot be read, continue without annotations
+            }
             // Runs after the await resumes on the calling context, so the progress dialog is
             // closed and the message restored on the UI thread.
             DialogService.EndProcess(true); //run on GUI Thread
