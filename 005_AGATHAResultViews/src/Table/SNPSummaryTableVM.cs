@@ -119,21 +119,28 @@ namespace AGATHA_ResultViews.Table
                     // requested it runs without a matching BeginProcess.
                     DialogService.BeginProcess(true);
 
-                    // load annotations in a background task
-                    await Task.Run(() =>
+                    try
                     {
-                        // The reader is disposed only after the awaited task completes, because
-                        // the using block encloses the await.
-                        Dictionary<string, string> infoTable = reader.ReadInformationTable();
+                        // load annotations in a background task
+                        await Task.Run(() =>
+                        {
+                            // The reader is disposed only after the awaited task completes, because
+                            // the using block encloses the await.
+                            Dictionary<string, string> infoTable = reader.ReadInformationTable();
 
-                        // make sure a column is added with the propert settings
-                        AddOrReplaceColumns(reader, true, StringComparison.OrdinalIgnoreCase,
-                                            insertIntoTableView: true, columnAttributes: infoTable);
+                            // make sure a column is added with the propert settings
+                            AddOrReplaceColumns(reader, true, StringComparison.OrdinalIgnoreCase,
+                                                insertIntoTableView: true, columnAttributes: infoTable);
 
-                        // Raised from the background thread, so handlers that touch UI state must
-                        // marshal to the dispatcher.
-                        AnnotationChanged?.Invoke(this, EventArgs.Empty);
-                    });
+                            // Raised from the background thread, so handlers that touch UI state must
+                            // marshal to the dispatcher.
+                            AnnotationChanged?.Invoke(this, EventArgs.Empty);
+                        });
+                    }
+                    catch (Exception)
+                    {
+                        // annotations that cannot be read are skipped, as on initialization
+                    }
                 }
             }
 
