@@ -254,9 +254,13 @@ namespace AGATHA_ResultViews.Table.SampleTable
             else if (column.ColumnKey.Equals("MAPD"))
             {
                 // MAPD, WavinessSD, MAPDc and WavinessSDc always read their limit from the
-                // cn_sample_qc category. They do this before and regardless of the
-                // _thresholdConfig null check used for other columns.
-                var threshold = _thresholdConfig.Categories.FirstOrDefault(c => c.Name == "cn_sample_qc").Thresholds.FirstOrDefault(x => x.Name == "mapd-max");
+                // cn_sample_qc category. They do this before the _thresholdConfig null check used
+                // for other columns, and fall back to the base converter when no limit is found.
+                var threshold = _thresholdConfig?.Categories.FirstOrDefault(c => c.Name == "cn_sample_qc")?.Thresholds.FirstOrDefault(x => x.Name == "mapd-max");
+                if (threshold == null)
+                {
+                    return base.GetCellBackgroundConverter(column);
+                }
                 Utils.TryParseFloat(threshold?.Value, out float limit);
 
                 return new ThresholdHighlightConverter<float>(column.GetFloatValueRetriever(), new FloatThresholdChecker(limit, threshold.Operand))
@@ -268,7 +272,11 @@ namespace AGATHA_ResultViews.Table.SampleTable
             }
             else if (column.ColumnKey.Equals("WavinessSD"))
             {
-                var threshold = _thresholdConfig.Categories.FirstOrDefault(c => c.Name == "cn_sample_qc").Thresholds.FirstOrDefault(x => x.Name == "waviness-sd-max");
+                var threshold = _thresholdConfig?.Categories.FirstOrDefault(c => c.Name == "cn_sample_qc")?.Thresholds.FirstOrDefault(x => x.Name == "waviness-sd-max");
+                if (threshold == null)
+                {
+                    return base.GetCellBackgroundConverter(column);
+                }
                 Utils.TryParseFloat(threshold?.Value, out var limit);
 
                 return new ThresholdHighlightConverter<float>(column.GetFloatValueRetriever(), new FloatThresholdChecker(limit, threshold.Operand))
@@ -280,7 +288,11 @@ namespace AGATHA_ResultViews.Table.SampleTable
             }
             else if (column.ColumnKey.Equals("MAPDc"))
             {
-                var threshold = _thresholdConfig.Categories.FirstOrDefault(c => c.Name == "cn_sample_qc").Thresholds.FirstOrDefault(x => x.Name == "mapdc-max");
+                var threshold = _thresholdConfig?.Categories.FirstOrDefault(c => c.Name == "cn_sample_qc")?.Thresholds.FirstOrDefault(x => x.Name == "mapdc-max");
+                if (threshold == null)
+                {
+                    return base.GetCellBackgroundConverter(column);
+                }
                 Utils.TryParseFloat(threshold?.Value, out var limit);
 
                 return new ThresholdHighlightConverter<float>(column.GetFloatValueRetriever(), new FloatThresholdChecker(limit, threshold.Operand))
@@ -292,7 +304,11 @@ namespace AGATHA_ResultViews.Table.SampleTable
             }
             else if (column.ColumnKey.Equals("WavinessSDc"))
             {
-                var threshold = _thresholdConfig.Categories.FirstOrDefault(c => c.Name == "cn_sample_qc").Thresholds.FirstOrDefault(x => x.Name == "waviness-sdc-max");
+                var threshold = _thresholdConfig?.Categories.FirstOrDefault(c => c.Name == "cn_sample_qc")?.Thresholds.FirstOrDefault(x => x.Name == "waviness-sdc-max");
+                if (threshold == null)
+                {
+                    return base.GetCellBackgroundConverter(column);
+                }
                 Utils.TryParseFloat(threshold?.Value, out var limit);
 
                 return new ThresholdHighlightConverter<float>(column.GetFloatValueRetriever(), new FloatThresholdChecker(limit, threshold.Operand))
