@@ -249,10 +249,12 @@ namespace AGATHA_ResultViews.Table
                 // This lookup reads from the "cn_sample_qc" category, while the generic branch
                 // below reads from "sample_qc", and the name comparisons here are case-sensitive.
                 var mapdThreshold = _thresholdConfig?.Categories.FirstOrDefault(c => c.Name == "cn_sample_qc")
-                .Thresholds.FirstOrDefault(x => x.Name == "mapd-max");
-                // The return value is ignored; if parsing fails, mapdMax keeps whatever value
-                // TryParseFloat leaves in it.
-                Utils.TryParseFloat(mapdThreshold?.Value, out var mapdMax);
+                ?.Thresholds.FirstOrDefault(x => x.Name == "mapd-max");
+                // Without a threshold or a value that parses, the base converter is used.
+                if (mapdThreshold == null || !Utils.TryParseFloat(mapdThreshold.Value, out var mapdMax))
+                {
+                    return base.GetCellBackgroundConverter(column);
+                }
                 var mapdChecker = new FloatThresholdChecker(mapdMax, mapdThreshold.Operand);
                 return new ThresholdHighlightConverter<float>(column.GetFloatValueRetriever(), mapdChecker)
                 {
@@ -264,9 +266,13 @@ namespace AGATHA_ResultViews.Table
             if (column.ColumnKey.Equals("WavinessSD"))
             {
                 var wavinessThreshold = _thresholdConfig?.Categories.FirstOrDefault(c => c.Name == "cn_sample_qc")
-                .Thresholds.FirstOrDefault(x => x.Name == "waviness-sd-max");
-                // As with MAPD, the parse result is not checked before the value is used.
-                Utils.TryParseFloat(wavinessThreshold?.Value, out var wavinessMax);
+                ?.Thresholds.FirstOrDefault(x => x.Name == "waviness-sd-max");
+                if (wavinessThreshold == null)
+                {
+                    return base.GetCellBackgroundConverter(column);
+                }
+                // The parse result is not checked before the value is used.
+                Utils.TryParseFloat(wavinessThreshold.Value, out var wavinessMax);
                 var wavinessChecker = new FloatThresholdChecker(wavinessMax, wavinessThreshold.Operand);
                 return new ThresholdHighlightConverter<float>(column.GetFloatValueRetriever(), wavinessChecker)
                 {
