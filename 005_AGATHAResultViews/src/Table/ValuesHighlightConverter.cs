@@ -81,8 +81,8 @@ namespace AGATHA_ResultViews.Table
                 return b1;
             }
 
-            // A null value would throw in ContainsKey, but "#" values return earlier.
-            if (!_valueBrushes.ContainsKey(value))
+            // A null value would throw in ContainsKey, so it gets DefaultBrush; "#" values return earlier.
+            if (value == null || !_valueBrushes.ContainsKey(value))
             {
                 return DefaultBrush;
             }
