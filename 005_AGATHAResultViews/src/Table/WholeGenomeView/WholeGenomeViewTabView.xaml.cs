@@ -81,7 +81,7 @@ namespace AGATHA_ResultViews.Table.WholeGenomeView
                 }
             }
 
-            if (BackgroundControl != null && Math.Abs(BackgroundControl.Width - viewportWidthLocal) < double.Epsilon)
+            if (BackgroundControl != null && Math.Abs(BackgroundControl.Width - viewportWidthLocal) > double.Epsilon)
             {
                 BackgroundControl.Width = viewportWidthLocal;
             }
@@ -89,15 +89,15 @@ namespace AGATHA_ResultViews.Table.WholeGenomeView
             {
                 AllChrLabelControl.Width = viewportWidthLocal;
             }
-            if (ChrLabelControlTop != null && Math.Abs(ChrLabelControlTop.Width - viewportWidthLocal) < double.Epsilon)
+            if (ChrLabelControlTop != null && Math.Abs(ChrLabelControlTop.Width - viewportWidthLocal) > double.Epsilon)
             {
                 ChrLabelControlTop.Width = viewportWidthLocal;
             }
-            if (ChrLabelControlBottom != null && Math.Abs(ChrLabelControlBottom.Width - viewportWidthLocal) < double.Epsilon)
+            if (ChrLabelControlBottom != null && Math.Abs(ChrLabelControlBottom.Width - viewportWidthLocal) > double.Epsilon)
             {
                 ChrLabelControlBottom.Width = viewportWidthLocal;
             }
-            if (CytobandControl != null && Math.Abs(CytobandControl.Width - viewportWidthLocal) < double.Epsilon)
+            if (CytobandControl != null && Math.Abs(CytobandControl.Width - viewportWidthLocal) > double.Epsilon)
             {
                 CytobandControl.Width = viewportWidthLocal;
             }
