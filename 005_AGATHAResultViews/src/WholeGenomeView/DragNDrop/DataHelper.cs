@@ -145,6 +145,7 @@ namespace AGATHA_ResultViews.WholeGenomeView.DragNDrop
 		public static bool IsPointInTopHalf(ItemsControl itemsControl, DragEventArgs e)
 		{
 			UIElement ItemSource = GetItemContainerFromPoint(itemsControl, e.GetPosition(itemsControl));
+			if (ItemSource == null) return false;
 			Point pt = e.GetPosition(ItemSource);
 
 			if (IsItemControlOrientationHorizontal(itemsControl))
