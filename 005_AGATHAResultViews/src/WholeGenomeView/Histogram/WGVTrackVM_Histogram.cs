@@ -127,7 +127,15 @@ namespace AGATHA_ResultViews.WholeGenomeView.Histogram
 				{
 					if (loadRequest.Obsoleted)
 					{
-						return;
+						lock (syncObj)
+						{
+							if (this._loadRequest == null)
+							{
+								return;
+							}
+
+							loadRequest = this._loadRequest;
+						}
 					}
 
 					if (histogramSegments == null)
@@ -161,7 +169,7 @@ namespace AGATHA_ResultViews.WholeGenomeView.Histogram
 
 					if (loadRequest.Obsoleted)
 					{
-						return;
+						continue;
 					}
 
 
@@ -172,7 +180,7 @@ namespace AGATHA_ResultViews.WholeGenomeView.Histogram
 					{
 						if(loadRequest.Obsoleted)
 						{
-							return;
+							continue;
 						}
 
 						int color1 = loadRequest.TrackDataColor1.ToDrawingColor().ToArgb();
@@ -180,7 +188,7 @@ namespace AGATHA_ResultViews.WholeGenomeView.Histogram
 						this.OnDrawBitmap(bitmap, loadRequest.Location, loadRequest.Width, loadRequest.Height, loadRequest.RangeY, loadRequest.YScale, loadRequest.XScale, color1, color2, histogramSegments, itemLocations, usePercentage, totalSampleCount);
 						if (loadRequest.Obsoleted)
 						{
-							return;
+							continue;
 						}
 
 						result = bitmap.ToBitmapSource();
@@ -678,7 +686,7 @@ namespace AGATHA_ResultViews.WholeGenomeView.Histogram
 			while (curNode != null)
 			{
 				//Found an item that start after this sampleRow.  We looped sequentially and will continue looping anyway.  So it is safe to break here.
-				if(curNode.Value.Start > segmentRow.Stop)
+				if(curNode.Value.Start >= segmentRow.Stop)
 				{
 					closestAfterNode = curNode;
 					break;
