@@ -172,8 +172,8 @@ namespace AGATHA_ResultViews.WholeGenomeView.Lib.Graph
 		{
 			if ( x1 == x2 && y1 == y2 )
 			{
-				// A single-point line goes through SetPixel, which has no bounds check.
-				SetPixel( x1, y1, color );
+				// A single-point line goes through SetPixelWithBoundaryCheck, which skips pixels outside the bitmap.
+				SetPixelWithBoundaryCheck( x1, y1, color );
 				return;
 			}
 			int width = Width;
