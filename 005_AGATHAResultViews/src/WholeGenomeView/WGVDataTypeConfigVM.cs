@@ -85,6 +85,7 @@ namespace AGATHA_ResultViews.WholeGenomeView {
 		/// The Y range in use before percentage mode switched on, restored when it switches off.
 		/// </summary>
 		private Graph.GraphRange _prevRange;
+		private bool _hasPrevRange;
 		private bool _usePercentage;
 		public bool UsePercentage {
 			get => _usePercentage;
@@ -99,11 +100,12 @@ namespace AGATHA_ResultViews.WholeGenomeView {
 					// With AutoScale on the range is left alone, and nothing is saved.
 					if (!AutoScale) {
 						_prevRange = RangeY.GetRange();
+						_hasPrevRange = true;
 						RangeY.SetRange(new Graph.GraphRange(0, 100));
 					}
 				}
 				else {
-					if (!AutoScale)
+					if (!AutoScale && _hasPrevRange)
 						RangeY.SetRange(_prevRange);
 				}
 
