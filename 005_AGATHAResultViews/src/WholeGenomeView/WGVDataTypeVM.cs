@@ -284,9 +284,8 @@ namespace AGATHA_ResultViews.WholeGenomeView
             if (Double.IsNaN(min) || Double.IsNaN(max) || min > max)
                 return false;
 
-            // With AutoScale on, or after an invalidation, the range is replaced outright by the
-            // new bounds.
-            if (_autoScaleInvalidated || AutoScale)
+            // After an invalidation, the range is replaced outright by the new bounds.
+            if (_autoScaleInvalidated)
             {
                 AutoScaleRangeY = new GraphRange(min, max);
                 _autoScaleInvalidated = false;
