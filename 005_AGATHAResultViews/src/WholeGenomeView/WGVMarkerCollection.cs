@@ -92,12 +92,12 @@ namespace AGATHA_ResultViews.WholeGenomeView
                 IEnumerable<WGVMarkerPosition> visibleMarkers;
 
                 // Only the first and last entries are compared. In this branch maxMarkerIndex is
-                // count, one past the last index, while the scan branch reports the actual largest
-                // index.
+                // count - 1, the last index, matching the scan branch, which reports the actual
+                // largest index.
                 if (count > 0 && location.Start <= _markerPositions[0].Position && location.Stop >= _markerPositions[count - 1].Position)
                 {
                     // All markers are visible: there is no need for binary search or LINQ queries
-                    maxMarkerIndex = count;
+                    maxMarkerIndex = count - 1;
                     minMarkerIndex = 0;
                     visibleMarkers = _markerPositions.Values;
                     visibleCount = count;
