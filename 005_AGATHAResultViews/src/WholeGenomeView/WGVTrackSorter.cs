@@ -59,18 +59,18 @@ namespace AGATHA_ResultViews.WholeGenomeView
 					if (result != 0)
 						return result;
 
-					// Sample is dereferenced here, yet a DataTypeName track counts as a sample
-					// track with no Sample.
-					i = x.Sample.DisplayIndex;
-					result = i.CompareTo( y.Sample.DisplayIndex );
+					// A DataTypeName track counts as a sample track with no Sample; it ranks -1
+					// here.
+					i = x.Sample == null ? -1 : x.Sample.DisplayIndex;
+					result = i.CompareTo( y.Sample == null ? -1 : y.Sample.DisplayIndex );
 					if (result != 0)
 						return result;
 				}
 				else
 				{
 					// SortModeがByDataType以外：Sample順→Data Type順
-					i = x.Sample.DisplayIndex;
-					result = i.CompareTo( y.Sample.DisplayIndex );
+					i = x.Sample == null ? -1 : x.Sample.DisplayIndex;
+					result = i.CompareTo( y.Sample == null ? -1 : y.Sample.DisplayIndex );
 					if (result != 0)
 						return result;
 
