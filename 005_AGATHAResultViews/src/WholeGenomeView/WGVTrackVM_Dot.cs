@@ -125,6 +125,24 @@ namespace AGATHA_ResultViews.WholeGenomeView
         }
 
         /// <summary>
+        /// Called when the running request became obsolete. Takes over a newer pending request if
+        /// there is one; otherwise raises RefreshFlag so the caller can ask again.
+        /// </summary>
+        private bool TakeOverPendingRequest(ref LoadTrackRequest loadRequest, object syncObj)
+        {
+            lock (syncObj)
+            {
+                if (_loadRequest != null && _loadRequest != loadRequest)
+                {
+                    loadRequest = _loadRequest;
+                    return true;
+                }
+                RefreshFlag++;
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Redraws until the finished bitmap matches the latest request. If a newer request arrived
         /// while drawing, the loop runs again with it, so only the last request's result is left
         /// published.
@@ -144,21 +162,37 @@ namespace AGATHA_ResultViews.WholeGenomeView
                     var needToUpdateColor = _lastTrackDataColor != loadRequest.TrackDataColor;
 
                     if (loadRequest.Obsoleted)
+                    {
+                        if (TakeOverPendingRequest(ref loadRequest, syncObj))
+                            continue;
                         return;
+                    }
 
                     var markerCollection = _markerCollection;
                     if (loadRequest.Obsoleted || markerCollection == null)
+                    {
+                        if (loadRequest.Obsoleted && TakeOverPendingRequest(ref loadRequest, syncObj))
+                            continue;
                         return;
+                    }
 
                     var visibleMarkers = markerCollection.GetSortedVisibleMarkers(
                         loadRequest.Location, out int iFirst, out int iLast,
                         out int closestNonVisibleLeftIndex, out int closestNonVisibleRightIndex, out int borderMarkerIndex);
                     if (loadRequest.Obsoleted)
+                    {
+                        if (TakeOverPendingRequest(ref loadRequest, syncObj))
+                            continue;
                         return;
+                    }
 
                     var sampleY = GetSampleY(loadRequest.Height, loadRequest.RangeY, loadRequest.YScale, loadRequest);
                     if (sampleY == null || loadRequest.Obsoleted)
+                    {
+                        if (loadRequest.Obsoleted && TakeOverPendingRequest(ref loadRequest, syncObj))
+                            continue;
                         return;
+                    }
 
                     BitmapSource bitmapSource = _lastBitmapSource;
                     // If nothing visual changed, the previous bitmap is republished as it is, and
@@ -168,7 +202,11 @@ namespace AGATHA_ResultViews.WholeGenomeView
                         using (var dotBitmap = new DirectBitmap(loadRequest.Width, loadRequest.Height))
                         {
                             if (loadRequest.Obsoleted)
+                            {
+                                if (TakeOverPendingRequest(ref loadRequest, syncObj))
+                                    continue;
                                 return;
+                            }
 
                             var color1 = loadRequest.TrackDataColor.ToDrawingColor().ToArgb();
                             // Colour for alternate chromosomes: the track colour alpha-blended at
@@ -178,7 +216,11 @@ namespace AGATHA_ResultViews.WholeGenomeView
                                 dotBitmap, loadRequest.Location, loadRequest.Width, loadRequest.Height, loadRequest.XScale, sampleY,
                                 markerCollection, visibleMarkers, color1, color2, closestNonVisibleLeftIndex, closestNonVisibleRightIndex);
                             if (loadRequest.Obsoleted)
+                            {
+                                if (TakeOverPendingRequest(ref loadRequest, syncObj))
+                                    continue;
                                 return;
+                            }
 
                             bitmapSource = dotBitmap.ToBitmapSource();
                             // Frozen so the WPF UI thread can use a bitmap that was created on a
