@@ -172,7 +172,16 @@ namespace AGATHA_ResultViews.WholeGenomeView
                 {
                     if (loadRequest.Obsoleted)
                     {
-                        return;
+                        lock (syncObj)
+                        {
+                            if (_loadRequest == null || _loadRequest.Obsoleted)
+                            {
+                                RefreshFlag++;
+                                return;
+                            }
+
+                            loadRequest = _loadRequest;
+                        }
                     }
 
                     var initialized = false;
@@ -199,7 +208,7 @@ namespace AGATHA_ResultViews.WholeGenomeView
 
                     if (loadRequest.Obsoleted)
                     {
-                        return;
+                        continue;
                     }
 
                     var dataTypeColor1 = loadRequest.TrackDataColor1;
@@ -210,7 +219,7 @@ namespace AGATHA_ResultViews.WholeGenomeView
                     {
                         if (loadRequest.Obsoleted)
                         {
-                            return;
+                            continue;
                         }
 
                         var color1 = dataTypeColor1.ToDrawingColor().ToArgb();
@@ -235,7 +244,7 @@ namespace AGATHA_ResultViews.WholeGenomeView
 
                         if (loadRequest.Obsoleted)
                         {
-                            return;
+                            continue;
                         }
                         
                         // Freezing makes the bitmap usable from the UI thread even though it was

@@ -117,7 +117,18 @@ namespace AGATHA_ResultViews.WholeGenomeView.Annotation
                 while (true)
                 {
                     if (loadRequest.Obsoleted)
-                        return;
+                    {
+                        lock (syncObj)
+                        {
+                            if (_loadRequest == null || _loadRequest.Obsoleted)
+                            {
+                                RefreshFlag++;
+                                return;
+                            }
+
+                            loadRequest = _loadRequest;
+                        }
+                    }
 
                     // Compares against the colours of the last finished render. A colour change
                     // means the annotation colour indices must be recomputed before drawing.
@@ -148,7 +159,7 @@ namespace AGATHA_ResultViews.WholeGenomeView.Annotation
                     }
 
                     if (loadRequest.Obsoleted)
-                        return;
+                        continue;
 
                     if (redrawItemLocations)
                     {
@@ -166,7 +177,7 @@ namespace AGATHA_ResultViews.WholeGenomeView.Annotation
                         using (Graphics graphics = Graphics.FromImage(directBitmap.Bitmap))
                         {
                             if (loadRequest.Obsoleted)
-                                return;
+                                continue;
 
                             // Favours speed over quality. Rectangles are written as raw pixels and
                             // text uses non-antialiased glyphs.
@@ -185,7 +196,7 @@ namespace AGATHA_ResultViews.WholeGenomeView.Annotation
                             OnDrawBitmap(directBitmap, graphics, loadRequest.Location, loadRequest.Width, loadRequest.Height, loadRequest.RangeY, loadRequest.YScale, loadRequest.XScale, colors, annotationLocations);
 
                             if (loadRequest.Obsoleted)
-                                return;
+                                continue;
 
                             bitmap = directBitmap.ToBitmapSource();
                             bitmap.Freeze();
