@@ -62,8 +62,8 @@ namespace AGATHA_Services
         }
 
         /// <summary>
-        /// Equality uses PackageName only, but the hash uses package, name and version. Two equal
-        /// objects with different names or versions can therefore hash differently.
+        /// Equality and the hash both use package, name and version, so equal objects hash
+        /// alike.
         /// </summary>
         public override int GetHashCode()
         {
@@ -78,7 +78,9 @@ namespace AGATHA_Services
             }
 
             // Throws when this PackageName is null.
-            return this.PackageName.Equals(other.PackageName);
+            return this.PackageName.Equals(other.PackageName)
+                && string.Equals(this.ArrayTypeName, other.ArrayTypeName)
+                && string.Equals(this.Version, other.Version);
         }
 
         /// <summary>
