@@ -519,7 +519,7 @@ namespace AGATHA_Services
 
                             // The comparison ignores case, so "Data.CSV" is kept as it is when the
                             // pattern is ".csv".
-                            if (!fileName.EndsWith(patternPart, StringComparison.OrdinalIgnoreCase))
+                            if (patternPart.Length > 1 && patternPart.IndexOfAny(new[] { '*', '?' }) < 0 && !fileName.EndsWith(patternPart, StringComparison.OrdinalIgnoreCase))
                             {
                                 fileName = fileName + patternPart;
                             }
