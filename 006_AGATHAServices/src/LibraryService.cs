@@ -36,23 +36,26 @@ namespace AGATHA_Services
         /// <param name="arrayname">The ArrayName defined in an .ax_package</param>
         public string GetArrayCategoryByArrayName(string arrayname)
         {        	
-        	// The first package in directory enumeration order whose array name matches wins. Read
-        	// or parse errors are not caught here and propagate to the caller.
+        	// The first package in directory enumeration order whose array name matches wins. A
+        	// package that cannot be read or parsed is passed over.
         	var packageFiles = GetACPackageFiles();
             foreach(var p in packageFiles)
             {
             	ArrayType arr = null;
+                try
+                {
                 using (StreamReader reader = new StreamReader(p))
                  {
                      arr = JsonConvert.DeserializeObject<ArrayType>(reader.ReadToEnd());
                      arr.Path = Path.GetDirectoryName(p);
                  }
+                } catch(Exception) { continue; }
 
                  // A matching package with an empty ArrayCategory is passed over and the search
                  // goes on, so null means no package with this name has a category.
                  if (arr != null
                     && !string.IsNullOrEmpty(arr.ArrayCategory)
-                 	&& arr.ArrayTypeName.Equals(arrayname, StringComparison.OrdinalIgnoreCase))
+                 	&& string.Equals(arr.ArrayTypeName, arrayname, StringComparison.OrdinalIgnoreCase))
                  {
                     return arr.ArrayCategory;
                  }
@@ -77,15 +80,18 @@ namespace AGATHA_Services
             foreach(var p in packageFiles)
             {
             	ArrayType arr = null;
+                try
+                {
                 using (StreamReader reader = new StreamReader(p))
                  {
                      arr = JsonConvert.DeserializeObject<ArrayType>(reader.ReadToEnd());
                      arr.Path = Path.GetDirectoryName(p);
                  }
+                } catch(Exception) { continue; }
 
                  // Package names are compared case-insensitively; the first match in enumeration
                  // order is returned.
-                 if (arr != null && arr.PackageName.Equals(name, StringComparison.OrdinalIgnoreCase))
+                 if (arr != null && string.Equals(arr.PackageName, name, StringComparison.OrdinalIgnoreCase))
                  {
                     return arr;
                  }
@@ -100,15 +106,18 @@ namespace AGATHA_Services
             foreach(var p in packageFiles)
             {
             	ArrayType arr = null;
+                try
+                {
                 using (StreamReader reader = new StreamReader(p))
                  {
                      arr = JsonConvert.DeserializeObject<ArrayType>(reader.ReadToEnd());
                      arr.Path = Path.GetDirectoryName(p);
                  }
+                } catch(Exception) { continue; }
 
                  // Array type names are compared case-insensitively; the first match in
                  // enumeration order is returned.
-                 if (arr != null && arr.ArrayTypeName.Equals(name, StringComparison.OrdinalIgnoreCase))
+                 if (arr != null && string.Equals(arr.ArrayTypeName, name, StringComparison.OrdinalIgnoreCase))
                  {
                     return arr;
                  }
@@ -155,12 +164,17 @@ namespace AGATHA_Services
             	foreach(var p in packageFiles)
             	{
             		JObject o;
-                    using (StreamReader reader = new StreamReader(p))
+            		string v;
+                    try
                     {
-                        o = JObject.Parse(reader.ReadToEnd());
-                    }
+                        using (StreamReader reader = new StreamReader(p))
+                        {
+                            o = JObject.Parse(reader.ReadToEnd());
+                        }
+                        v = (string)o[key];
+                    } catch(Exception) { continue; }
 
-                 	if ((string)o[key] == value)
+                 	if (v == value)
                  	{
                     	directoryPath = Path.GetDirectoryName(p);
                     	break;
