@@ -29,6 +29,8 @@ namespace AGATHA_Services
 		
 		private readonly List<IWorkflowInfo> _runningWorkflows = new List<IWorkflowInfo>();
 		
+		private readonly Dictionary<IWorkflowInfo, Stream> _lockFiles = new Dictionary<IWorkflowInfo, Stream>();
+		
 		public WorkflowService(IConfigurationService configurationService, ILoggingService loggingService, IDialogService dialogService)
 		{
 			_dialogService = dialogService;
@@ -151,7 +153,19 @@ namespace AGATHA_Services
 			}
 		}
 
-		public bool HasRunningWorkflow { get { return _workflowQueue.Count > 0; } }
+		public bool HasRunningWorkflow { get { return _runningWorkflows.Count > 0 || _workflowQueue.Count > 0; } }
+
+		private void CloseLockFile(IWorkflowInfo workflow)
+		{
+			Stream lockFile;
+			lock (_lockFiles)
+			{
+				if (workflow == null || !_lockFiles.TryGetValue(workflow, out lockFile)) return;
+				_lockFiles.Remove(workflow);
+			}
+			if (lockFile != null)
+				lockFile.Close();
+		}
 
 		private void ExecuteWorkflow(IWorkflowInfo workflow)
 		{
@@ -161,7 +175,8 @@ namespace AGATHA_Services
 			workflow.Status = WorkflowStatus.Running;
 			workflow.Save();
 
-			TaskHelper.RunAsync(OnExecuteWorkflow, workflow, OnWorkflowCompleted, true);
+			// A run that throws hands back no result, so the workflow itself is passed on then.
+			TaskHelper.RunAsync(OnExecuteWorkflow, workflow, (w, ex) => OnWorkflowCompleted(w ?? workflow, ex), true);
 		}
 		
 		private IWorkflowInfo OnExecuteWorkflow(IWorkflowInfo workflow)
@@ -188,7 +203,9 @@ namespace AGATHA_Services
 				    }
 
 				}
-				m_lockFile = GlobalConfiguration.LockForAnalysis(workflow.SuitcaseFilePath);
+				Stream lockFile = GlobalConfiguration.LockForAnalysis(workflow.SuitcaseFilePath);
+				m_lockFile = lockFile;
+				lock (_lockFiles) _lockFiles[workflow] = lockFile;
 				workflow.LoadSampleInfos();
 				workflow.SaveHeaders();
 				
@@ -212,8 +229,7 @@ namespace AGATHA_Services
 				workflow.Message = ex.Message;
 				workflow.Status = WorkflowStatus.Error;
 				workflow.Save();
-				if (m_lockFile != null)
-					m_lockFile.Close();
+				CloseLockFile(workflow);
 			}
 			return workflow;
 		}
@@ -223,8 +239,9 @@ namespace AGATHA_Services
 			if (ex != null)
 			{
 				_loggingService.Error(new Exception("Critical Workflow Error.", ex));
-				if (m_lockFile != null)
-					m_lockFile.Close();
+				CloseLockFile(workflow);
+				_runningWorkflows.Remove(workflow);
+				CheckQueue();
 				return;
 			}
 			// Stop only marks a running workflow as Aborting, and the final Aborted state is set
@@ -236,8 +253,7 @@ namespace AGATHA_Services
 				workflow.ResetCelFileList();
 				workflow.Save();
 			}		
-			if (m_lockFile != null)
-				m_lockFile.Close();
+			CloseLockFile(workflow);
 
             // An output folder left empty by the run is removed.
             if (Directory.Exists(workflow.OutputPath) && !Directory.EnumerateFileSystemEntries(workflow.OutputPath).Any())
