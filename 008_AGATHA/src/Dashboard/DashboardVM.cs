@@ -389,8 +389,8 @@ namespace AGATHA.Dashboard
             }
         }
         /// <summary>
-        /// Every VM leaving the collection, whether by Remove or by Clear, is disposed here. This
-        /// releases its timer and its workflow event handlers.
+        /// Every VM removed from the collection is disposed here; Clear reports no old items, so
+        /// OnDispose disposes those itself. This releases its timer and its workflow event handlers.
         /// </summary>
         private void Workflows_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -444,8 +444,11 @@ namespace AGATHA.Dashboard
 
             if (this.Workflows != null)
             {
-                // Clear runs while the handler is still attached, so every remaining VM gets
-                // disposed.
+                // Clear raises Reset with no old items, so every remaining VM is disposed first.
+                foreach (WorkflowVM workflow in this.Workflows)
+                {
+                    workflow.Dispose();
+                }
                 this.Workflows.Clear();
                 this.Workflows.CollectionChanged -= Workflows_CollectionChanged;
                 this.Workflows = null;
