@@ -491,6 +491,7 @@ namespace AGATHA.Preferences
             // This variable is used to limit showing multiple files during download because 
             // it takes some time to create a new jalbeLixClient and close it.
             if (_updateRunning) { return;  }
+            _updateRunning = true;
 
             try
             {
