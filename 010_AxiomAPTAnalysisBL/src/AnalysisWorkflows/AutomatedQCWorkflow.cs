@@ -2206,7 +2206,7 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows
             if (!JobOrderHelper.CreateInputXmlFile(workflow, inputFileName, aptCopyNumberParameters,
                                                  apt2Exe))
             {
-                return true;
+                return false;
             }
 
             ExecuteAPT2Analysis executeAPT2Analysis = new ExecuteAPT2Analysis();
