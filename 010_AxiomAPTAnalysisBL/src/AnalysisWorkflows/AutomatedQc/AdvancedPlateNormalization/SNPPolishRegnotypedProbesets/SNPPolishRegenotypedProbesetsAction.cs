@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -159,8 +160,12 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows.AutomatedQc.AdvancedPlateNormaliz
             var mLogFile = Path.Combine(workflow.OutputPath, @"Logs\PlateNorm_Ps_Classification.log");
 
             // Starts from the snp_qc thresholds, plus any multi-allele snp_qc categories the
-            // helper accepts; this can return null, and the removal below would then throw.
+            // helper accepts; this can return null, which fails the step.
             var parameterList = ReadThresholdConfigurationSnpqc(workflow);
+            if (parameterList == null)
+            {
+                return false;
+            }
 
             // update threshold rules based on the previous results
             var remove = new List<string> {
@@ -398,7 +403,7 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows.AutomatedQc.AdvancedPlateNormaliz
                 parameterList.RemoveAt(index);
                 // "R" formatting keeps enough digits for the float to round-trip when the tool
                 // parses it.
-                parameterList.Insert(index, new KeyValuePair<string, string>(paramName, newValue.ToString("R")));
+                parameterList.Insert(index, new KeyValuePair<string, string>(paramName, newValue.ToString("R", CultureInfo.InvariantCulture)));
             }
         }
 
