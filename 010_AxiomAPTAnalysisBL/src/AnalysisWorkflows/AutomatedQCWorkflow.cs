@@ -1143,8 +1143,8 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows
          
         /// <summary>
         /// Refuses to run when the genotype bin file, its index, or the report already exists.
-        /// Path.GetFileName drops the folder, so all three are checked in the root of OutputPath.
-        /// This avoids overwriting an earlier batch.
+        /// The bin and index are looked for in the AxiomAnalysisSuiteData folder and the report in
+        /// the root of OutputPath. This avoids overwriting an earlier batch.
         /// </summary>
         public bool RunSummary_onlyGenotypingWorkflow(IWorkflowInfo workflow,
             bool standAloneGenotyping,
@@ -1157,8 +1157,8 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows
             // Let's check whether these files already Exist on the working directory or not.
             if (Directory.Exists(workflow.OutputPath))
             {
-                if (File.Exists(Path.Combine(workflow.OutputPath, Path.GetFileName(@"AxiomAnalysisSuiteData\All_genotypes_by_snps.CHP.bin"))) ||
-              File.Exists(Path.Combine(workflow.OutputPath, Path.GetFileName(@"AxiomAnalysisSuiteData\All_genotypes_by_snps.CHP.index.txt"))) ||
+                if (File.Exists(Path.Combine(workflow.OutputPath, @"AxiomAnalysisSuiteData\All_genotypes_by_snps.CHP.bin")) ||
+              File.Exists(Path.Combine(workflow.OutputPath, @"AxiomAnalysisSuiteData\All_genotypes_by_snps.CHP.index.txt")) ||
                 File.Exists(Path.Combine(workflow.OutputPath, Path.GetFileName(@"AxiomGT1.report.txt"))))
             {
                 workflow.Message = "You're about to update the existing genotyping results data. Please run an analysis using a" +

@@ -216,10 +216,10 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows
                 {
                     if (_workflow.WorkflowMode.IsLegacyEqual(WorkflowType.SummaryAndGenotypingWorkflow))
                     {
-                        // Path.GetFileName drops the AxiomAnalysisSuiteData folder, so these
-                        // checks look for the bare file names directly under OutputPath.
-                        if (File.Exists(Path.Combine(_workflow.OutputPath, Path.GetFileName(@"AxiomAnalysisSuiteData\All_genotypes_by_snps.CHP.bin"))) ||
-                            File.Exists(Path.Combine(_workflow.OutputPath, Path.GetFileName(@"AxiomAnalysisSuiteData\All_genotypes_by_snps.CHP.index.txt"))) ||
+                        // The genotype files are looked for in the AxiomAnalysisSuiteData folder,
+                        // and the summary and report files directly under OutputPath.
+                        if (File.Exists(Path.Combine(_workflow.OutputPath, @"AxiomAnalysisSuiteData\All_genotypes_by_snps.CHP.bin")) ||
+                            File.Exists(Path.Combine(_workflow.OutputPath, @"AxiomAnalysisSuiteData\All_genotypes_by_snps.CHP.index.txt")) ||
                             File.Exists(Path.Combine(_workflow.OutputPath, Path.GetFileName(@"AxiomGT1.summary.txt"))) ||
                             File.Exists(Path.Combine(_workflow.OutputPath, Path.GetFileName(@"AxiomGT1.report.txt"))))
                         {
