@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -296,13 +297,13 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.FullRefCrea
 
             if (mapdMax != null)
             {
-                // ToString uses the current culture, so the decimal separator follows the machine
-                // settings.
-                result1.Add(new KeyValuePair<string, string>("mapd-max", mapdMax.Value.ToString()));
+                // ToString uses the invariant culture, so the decimal separator does not follow the
+                // machine settings.
+                result1.Add(new KeyValuePair<string, string>("mapd-max", mapdMax.Value.ToString(CultureInfo.InvariantCulture)));
             }
             if (wavinessMax != null)
             {
-                result1.Add(new KeyValuePair<string, string>("waviness-sd-max", wavinessMax.Value.ToString()));
+                result1.Add(new KeyValuePair<string, string>("waviness-sd-max", wavinessMax.Value.ToString(CultureInfo.InvariantCulture)));
             }
             #endregion
 
