@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -231,21 +232,21 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.RefCheckSte
             argFile.Add(new KeyValuePair<string, string>("reference-file", AppendLibraryPathIfRequired(_refFileName, workflow.LibraryPath)));
             if (mapdMax != null)
             {
-                // ToString uses the current culture, so on a comma-decimal locale a value such as
-                // 0.35 is written as "0,35".
-                argFile.Add(new KeyValuePair<string, string>("mapd-max", mapdMax.Value.ToString()));
+                // ToString uses the invariant culture, so a value such as 0.35 is written as
+                // "0.35" on any locale.
+                argFile.Add(new KeyValuePair<string, string>("mapd-max", mapdMax.Value.ToString(CultureInfo.InvariantCulture)));
             }
             if (wavenessMax != null) 
             {
-                argFile.Add(new KeyValuePair<string, string>("waviness-sd-max", wavenessMax.Value.ToString()));
+                argFile.Add(new KeyValuePair<string, string>("waviness-sd-max", wavenessMax.Value.ToString(CultureInfo.InvariantCulture)));
             }
             if (mapdcMax != null)
             {
-                argFile.Add(new KeyValuePair<string, string>("mapdc-max", mapdcMax.Value.ToString()));
+                argFile.Add(new KeyValuePair<string, string>("mapdc-max", mapdcMax.Value.ToString(CultureInfo.InvariantCulture)));
             }
             if (wavenessScMax != null)
             {
-                argFile.Add(new KeyValuePair<string, string>("waviness-sdc-max", wavenessScMax.Value.ToString()));
+                argFile.Add(new KeyValuePair<string, string>("waviness-sdc-max", wavenessScMax.Value.ToString(CultureInfo.InvariantCulture)));
             }
 
             return argFile;
