@@ -61,9 +61,8 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.RefCheckSte
             var apt2File = Path.Combine(_workflow.OutputPath, APT2_LOG);
             if (File.Exists(apt2File))
             {
-                // File.Copy without overwrite throws if a log with this batch name already exists
-                // in the custom folder.
-                File.Copy(apt2File, Path.Combine(_workflow.LibraryPath, "custom", _workflow.BatchName + "_apt2.log"));
+                // A log with this batch name already in the custom folder is overwritten.
+                File.Copy(apt2File, Path.Combine(_workflow.LibraryPath, "custom", _workflow.BatchName + "_apt2.log"), true);
             }
 
             var cnMetrics = new FixedRegionPerformanceMetricsSubStep(_workflow, _subStepsWeights.Item3, context.FixedRegionPerformanceMetricsSettings.WriteQC, addProgress);
