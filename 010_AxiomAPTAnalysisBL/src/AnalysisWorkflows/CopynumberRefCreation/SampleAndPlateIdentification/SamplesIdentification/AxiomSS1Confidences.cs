@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using DataAccess;
@@ -55,7 +56,7 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.SampleAndPl
                     try
                     {
                         data.Add(probeseId,
-                                 samples.Select(s => Single.Parse(splitedLine[index[s]])).ToArray());
+                                 samples.Select(s => Single.Parse(splitedLine[index[s]], CultureInfo.InvariantCulture)).ToArray());
                     }
                     catch (Exception e)
                     {
