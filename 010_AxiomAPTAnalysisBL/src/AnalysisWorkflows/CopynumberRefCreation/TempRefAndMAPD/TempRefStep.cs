@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -251,13 +252,13 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.TempRefAndM
 
             if (mapd != null)
             {
-                // ToString uses the current culture, so the decimal separator can vary between
-                // machines.
-                analysisConfigFileParameters.Add(new KeyValuePair<string, string>("mapd-max", mapd.Value.ToString()));
+                // ToString uses the invariant culture, so the decimal separator is the same on
+                // every machine.
+                analysisConfigFileParameters.Add(new KeyValuePair<string, string>("mapd-max", mapd.Value.ToString(CultureInfo.InvariantCulture)));
             }
             if (seg != null)
             {
-                analysisConfigFileParameters.Add(new KeyValuePair<string, string>("waviness-sd-max", seg.Value.ToString()));
+                analysisConfigFileParameters.Add(new KeyValuePair<string, string>("waviness-sd-max", seg.Value.ToString(CultureInfo.InvariantCulture)));
             }
             return analysisConfigFileParameters;
         }
