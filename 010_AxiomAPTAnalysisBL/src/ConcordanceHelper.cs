@@ -128,9 +128,9 @@ namespace AxiomAPTAnalysisBL
                     // Comment and blank lines may also appear after the header and are skipped.
                     if (string.IsNullOrWhiteSpace(line) || LineIsCommented(line)) continue;
                   
-                    // Empty cells are removed before the columns are counted, so rows need at
-                    // least an ID and one call.
-                    string[] pieces = line.Split(new[] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                    // Empty cells are kept so each call stays in its reference sample's column;
+                    // rows need at least an ID and one call.
+                    string[] pieces = line.Split(new[] { '\t' }, StringSplitOptions.None);
 
                     if (pieces.Length >= 2)
                     {
