@@ -84,6 +84,10 @@ namespace CalvinUtils
             // match, and then moves one level up each time. The method returns null after the
             // drive root's parent, which is null.
             DirectoryInfo[] sdi = di.GetDirectories(directoryToFind);
+            if (sdi.Length > 0)
+            {
+                return sdi[0];
+            }
             
             // GetDirectories returns an empty array, not null, when nothing matches, so the loop
             // condition depends on the Length test.
@@ -159,8 +163,8 @@ namespace CalvinUtils
             {
                 // Do it recursively.
                 listOfFiles = new List<string>();
-                // This path passes fileFilter on unchanged, unlike the null/empty handling above.
-                CollectFilesInsideDirRecursively(listOfFiles, dirToSearch, fileFilter);
+                // This path applies the same null/empty handling as above.
+                CollectFilesInsideDirRecursively(listOfFiles, dirToSearch, String.IsNullOrEmpty(fileFilter) ? "*" : fileFilter);
                 return listOfFiles;
             }
         }
