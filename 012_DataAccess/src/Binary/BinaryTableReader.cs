@@ -340,6 +340,8 @@ namespace DataAccess.Binary
             _inputTableReader.BaseStream.Position = pos;
             GetRow();
 
+            _rowIndex++;
+
             return true;
         }
 
