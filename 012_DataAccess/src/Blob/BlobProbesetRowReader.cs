@@ -55,8 +55,9 @@ namespace DataAccess.Blob
 			// Row size varies with the probeset's allele count, so it is recomputed per row.
 			_sampleByteLength = info.AlleleDataSize + OriginalFieldSizeTotal;
 			_rowByteLength = _sampleByteLength * _sampleCount;
-			// Reads from the current stream position, which must already be at the start of this
-			// row.
+			// Positions the stream at the start of this row, so a Seek in between does not shift
+			// the rows.
+			_stream.Seek(info.Offset, SeekOrigin.Begin);
 			_stream.Read(_rowBytes, 0, (int)_rowByteLength);
 
 			var data = new RawData[_sampleCount];
