@@ -37,9 +37,18 @@ namespace DataAccess.Constants
             var items = step.Split(',');
 
 
-            // Only four fields count as the current format, with field zero ignored. The
-            // three-field output of Serialize does not match and is treated as a legacy key
-            // instead.
+            // Four fields count as the current format, with field zero ignored. The
+            // three-field output of Serialize is read as name, Displayable, Visible.
+            if (items.Length == 3)
+            {
+                return new WorkflowStep()
+                {
+                    WorkflowStepName = items[0],
+                    Displayable = bool.Parse(items[1]),
+                    Visible = bool.Parse(items[2])
+                };
+            }
+
             if (items.Length != 4)
             {
                 return FromLegacy(step);
