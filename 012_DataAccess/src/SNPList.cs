@@ -24,6 +24,10 @@ namespace DataAccess
     /// </summary>
     internal bool IsDirty { get; set; }
     /// <summary>
+    /// Set when the file could not be read; such a list is never saved over that file.
+    /// </summary>
+    internal bool LoadFailed { get; set; }
+    /// <summary>
     ///   Creates a SNP List with the name and values given.
     /// </summary>
     /// <param name="name"></param>
@@ -48,7 +52,7 @@ namespace DataAccess
           return new SNPList(name, LoadValues(stream));
       }
       catch {
-        return new SNPList(name, new HashSet<string>());
+        return new SNPList(name, new HashSet<string>()) { LoadFailed = true };
       }
       
     }

@@ -152,7 +152,7 @@ namespace DataAccess
       if (MemoryCache.Default.Get(snpListName) is SNPList snpList)
         return snpList;
 
-      // A file that fails to load yields an empty list, and a later save overwrites that file.
+      // A file that fails to load yields an empty list, which is never saved over that file.
       snpList = File.Exists(SnpListFilePath)
                   ? SNPList.Load(SnpListName, File.OpenRead(SnpListFilePath))
                   : new SNPList(snpListName, new HashSet<string>());
@@ -185,7 +185,7 @@ namespace DataAccess
 
       var snpList = MemoryCache.Default.Get(SnpListName) as SNPList;
 
-      if (snpList == null)
+      if (snpList == null || snpList.LoadFailed)
         return;
 
       using (var fileStream = File.Open(SnpListFilePath, FileMode.Create))
