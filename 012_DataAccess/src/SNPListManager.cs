@@ -171,12 +171,25 @@ namespace DataAccess
 
     private void OnSnpListUnloaded(CacheEntryRemovedArguments arg)
     {
-      // The removed entry is no longer in the cache, so SaveSnpList finds nothing under the
-      // current name unless another entry with that name exists.
+      // The removed entry is no longer in the cache, so the list is saved from the removal
+      // arguments.
       var snpList = arg.CacheItem.Value as SNPList;
 
       if (snpList != null && snpList.IsDirty)
-        SaveSnpList();
+        SaveSnpList(snpList);
+    }
+
+    private void SaveSnpList(SNPList snpList)
+    {
+      if (snpList.LoadFailed)
+        return;
+      CheckSnpListFolder(_analysisResult.FilePath);
+
+      using (var fileStream = File.Open(Path.Combine(_analysisResult.FilePath, snpList.Name), FileMode.Create))
+      {
+        snpList.WriteToStream(fileStream, snpList.Values);
+        snpList.IsDirty = false;
+      }
     }
 
     private void SaveSnpList()
@@ -206,8 +219,7 @@ namespace DataAccess
     #endregion
 
     /// <summary>
-    /// Saves only lists still in the cache. Because SaveSnpList writes the current list, this has
-    /// an effect only when that list is dirty.
+    /// Saves only lists still in the cache. Each dirty list is written to its own file.
     /// </summary>
     public void SaveAllChanges()
     {
@@ -217,22 +229,21 @@ namespace DataAccess
         var snpList = MemoryCache.Default.Get(name) as SNPList;
 
         if (snpList != null && snpList.IsDirty)
-          SaveSnpList();
+          SaveSnpList(snpList);
       }
     }
 
     /// <summary>
-    /// Removing each entry first fires the removal callbacks. By the time SaveAllChanges runs,
-    /// those entries are no longer in the cache.
+    /// Dirty lists are saved first, then each entry is removed from the cache.
     /// </summary>
     public void Dispose()
     {
+      SaveAllChanges();
       var allListNames = GetAllSNPListNames(null);
       foreach (var name in allListNames)
       {
         MemoryCache.Default.Remove(name);
       }
-      SaveAllChanges();
     }
   }
 }
