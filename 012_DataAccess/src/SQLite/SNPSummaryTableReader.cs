@@ -81,11 +81,10 @@ namespace DataAccess.SQLite
                     float ProbeVal;
                     // An unparsable value leaves ProbeVal at 0, so it is returned as 0 rather than
                     // failing.
-                    float.TryParse(obj.ToString(), NumberStyles.Float, Utils.EnglishCulture, out ProbeVal);
-                    // The N format adds group separators, e.g. "1,234.568"; float.Parse uses the
-                    // current culture, so this works only when that culture reads commas as group
-                    // separators.
-                    return float.Parse(ProbeVal.ToString("N", rinf));
+                    float.TryParse(Convert.ToString(obj, CultureInfo.InvariantCulture), NumberStyles.Float, Utils.EnglishCulture, out ProbeVal);
+                    // The N format adds group separators, e.g. "1,234.568"; float.Parse reads them
+                    // back with the same en-US format.
+                    return float.Parse(ProbeVal.ToString("N", rinf), NumberStyles.Float | NumberStyles.AllowThousands, rinf);
                 }
                 return obj;
             }
