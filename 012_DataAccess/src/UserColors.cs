@@ -36,8 +36,7 @@ namespace DataAccess
         /// <param name="color">This is the color that will be displayed.</param>
         public void AddToUserColorsList(string userColorFilePath, string userColorsListName, IEnumerable<string> values, Color color)
         {
-            // Eviction saves to UserColorFilePath, which this call overwrites with the path it is
-            // given.
+            // Eviction saves to the file path the list was loaded for.
             var userColorsList = GetOrCreateUserColorsList(userColorFilePath, userColorsListName);
             // Entries for these samples are removed first. Equality includes the colour, so adding
             // the same sample with a new colour would otherwise leave two entries.
@@ -69,14 +68,19 @@ namespace DataAccess
 
         private void SetCache(UserColorsList userColorsList)
         {
-            // Entries are keyed by list name only, so lists with the same name but different files
-            // share one entry. When an entry is evicted or removed after 5 idle minutes, the
-            // callback saves it if it is dirty.
-            MemoryCache.Default.Set(userColorsList.Name, userColorsList, new CacheItemPolicy()
+            // Entries are keyed by file path and list name, so lists with the same name but
+            // different files have separate entries. When an entry is evicted or removed after 5
+            // idle minutes, the callback saves it if it is dirty.
+            MemoryCache.Default.Set(CacheKey(userColorsList.FilePath, userColorsList.Name), userColorsList, new CacheItemPolicy()
             {
                 RemovedCallback = OnUserColorUnloaded,
                 SlidingExpiration = TimeSpan.FromMinutes(5),
             });
+        }
+
+        private static string CacheKey(string filePath, string listName)
+        {
+            return filePath + "|" + listName;
         }
 
         /// <summary>
@@ -91,7 +95,7 @@ namespace DataAccess
             UserColorFilePath = userColorFilePath;
 
             UserColorsList userColorsList;
-            if ((userColorsList = MemoryCache.Default.Get(UserColorsListName) as UserColorsList) == null)
+            if ((userColorsList = MemoryCache.Default.Get(CacheKey(UserColorFilePath, UserColorsListName)) as UserColorsList) == null)
             {
                 if (File.Exists(UserColorFilePath))
                 {
@@ -107,6 +111,7 @@ namespace DataAccess
                     // or eviction.
                     userColorsList.IsDirty = true;
                 }
+                userColorsList.FilePath = UserColorFilePath;
                 this.SetCache(userColorsList);
             }
             return userColorsList;
@@ -130,11 +135,12 @@ namespace DataAccess
 
         private void SaveUserColorsList(UserColorsList userColorsList)
         {
-            if (userColorsList == null) return;
+            if (userColorsList == null || userColorsList.LoadFailed) return;
+            var filePath = userColorsList.FilePath ?? UserColorFilePath;
             // FileMode.Create replaces the whole file with the current set.
-            using (var userColorsStream = File.Open(UserColorFilePath, FileMode.Create))
+            using (var userColorsStream = File.Open(filePath, FileMode.Create))
             {
-                userColorsList.WriteToStream(userColorsStream, userColorsList.Values, UserColorFilePath);
+                userColorsList.WriteToStream(userColorsStream, userColorsList.Values, filePath);
                 userColorsList.IsDirty = false;
             }
         }
@@ -148,7 +154,7 @@ namespace DataAccess
             {
                 return;
             }
-            var userColorsList = MemoryCache.Default.Get(UserColorsListName) as UserColorsList;
+            var userColorsList = MemoryCache.Default.Get(CacheKey(UserColorFilePath, UserColorsListName)) as UserColorsList;
             if (userColorsList != null)
             {
                 if (userColorsList.IsDirty)
@@ -166,7 +172,7 @@ namespace DataAccess
             }
             // Removing the entry fires OnUserColorUnloaded, which saves a dirty list.
             // SaveAllChanges then finds no cached entry.
-            MemoryCache.Default.Remove(UserColorsListName);
+            MemoryCache.Default.Remove(CacheKey(UserColorFilePath, UserColorsListName));
             this.SaveAllChanges();
         }
     }
@@ -246,6 +252,10 @@ namespace DataAccess
         /// </summary>
         internal bool IsDirty { get; set; }
 
+        internal string FilePath { get; set; }
+
+        internal bool LoadFailed { get; set; }
+
         internal UserColorsList(string name, HashSet<UserColors> values)
         {
             Name = name;
@@ -269,7 +279,7 @@ namespace DataAccess
             }
             catch
             {
-                return new UserColorsList(name, new HashSet<UserColors>());
+                return new UserColorsList(name, new HashSet<UserColors>()) { LoadFailed = true };
             }
         }
 
