@@ -119,7 +119,15 @@ namespace DataAccess
         {
             value = default(Color);
             if (string.IsNullOrEmpty(input)) return false;
-            var o = ColorConverter.ConvertFromString(input);
+            object o;
+            try
+            {
+                o = ColorConverter.ConvertFromString(input);
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
             if (o == null) return false;
             value = (Color)o;
             return true;
