@@ -245,9 +245,9 @@ namespace DataAccess
                         }
                     }
 
-                    // analysisConfig is dereferenced here without a null check, although the
-                    // analysis settings part above is only written when it is not null.
-                    var generalAnalysisSteps = analysisConfig.Steps.Where(s => s.Name.Equals("general_analysis", StringComparison.OrdinalIgnoreCase));
+                    // A null analysisConfig yields no steps, just as the analysis settings part
+                    // above is only written when it is not null.
+                    var generalAnalysisSteps = analysisConfig?.Steps.Where(s => s.Name.Equals("general_analysis", StringComparison.OrdinalIgnoreCase));
                     InbredFilename = string.Empty;
                     // The general_analysis path runs only when exactly one such step exists; zero
                     // or several steps fall through to the IsInbred search in the else branch.
@@ -285,7 +285,7 @@ namespace DataAccess
                     {
                         // Only the first step's files are searched. SingleOrDefault throws if that
                         // step has more than one inbred file with a name.
-                        var analysisFilesArray = analysisConfig.Steps.Select(s => s.AnalysisFiles
+                        var analysisFilesArray = analysisConfig?.Steps.Select(s => s.AnalysisFiles
                             .Where(w => w.IsInbred && !string.IsNullOrEmpty(w.FileName))).FirstOrDefault();
                         IAnalysisFile analysisFile = null;
                         if (analysisFilesArray != null)
