@@ -75,5 +75,16 @@ namespace AGATHA.Tests.DataAccessTests
             Assert.Throws<Exception>(() => SNPList.LoadValues(File.OpenRead(Path.Combine(_dir, _name))));
             Assert.Empty(manager.GetOrCreateSnpList(_name).Values);
         }
+
+        [Fact]
+        public void ProbesetList_FileWithoutProbesetColumn_IsNotOverwrittenByAnAdd()
+        {
+            var manager = Manager();
+            SNPListManager.CheckSnpListFolder(_dir);
+            File.WriteAllLines(Path.Combine(_dir, _name), new[] { "snp", "AX-1" });
+            manager.AddToSnpList(_name, new[] { "AX-2" });
+            manager.SaveAllChanges();
+            Assert.Equal(new[] { "snp", "AX-1" }, FileLines(_name));
+        }
     }
 }
