@@ -99,5 +99,52 @@ namespace AGATHA.Tests.AGATHAServicesTests
                 SynchronizationContext.SetSynchronizationContext(previous);
             }
         }
+
+        /// <summary>
+        /// Two slots: two workflows run side by side, and each closes its own batch lock when it
+        /// completes, so neither batch stays locked.
+        /// </summary>
+        [Fact]
+        public void TwoWorkflowsRunningSideBySideEachReleaseTheirBatchLock()
+        {
+            var library = _f.MakeDir("library");
+            File.WriteAllText(Path.Combine(library, "Chip_1.r1.AxiomGT1.apt2.xml"), "<x><Parameter name=\"chip-type\" currentValue=\"Chip_1\"/></x>");
+            _f.Config.SetGlobalSetting("config.concurrent.workflow.count", "2");
+            var service = new WorkflowService(_f.Config, Fake<ILoggingService>.Create(out _), null);
+            var arrayType = new ArrayType { ArrayTypeName = "Chip_1", PackageName = "Chip_1_pkg", DisplayName = "Chip 1", ArrayCategory = "gt", Path = library };
+            var config = new AnalysisConfiguration { Name = "cfg", ArrayType = "Chip_1", Steps = new List<Step>() };
+            var cels = new List<string> { Path.Combine(_f.Dir, "a.CEL") };
+            using (var cel = File.Create(cels[0]))
+            {
+                var header = new DataHeader("zensaro-calvin-intensity", "cel-guid", "2020-01-02T03:04:05Z", "en-US");
+                header.Parameters.Add(new StringParameter("zensaro-array-type", CalvinType.WString, "Chip_1", 64));
+                CalvinProcessor.CreateCalvinData(cel, header).CreateDataGroup("empty");
+            }
+            IWorkflowInfo Create(string batch) => service.CreateWorkflow(Guid.NewGuid(), batch, arrayType, WorkflowMode.FromLegacy(WorkflowType.sample_qc), null,
+                Path.Combine(_f.Dir, batch), cels, config, new ThresholdConfiguration(), library, false, null, null, null, Guid.NewGuid(), null, null);
+            Func<IWorkflowInfo, string> lockFile = w => Path.Combine(w.OutputPath, "lock");
+
+            var held = new HeldSynchronizationContext();
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(held);
+            try
+            {
+                var first = Create("batchA");
+                var second = Create("batchB");
+                service.StartWorkflow(first);
+                service.StartWorkflow(second);
+                Assert.NotEqual(WorkflowStatus.Queued, second.Status);
+                // Both batches are locked before either completion runs.
+                SpinWait.SpinUntil(() => File.Exists(lockFile(first)) && File.Exists(lockFile(second)), 30000);
+
+                Assert.True(held.RunUntil(() => first.Status == WorkflowStatus.Error && second.Status == WorkflowStatus.Error
+                    && !File.Exists(lockFile(first)) && !File.Exists(lockFile(second))));
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+                _f.Config.SetGlobalSetting("config.concurrent.workflow.count", "1");
+            }
+        }
     }
 }
