@@ -51,7 +51,7 @@ namespace AGATHA.Tests.AGATHAServicesTests
             ServicesFixture.WritePackage(_f.MakeDir("library", "a"), "Chip_A", "Chip_A_pkg", "r1");
             var b = _f.MakeDir("library", "sub", "b");
             ServicesFixture.WritePackage(b, "Chip_B", "Chip_B_pkg", "r2");
-            // An unreadable package is passed over in the list of array types.
+            // An unreadable package is passed over in the list of array types and in the lookups.
             File.WriteAllText(Path.Combine(library, "broken.ax_package"), "{ not json");
             // Analysis files: only those naming the array type and without "-ref." count.
             File.WriteAllText(Path.Combine(b, "Chip_B.r2.AxiomGT1.apt2.xml"), "<x><Parameter name=\"chip-type\" currentValue=\"Chip_B\"/></x>");
@@ -62,8 +62,6 @@ namespace AGATHA.Tests.AGATHAServicesTests
             var service = new LibraryService(_f.Config);
 
             Assert.Equal(new[] { "Chip_A", "Chip_B" }, service.GetArrayTypes().Select(a => a.ArrayTypeName).OrderBy(n => n));
-            // The lookups by name stop at an unreadable package, so it goes before them.
-            File.Delete(Path.Combine(library, "broken.ax_package"));
             var chipB = service.GetArrayByPackage("chip_b_PKG");
             Assert.Equal("r2", chipB.Version);
             Assert.Equal(b, chipB.Path);
