@@ -96,6 +96,23 @@ namespace AGATHA.Tests.AxiomAPTAnalysisBLTests
         }
 
         [Fact]
+        public void ConcordanceKeepsAnEmptyReferenceCallInItsSampleColumn()
+        {
+            Bootstrapper.Container.RegisterType<IProbesetIdTextTableReader, ProbesetIdTextTableReader>();
+            // NA1 has no call for p1: its cell is empty.
+            string reference = Write("controls.txt", "probeset_id\tNA1_call\tNA2_call",
+                "p1\t\tBB", "p2\tAB\tAB", "p3\tBB\tAA");
+            Write(@"QC\AxiomSS1.calls.txt", "probeset_id\ts1.CEL", "p1\t2", "p2\t1", "p3\t2");
+            var wf = ConcordanceWorkflow(("ctrl_min_concordance", "95"), ("ctrl_min_snp_comparisons", "1"));
+
+            var result = new ConcordanceHelper().CalculateConcordanceVsRef(wf, reference, new List<string> { "s1.CEL" },
+                new Dictionary<string, PlateQCInfo>(), out bool thresholdsMissing);
+
+            Assert.Equal(new[] { ("NA1_call", "s1.CEL", 2, 2), ("NA2_call", "s1.CEL", 3, 2) },
+                result.Select(c => (c.Base, c.Ref, c.NumCalledSnps, c.NumConcordantSnps)));
+        }
+
+        [Fact]
         public void ConcordanceNeedsBothControlThresholds()
         {
             var wf = ConcordanceWorkflow(("ctrl_min_concordance", "95"));
