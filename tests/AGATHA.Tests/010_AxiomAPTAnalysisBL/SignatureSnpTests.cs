@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using AxiomAPTAnalysisBL;
@@ -61,6 +62,23 @@ namespace AGATHA.Tests.AxiomAPTAnalysisBLTests
 
             Assert.Equal((1, 1, 1, 1, 0), (matched.sigPass, matched.sigMislabel, matched.sigHidden, matched.sigSkip, matched.sigContam));
             Assert.Equal((IDictionary<string, string>)new Dictionary<string, string> { ["NA1"] = "NA1", ["NA2"] = "NA1", ["X"] = "NA2" }, matched.NameLookup);
+        }
+
+        [Fact]
+        public void ConfidencesAreReadWithTheirDecimalPointUnderACommaLocale()
+        {
+            var previous = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var confidences = AxiomSS1Confidences.Load(Write("AxiomSS1.confidences.txt", "probeset_id\ts1.CEL", "p1\t0.01"));
+
+                Assert.Equal(new[] { 0.01f }, confidences.Data.Confidences["p1"]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = previous;
+            }
         }
 
         private IWorkflowInfo ConcordanceWorkflow(params (string name, string value)[] thresholds)
