@@ -5,6 +5,9 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using AGATHA_Library.DataAccess.PdfFile;
 using AGATHA_ResultViews.ClusterGraph;
+using AGATHA_ResultViews.GroupManager;
+using AGATHA_ResultViews.ShapeManager;
+using AGATHA_ResultViews.Table.Row;
 using DataAccess.TextFile;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.PixelFormats;
@@ -130,6 +133,28 @@ namespace AGATHA.Tests.AGATHAResultViews
 
             Assert.False(new SNPSummaryPdf(null, 2, 2, null).DrawDocument(Path.Combine(_dir, "missing", "plots.pdf"), images, 1, out message, "Cluster Plots"));
             Assert.NotEmpty(message);
+        }
+
+        /// <summary>Genotype groups as the cluster graph's group manager rebuilds them.</summary>
+        private class GenotypeGroups : GroupManagerVM
+        {
+            public void Rebuild(params string[] genotypes) => Groups = genotypes.Select((g, i) => (CustomGroup)new SimpleCustomGroup(g, i)).ToList();
+            public override int GetGroupIndex(RowVM row) => -1;
+            public override void UpdateGroups(List<RowVM> collection) { }
+        }
+
+        [Fact]
+        public void GenotypeShapes_AfterTheGroupsAreRebuilt_KeepEachGenotypesShape()
+        {
+            var groups = new GenotypeGroups();
+            groups.Rebuild("AA", "AB", "BB", "NoCall");
+            var shapes = new GenotypeShapeManagerVM(groups);
+
+            // A filter or sort of the sample table rebuilds the groups of the same genotypes.
+            groups.Rebuild("AA", "AB", "BB", "NoCall", "OTV");
+
+            Assert.Equal(new[] { GraphShape.Triangle, GraphShape.Circle, GraphShape.UpsideDown_Triangle, GraphShape.Rect, GraphShape.PlusSign },
+                groups.Groups.Select(g => shapes.GetShape(g)));
         }
     }
 }
