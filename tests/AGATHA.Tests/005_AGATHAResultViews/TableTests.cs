@@ -56,6 +56,13 @@ namespace AGATHA.Tests.AGATHAResultViews
             public override double DefaultWidth => 60;
         }
 
+        /// <summary>A string column of fixed width, so no header text is measured.</summary>
+        private class StringColumn : StringNormalColumnVM
+        {
+            public StringColumn(string key, string[] values) : base(key, key, null, null, values) { }
+            public override double DefaultWidth => 60;
+        }
+
         private IAnalysisResult CreateBatch()
         {
             var wf = Fake<IWorkflowInfo>.Create(out var fake);
@@ -213,6 +220,19 @@ namespace AGATHA.Tests.AGATHAResultViews
             Assert.True(rows[0].IsSelected && !rows[3].IsSelected);
             collection.ClearSelection();
             Assert.Equal(new[] { true, true, true, false }, changes);
+        }
+
+        [Fact]
+        public void JoinedBarcode_ARowWithoutCelFileHasNone_TheOthersTakeTheirSamplesBarcode()
+        {
+            // As the CN plot joins the plate barcode from the sample table through cel_files.
+            var samples = new[] { new RowVM("a.CEL", 0), new RowVM("b.CEL", 1) };
+            var barcode = new StringColumn("zensaro-plate-barcode", new[] { "P1", "P2" });
+            var celFiles = new StringColumn("cel_files", new[] { "b.CEL", null, "a.CEL" });
+            var joined = new JoinedRowValueRetriever<string>(samples, celFiles.GetStringValueRetriever(), barcode.GetStringValueRetriever());
+
+            var found = Enumerable.Range(0, 3).Select(i => joined.TryGetValue(new RowVM("seg" + i, i), out var value) ? value : "none");
+            Assert.Equal(new[] { "P2", "none", "P1" }, found);
         }
     }
 }
