@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using AxiomAPTAnalysisBL;
@@ -63,6 +64,23 @@ namespace AGATHA.Tests.AxiomAPTAnalysisBLTests
             Assert.Equal((IDictionary<string, string>)new Dictionary<string, string> { ["NA1"] = "NA1", ["NA2"] = "NA1", ["X"] = "NA2" }, matched.NameLookup);
         }
 
+        [Fact]
+        public void ConfidencesAreReadWithTheirDecimalPointUnderACommaLocale()
+        {
+            var previous = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var confidences = AxiomSS1Confidences.Load(Write("AxiomSS1.confidences.txt", "probeset_id\ts1.CEL", "p1\t0.01"));
+
+                Assert.Equal(new[] { 0.01f }, confidences.Data.Confidences["p1"]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = previous;
+            }
+        }
+
         private IWorkflowInfo ConcordanceWorkflow(params (string name, string value)[] thresholds)
         {
             var wf = Fake<IWorkflowInfo>.Create(out var fake);
@@ -93,6 +111,23 @@ namespace AGATHA.Tests.AxiomAPTAnalysisBLTests
             // The reference no-call and the sample no-call are not compared.
             Assert.Equal(new[] { ("NA1_call", "s1.CEL", 4, 4, 1f), ("NA1_call", "s2.CEL", 3, 2, 2f / 3) },
                 result.Select(c => (c.Base, c.Ref, c.NumCalledSnps, c.NumConcordantSnps, c.ConcordanceValue)));
+        }
+
+        [Fact]
+        public void ConcordanceKeepsAnEmptyReferenceCallInItsSampleColumn()
+        {
+            Bootstrapper.Container.RegisterType<IProbesetIdTextTableReader, ProbesetIdTextTableReader>();
+            // NA1 has no call for p1: its cell is empty.
+            string reference = Write("controls.txt", "probeset_id\tNA1_call\tNA2_call",
+                "p1\t\tBB", "p2\tAB\tAB", "p3\tBB\tAA");
+            Write(@"QC\AxiomSS1.calls.txt", "probeset_id\ts1.CEL", "p1\t2", "p2\t1", "p3\t2");
+            var wf = ConcordanceWorkflow(("ctrl_min_concordance", "95"), ("ctrl_min_snp_comparisons", "1"));
+
+            var result = new ConcordanceHelper().CalculateConcordanceVsRef(wf, reference, new List<string> { "s1.CEL" },
+                new Dictionary<string, PlateQCInfo>(), out bool thresholdsMissing);
+
+            Assert.Equal(new[] { ("NA1_call", "s1.CEL", 2, 2), ("NA2_call", "s1.CEL", 3, 2) },
+                result.Select(c => (c.Base, c.Ref, c.NumCalledSnps, c.NumConcordantSnps)));
         }
 
         [Fact]
