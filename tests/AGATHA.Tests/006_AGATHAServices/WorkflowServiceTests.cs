@@ -21,20 +21,13 @@ namespace AGATHA.Tests.AGATHAServicesTests
         public void Dispose() { _f.Dispose(); }
 
         /// <summary>
-        /// Three workflows started with one slot: the first runs (through 010, which without the
-        /// analysis programs ends it in Error), the others wait; stopping the third while queued aborts
-        /// it; the second runs only once the first has completed.
+        /// Writes a library with one array type (Chip_1) and one CEL file of it, and returns a
+        /// function that creates a sample QC workflow of that CEL file in a batch of the given name.
         /// </summary>
-        [Fact]
-        public void QueueRunsOneAtATimeAndStopsAQueuedWorkflowAsAborted()
+        private Func<string, IWorkflowInfo> SampleQcWorkflowFactory(WorkflowService service)
         {
             var library = _f.MakeDir("library");
             File.WriteAllText(Path.Combine(library, "Chip_1.r1.AxiomGT1.apt2.xml"), "<x><Parameter name=\"chip-type\" currentValue=\"Chip_1\"/></x>");
-            _f.Config.SetGlobalSetting("config.concurrent.workflow.count", "1");
-            var logging = Fake<ILoggingService>.Create(out _);
-            // IDialogService names a WPF type, so no stand-in of it loads here; the service only
-            // asks it about a batch locked by another program.
-            var service = new WorkflowService(_f.Config, logging, null);
             var arrayType = new ArrayType { ArrayTypeName = "Chip_1", PackageName = "Chip_1_pkg", DisplayName = "Chip 1", ArrayCategory = "gt", Path = library };
             var config = new AnalysisConfiguration { Name = "cfg", ArrayType = "Chip_1", Steps = new List<Step>() };
             var cels = new List<string> { Path.Combine(_f.Dir, "a.CEL") };
@@ -47,13 +40,30 @@ namespace AGATHA.Tests.AGATHAServicesTests
                 header.Parameters.Add(new StringParameter("zensaro-array-id", CalvinType.WString, "id-1", 64));
                 CalvinProcessor.CreateCalvinData(cel, header).CreateDataGroup("empty");
             }
+            return batch => service.CreateWorkflow(Guid.NewGuid(), batch, arrayType, WorkflowMode.FromLegacy(WorkflowType.sample_qc), null,
+                Path.Combine(_f.Dir, batch), cels, config, new ThresholdConfiguration(), library, false, null, null, null, Guid.NewGuid(), null, null);
+        }
+
+        /// <summary>
+        /// Three workflows started with one slot: the first runs (through 010, which without the
+        /// analysis programs ends it in Error), the others wait; stopping the third while queued aborts
+        /// it; the second runs only once the first has completed.
+        /// </summary>
+        [Fact]
+        public void QueueRunsOneAtATimeAndStopsAQueuedWorkflowAsAborted()
+        {
+            _f.Config.SetGlobalSetting("config.concurrent.workflow.count", "1");
+            var logging = Fake<ILoggingService>.Create(out _);
+            // IDialogService names a WPF type, so no stand-in of it loads here; the service only
+            // asks it about a batch locked by another program.
+            var service = new WorkflowService(_f.Config, logging, null);
+            var createSampleQc = SampleQcWorkflowFactory(service);
 
             var all = new List<IWorkflowInfo>();
             int maxRunning = 0;
             IWorkflowInfo Create(string batch)
             {
-                var workflow = service.CreateWorkflow(Guid.NewGuid(), batch, arrayType, WorkflowMode.FromLegacy(WorkflowType.sample_qc), null,
-                    Path.Combine(_f.Dir, batch), cels, config, new ThresholdConfiguration(), library, false, null, null, null, Guid.NewGuid(), null, null);
+                var workflow = createSampleQc(batch);
                 workflow.StatusChanged += w =>
                 {
                     lock (all) maxRunning = Math.Max(maxRunning, all.Count(x => x.Status == WorkflowStatus.Running));
@@ -107,21 +117,9 @@ namespace AGATHA.Tests.AGATHAServicesTests
         [Fact]
         public void TwoWorkflowsRunningSideBySideEachReleaseTheirBatchLock()
         {
-            var library = _f.MakeDir("library");
-            File.WriteAllText(Path.Combine(library, "Chip_1.r1.AxiomGT1.apt2.xml"), "<x><Parameter name=\"chip-type\" currentValue=\"Chip_1\"/></x>");
             _f.Config.SetGlobalSetting("config.concurrent.workflow.count", "2");
             var service = new WorkflowService(_f.Config, Fake<ILoggingService>.Create(out _), null);
-            var arrayType = new ArrayType { ArrayTypeName = "Chip_1", PackageName = "Chip_1_pkg", DisplayName = "Chip 1", ArrayCategory = "gt", Path = library };
-            var config = new AnalysisConfiguration { Name = "cfg", ArrayType = "Chip_1", Steps = new List<Step>() };
-            var cels = new List<string> { Path.Combine(_f.Dir, "a.CEL") };
-            using (var cel = File.Create(cels[0]))
-            {
-                var header = new DataHeader("zensaro-calvin-intensity", "cel-guid", "2020-01-02T03:04:05Z", "en-US");
-                header.Parameters.Add(new StringParameter("zensaro-array-type", CalvinType.WString, "Chip_1", 64));
-                CalvinProcessor.CreateCalvinData(cel, header).CreateDataGroup("empty");
-            }
-            IWorkflowInfo Create(string batch) => service.CreateWorkflow(Guid.NewGuid(), batch, arrayType, WorkflowMode.FromLegacy(WorkflowType.sample_qc), null,
-                Path.Combine(_f.Dir, batch), cels, config, new ThresholdConfiguration(), library, false, null, null, null, Guid.NewGuid(), null, null);
+            var create = SampleQcWorkflowFactory(service);
             Func<IWorkflowInfo, string> lockFile = w => Path.Combine(w.OutputPath, "lock");
 
             var held = new HeldSynchronizationContext();
@@ -129,8 +127,8 @@ namespace AGATHA.Tests.AGATHAServicesTests
             SynchronizationContext.SetSynchronizationContext(held);
             try
             {
-                var first = Create("batchA");
-                var second = Create("batchB");
+                var first = create("batchA");
+                var second = create("batchB");
                 service.StartWorkflow(first);
                 service.StartWorkflow(second);
                 Assert.NotEqual(WorkflowStatus.Queued, second.Status);
