@@ -49,14 +49,13 @@ namespace AGATHA_Library
                 return 0;
 
 
-            // The variable name is inverted: it is true when s1 contains a digit. A string with no
-            // digits falls back to plain culture-aware CompareTo.
-            var noDigitsInS1 = s1.Any(c => char.IsDigit(c));
-            if (!noDigitsInS1)
+            // A string with no digits falls back to plain culture-aware CompareTo.
+            var s1HasDigit = s1.Any(c => char.IsDigit(c));
+            if (!s1HasDigit)
                 return s1.CompareTo(s2);
 
-            var noDigitsInS2 = s2.Any(c => char.IsDigit(c));
-            if (!noDigitsInS2)
+            var s2HasDigit = s2.Any(c => char.IsDigit(c));
+            if (!s2HasDigit)
                 return s1.CompareTo(s2);
 
             // GUIDs contain hex digits, so chunking them numerically would order them oddly. They

@@ -102,8 +102,8 @@ namespace AGATHA_ResultViews.CNPlot
                 chkSelectAll.IsChecked = true;
             }
 
-            var isCheckedAny = _vm.Samples.All(x => x.IsChecked == false);
-            if (isCheckedAny)
+            var isCheckedNone = _vm.Samples.All(x => x.IsChecked == false);
+            if (isCheckedNone)
             {
                 chkSelectAll.IsChecked = false;
             }

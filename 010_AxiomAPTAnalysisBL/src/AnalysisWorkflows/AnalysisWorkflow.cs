@@ -1535,9 +1535,8 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows
 
                 //For setting the callrate, count the number of Non No-calls in all of the polymorphic probesets
                 int numberUsed = 0;
-                // Despite its name, this array counts calls, not no-calls. It is indexed by the
-                // sample order in the blob.
-                int[] noCallsCount = new int[blobReader.SampleCount];
+                // It is indexed by the sample order in the blob.
+                int[] callsCount = new int[blobReader.SampleCount];
 
                 //get SNV rows
                 var probsetRedr = blobReader.GetProbesetRowReader();
@@ -1557,18 +1556,18 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows
                         //If it's not a NoCall, add to counter, else do nothing
                         if (probsetRedr.Current.Samples[sampInd].CallByte >= 0)
                         {
-                            noCallsCount[sampInd]++; 
+                            callsCount[sampInd]++; 
                         }
                     }
                     numberUsed++;
                 }
 
                 double[] result = new double[blobReader.SampleCount];
-                for (int resInd = 0; resInd < noCallsCount.Length; resInd++)
+                for (int resInd = 0; resInd < callsCount.Length; resInd++)
                 {
                     // If no probeset survives the filters, every sample gets zero instead of a
                     // division by zero.
-                    result[resInd] = numberUsed > 0 ? ((Convert.ToDouble(noCallsCount[resInd])) * 100) / numberUsed : 0;
+                    result[resInd] = numberUsed > 0 ? ((Convert.ToDouble(callsCount[resInd])) * 100) / numberUsed : 0;
                 }
 
                 Dictionary<string, string> _celsBarcodesMap = new Dictionary<string, string>();
