@@ -393,8 +393,8 @@ namespace AGATHA_AnalysisSetup
             var annotationFile = _libraryService.GetAnnotationFile(CurrentArrayType.PackageName, CurrentArrayType.ArrayTypeName);
             var enableRVC = ExternalAnalysisConfiguration.RVCEnabled(_configService, CurrentArrayType.ArrayTypeName, annotationFile);
             var enablePlateNorm = ExternalAnalysisConfiguration.PlateNormEnabled(_configService, CurrentArrayType.ArrayTypeName);
-            var dummy = Path.Combine(_configService.ApplicationDirectory, @"rvc-template.json");
-            var altered = ExternalAnalysisConfiguration.AddAnalysisFiles(origConfigs, dummy, (stepName, af) =>
+            var templatePath = Path.Combine(_configService.ApplicationDirectory, @"rvc-template.json");
+            var altered = ExternalAnalysisConfiguration.AddAnalysisFiles(origConfigs, templatePath, (stepName, af) =>
             {
                 if (stepName.Equals("probeset_genotyping"))
                 {

@@ -182,11 +182,11 @@ namespace DataAccess
 			Algorithms = null;
 			// A missing setting counts as true; a value that is not a boolean counts as false.
 			string reduceBatchSizeFlag = configService.GetCurrentProfileSetting("reduce_gt_batch_size", "preferences") ?? Boolean.TrueString;
-			bool tmpbool;
-			ReduceGenotypingBatchSize = Boolean.TryParse(reduceBatchSizeFlag, out tmpbool) && tmpbool;
+			bool parsed;
+			ReduceGenotypingBatchSize = Boolean.TryParse(reduceBatchSizeFlag, out parsed) && parsed;
 
 			string saveSummaryAsA5 = configService.GetCurrentProfileSetting("save_summary_in_a5_format", "preferences") ?? Boolean.TrueString;
-			SaveSummaryInA5Format = Boolean.TryParse(saveSummaryAsA5, out tmpbool) && tmpbool;
+			SaveSummaryInA5Format = Boolean.TryParse(saveSummaryAsA5, out parsed) && parsed;
 
 			Verify();
 			// Every package write and read goes through the same named mutex, so processes sharing

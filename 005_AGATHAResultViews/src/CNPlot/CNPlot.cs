@@ -319,8 +319,8 @@ namespace AGATHA_ResultViews.CNPlot
                 mousePosition.Offset(-_lassoSelectionExtension.SelectionArea.Value.Left, -_lassoSelectionExtension.SelectionArea.Value.Top);
             }
 
-            var milrayPoint = Find(mousePosition);
-            OnItemOver(milrayPoint, mousePosition);
+            var pointUnderMouse = Find(mousePosition);
+            OnItemOver(pointUnderMouse, mousePosition);
             base.OnMouseMove(e);
         }
 

@@ -1796,12 +1796,12 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows
                 string line;
                 Dictionary<string, int> classificationDictionary = new Dictionary<string, int>(); 
                 string psPerformanceResults = Path.Combine(qcSummaryDirectory, Resources.PsperformanceTxtFile);
-                var file2 = new System.IO.StreamReader(psPerformanceResults);
+                var reader = new System.IO.StreamReader(psPerformanceResults);
 
                 try
                 {
                     int indexOfConversionType = -1; 
-                    line = file2.ReadLine();
+                    line = reader.ReadLine();
                     while (line != null)
                     {
                         // The header is found by a substring match, but the column index comes
@@ -1821,7 +1821,7 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows
                            // line are counted.
                            break;                            
                         }
-                        line = file2.ReadLine();
+                        line = reader.ReadLine();
                     }
 
                     int count;
@@ -1829,7 +1829,7 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows
                     {
                         // Reads before testing, so the header line itself is never counted as a
                         // data row.
-                        if ((line = file2.ReadLine()) == null)
+                        if ((line = reader.ReadLine()) == null)
                         {
                             break;
                         }
@@ -1855,13 +1855,13 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows
                             }
                         }
                     }
-                    file2.Close();
+                    reader.Close();
                 }
                 finally
                 {
-                    if (file2 != null)
+                    if (reader != null)
                     {
-                        ((IDisposable)file2).Dispose();
+                        ((IDisposable)reader).Dispose();
                     }
                 }
 

@@ -199,9 +199,9 @@ namespace AGATHA_ResultViews.FormatResults.IgvExport
             var engine = new APT2EngineHandler();
             try
             {
-                var axivxCorrectHeader = AppDomain.CurrentDomain.BaseDirectory;
+                var aptFormatResultPath = AppDomain.CurrentDomain.BaseDirectory;
                 // Quoted because the install directory may contain spaces.
-                axivxCorrectHeader = KeyValueParameter.QuoteArg(Path.Combine(axivxCorrectHeader, "apt-format-result.exe"));
+                aptFormatResultPath = KeyValueParameter.QuoteArg(Path.Combine(aptFormatResultPath, "apt-format-result.exe"));
 
                 engine.GuiStatusMessage += OnGuiStatusMessages;
                 engine.ProgressChanged += OnProgressChanged;
@@ -217,11 +217,11 @@ namespace AGATHA_ResultViews.FormatResults.IgvExport
 
                 string execCmdLine = GetFormatedCommandLine();
 
-                _logger.Information($"Info {axivxCorrectHeader} {execCmdLine}");
+                _logger.Information($"Info {aptFormatResultPath} {execCmdLine}");
                 _dialogService.Message = $"Calling Format Results ...";
                 _dialogService.Progress = 0;
 
-                engine.RunApt2Exe(axivxCorrectHeader, execCmdLine, true);
+                engine.RunApt2Exe(aptFormatResultPath, execCmdLine, true);
 
                 _dialogService.Message = null;
 

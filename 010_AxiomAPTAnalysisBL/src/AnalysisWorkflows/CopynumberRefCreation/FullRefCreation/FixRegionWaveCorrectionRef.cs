@@ -228,15 +228,15 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.FullRefCrea
             JobOrderHelper.LogToFile("apt tempDir: " + apt_temp_dir);
             // If the analysis configuration step is absent, an empty list is returned, which
             // RunSimpleReferenceCreation treats as a missing library file.
-            var result1 = new List<KeyValuePair<string, string>>();
+            var analysisConfigFileParameters = new List<KeyValuePair<string, string>>();
             var analysisXmlStep = context.GetAnalysisConfigStep();
             if (analysisXmlStep == null)
             {
-                return result1;
+                return analysisConfigFileParameters;
             }
 
            
-            result1.Add(new KeyValuePair<string, string>("temp-dir", apt_temp_dir));
+            analysisConfigFileParameters.Add(new KeyValuePair<string, string>("temp-dir", apt_temp_dir));
             //<ANALYSIS_FILE name="reference-file"> temp reference file required. not present in string    -- Remove the reference file too .
             var inputFiles = analysisXmlStep.AnalysisFiles
                 ?.Where(af => !af.Name.Equals("reference-file", StringComparison.OrdinalIgnoreCase))
@@ -256,7 +256,7 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.FullRefCrea
                 var changedSC = Path.Combine(tempDir, "ChangedSC" + Path.GetFileName(argTag.FileName));
 
                 JobOrderHelper.CopyLibXml(orgFname, changedSC);
-                result1.Add(new KeyValuePair<string, string>(argTag.Name, changedSC));
+                analysisConfigFileParameters.Add(new KeyValuePair<string, string>(argTag.Name, changedSC));
                 fileList.Remove(argTag);
             }
 
@@ -286,28 +286,28 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.FullRefCrea
 
                 // Bare names are resolved against the library folder, and names that carry a
                 // directory are passed through unchanged.
-                result1.Add(string.IsNullOrEmpty(Path.GetDirectoryName(fileName.FileName))
+                analysisConfigFileParameters.Add(string.IsNullOrEmpty(Path.GetDirectoryName(fileName.FileName))
                     ? new KeyValuePair<string, string>(fileName.Name, Path.Combine(_workflow.LibraryPath, fileName.FileName))
                     : new KeyValuePair<string, string>(fileName.Name, fileName.FileName));
             }
-            result1.Add(new KeyValuePair<string, string>("analysis-files-path", _workflow.LibraryPath));
-            result1.Add(new KeyValuePair<string, string>("qc-results-file", Path.Combine(_workflow.OutputPath, REF_FOLDER, "FixRegionReference.cnref_qc_report.txt")));
-            result1.Add(new KeyValuePair<string, string>("new-reference-file", _refFileName));
-            result1.Add(new KeyValuePair<string, string>("fixed-cn-region-calls-file", _fixedCnRegionCallsFile));
+            analysisConfigFileParameters.Add(new KeyValuePair<string, string>("analysis-files-path", _workflow.LibraryPath));
+            analysisConfigFileParameters.Add(new KeyValuePair<string, string>("qc-results-file", Path.Combine(_workflow.OutputPath, REF_FOLDER, "FixRegionReference.cnref_qc_report.txt")));
+            analysisConfigFileParameters.Add(new KeyValuePair<string, string>("new-reference-file", _refFileName));
+            analysisConfigFileParameters.Add(new KeyValuePair<string, string>("fixed-cn-region-calls-file", _fixedCnRegionCallsFile));
 
             if (mapdMax != null)
             {
                 // ToString uses the invariant culture, so the decimal separator does not follow the
                 // machine settings.
-                result1.Add(new KeyValuePair<string, string>("mapd-max", mapdMax.Value.ToString(CultureInfo.InvariantCulture)));
+                analysisConfigFileParameters.Add(new KeyValuePair<string, string>("mapd-max", mapdMax.Value.ToString(CultureInfo.InvariantCulture)));
             }
             if (wavinessMax != null)
             {
-                result1.Add(new KeyValuePair<string, string>("waviness-sd-max", wavinessMax.Value.ToString(CultureInfo.InvariantCulture)));
+                analysisConfigFileParameters.Add(new KeyValuePair<string, string>("waviness-sd-max", wavinessMax.Value.ToString(CultureInfo.InvariantCulture)));
             }
             #endregion
 
-            return result1;
+            return analysisConfigFileParameters;
         }
 
         public static string AppendLibraryPathIfRequired(string orgFname, string libPath)
