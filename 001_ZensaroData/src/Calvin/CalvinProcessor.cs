@@ -218,10 +218,10 @@ namespace Zensaro.Data.Calvin
             CalvinProcessor calvinProccessor = new CalvinProcessor(stream);
 
             //Write Magic Number
-            calvinProccessor.WriteUByte(59);
+            calvinProccessor.WriteUByte(Calvin.MAGIC_NUMBER);
 
             //Write File Format Version
-            calvinProccessor.WriteUByte(1);
+            calvinProccessor.WriteUByte(Calvin.FILE_FORMAT);
 
             //Write Data Group Count
             calvinProccessor.WriteInt(0);
@@ -515,22 +515,22 @@ namespace Zensaro.Data.Calvin
             //Read the first byte to determine the type
             byte magicNumber = (byte)file.ReadByte();
             file.Position = pos;
-            return magicNumber == 59;
+            return magicNumber == Calvin.MAGIC_NUMBER;
         }
 
         protected CalvinData ReadCalvinData(IList<DataGroupInfo> dataGroupInfos, bool readDataHeader, bool useFastColumns)
         {
             //Read Magic Number
             byte magicNumber = ReadUByte();
-            if (magicNumber != 59)
+            if (magicNumber != Calvin.MAGIC_NUMBER)
                 throw new InvalidDataException("Not a Calvin file; expected magic number " +
-                    59 + ", found " + magicNumber + ".");
+                    Calvin.MAGIC_NUMBER + ", found " + magicNumber + ".");
 
             //Read File Format Version
             byte fileFormatVersion = ReadUByte();
-            if (fileFormatVersion != 1)
+            if (fileFormatVersion != Calvin.FILE_FORMAT)
                 throw new InvalidDataException("Calvin data has unrecognized file format version: " +
-                    fileFormatVersion + "; expected " + 1);
+                    fileFormatVersion + "; expected " + Calvin.FILE_FORMAT);
 
             //Read Data Group Offset and Count
             int dataGroupCount = ReadInt();
