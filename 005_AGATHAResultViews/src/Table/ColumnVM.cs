@@ -161,8 +161,8 @@ namespace AGATHA_ResultViews.Table {
                 System.Globalization.CultureInfo.CurrentUICulture,
                 FlowDirection.LeftToRight,
                 TableConstants.CellTypeFace,
-                12,
-                System.Windows.Media.Brushes.Black) {MaxTextWidth = width, MaxTextHeight = 60, MaxLineCount = 4, Trimming = trimming};
+                TableConstants.CellFontSize,
+                System.Windows.Media.Brushes.Black) {MaxTextWidth = width, MaxTextHeight = TableConstants.ColumnHeaderHeight, MaxLineCount = TableConstants.ColumnHeaderMaxLineCount, Trimming = trimming};
         }
 
         /// <summary>

@@ -71,7 +71,7 @@ namespace AGATHA_ResultViews.Table
             var renderSize = RenderSize;
             // Keeps 3 pixels of padding on each side. For example, a width of 100 gives w = 94,
             // and the text starts at x = 3.
-            var w = Math.Round(renderSize.Width - 3 - 3);
+            var w = Math.Round(renderSize.Width - TableConstants.CellLeftMargin - TableConstants.CellRightMargin);
             var h = renderSize.Height;
             // A cell narrower than 6 pixels or with no height draws nothing, not even its
             // background or border.
@@ -108,9 +108,9 @@ namespace AGATHA_ResultViews.Table
         {
             // Font size is fixed at 12. MaxTextWidth makes the ellipsis cut at the padded width,
             // and MaxTextHeight drops lines that do not fit the cell.
-            FormattedText fText = new FormattedText(text, _culture, FlowDirection.LeftToRight, typeface, 12, Foreground, null, TextFormattingMode.Display, ResourcesUtils.GetPixelsPerDip(this))
+            FormattedText fText = new FormattedText(text, _culture, FlowDirection.LeftToRight, typeface, TableConstants.CellFontSize, Foreground, null, TextFormattingMode.Display, ResourcesUtils.GetPixelsPerDip(this))
             { Trimming = TextTrimming.CharacterEllipsis, MaxTextWidth = w, MaxTextHeight = h, TextAlignment = TextAlignment };
-            drawingContext.DrawText(fText, new Point(3, 0));
+            drawingContext.DrawText(fText, new Point(TableConstants.CellLeftMargin, 0));
         }
 
         protected override void OnToolTipOpening(ToolTipEventArgs e)

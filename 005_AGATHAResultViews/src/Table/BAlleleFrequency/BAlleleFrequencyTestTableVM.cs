@@ -53,7 +53,7 @@ namespace AGATHA_ResultViews.Table.BAlleleFrequency
         {
             const int DefaultMaxHeaderLength = 60;
             var dpi = new DpiScale(96, 96);
-            var widthFit = new FormattedText(columnKey, System.Globalization.CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, TableConstants.CellTypeFace, 12, Brushes.Black, dpi.PixelsPerDip)
+            var widthFit = new FormattedText(columnKey, System.Globalization.CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, TableConstants.CellTypeFace, TableConstants.CellFontSize, Brushes.Black, dpi.PixelsPerDip)
             {
                 MaxTextHeight = DefaultMaxHeaderLength,
                 MaxLineCount = 1,

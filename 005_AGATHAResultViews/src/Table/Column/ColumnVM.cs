@@ -298,13 +298,13 @@ namespace AGATHA_ResultViews.Table.Column
                     System.Globalization.CultureInfo.CurrentUICulture,
                     FlowDirection.LeftToRight,
                     TableConstants.CellTypeFace,
-                    12.0,
+                    TableConstants.CellFontSize,
                     Brushes.Black,
                     dpiScales.PixelsPerDip)
             {
                 MaxTextWidth = width,
-                MaxTextHeight = 60,
-                MaxLineCount = 4,
+                MaxTextHeight = TableConstants.ColumnHeaderHeight,
+                MaxLineCount = TableConstants.ColumnHeaderMaxLineCount,
                 Trimming = trimming
             };
         }
