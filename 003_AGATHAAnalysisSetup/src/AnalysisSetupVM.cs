@@ -16,6 +16,7 @@ using AGATHA_Resources.FindDownloadedFiles;
 using AGATHA_Resources.Helpers;
 using DataAccess;
 using DataAccess.Configuration;
+using DataAccess.Constants;
 using DataAccess.Interfaces;
 using DataAccess.Services;
 using DataAccess.TextFile;
@@ -780,7 +781,7 @@ namespace AGATHA_AnalysisSetup
                 if (CurrentWorkflowMode.WorkflowName.Equals(WorkflowType.copy_number_discovery.ToString()))
                 {
                     var refFilePath = Settings.GetParameter(WorkflowType.copy_number_discovery.ToString(), "reference-file").Value;
-                    if (!Utils.ReferenceModelGenderCheck(refFilePath, out var genderInfo, 40,40))
+                    if (!Utils.ReferenceModelGenderCheck(refFilePath, out var genderInfo, WorkflowInfoConstants.minSampleForRefCreation_Male, WorkflowInfoConstants.minSampleForRefCreation_Female))
                     {
                         if (!_dialogService.ShowMessage($"Warning: The Reference File supplied contains below recommended number of samples (at least {genderInfo.MinMales} male and {genderInfo.MinFemales} female).\n\n" +
                                                         $"Sample number is {genderInfo.Males} male, {genderInfo.Females} female, and {genderInfo.Unknown} unknown.",
@@ -811,8 +812,8 @@ namespace AGATHA_AnalysisSetup
                         _dialogService.ShowMessage($"The reference file \"{refModelFilePath}\" already exists.", "Run Analysis");
                         return;
                     }
-                    if (filePaths.Count < 80 &&
-                        !_dialogService.ShowMessage($"It is recommended to use at least {80} samples when creating a reference model file. Currently {filePaths.Count} selected.", "Run Analysis", DialogButtons.OKCancel))
+                    if (filePaths.Count < WorkflowInfoConstants.minSamplesForRefCreation &&
+                        !_dialogService.ShowMessage($"It is recommended to use at least {WorkflowInfoConstants.minSamplesForRefCreation} samples when creating a reference model file. Currently {filePaths.Count} selected.", "Run Analysis", DialogButtons.OKCancel))
                     {
                         return;
                     }

@@ -1,4 +1,5 @@
 using DataAccess;
+using DataAccess.Constants;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -409,7 +410,7 @@ namespace AxiomAPTAnalysisBL
         Utils.ReferenceModelGenderInfo gi;
         // Requires at least 40 males and 40 females. Falling short gives only a warning, and the
         // cleanup still runs.
-        if (!Utils.ReferenceModelGenderCheck(refModelFileName, out gi, 40, 40))
+        if (!Utils.ReferenceModelGenderCheck(refModelFileName, out gi, WorkflowInfoConstants.minSampleForRefCreation_Male, WorkflowInfoConstants.minSampleForRefCreation_Female))
         {
           workflow.WorkflowWarning = string.Format("Warning: Below recommended number of samples (at least {0} male and {1} female). Sample number is: {2} male, {3} female, and {4} unknown.", gi.MinMales, gi.MinFemales, gi.Males, gi.Females, gi.Unknown);
         }

@@ -1068,8 +1068,8 @@ namespace DataAccess
             public int Females { get; set; }
             public int Unknown { get; set; }
             public int Blank { get; set; }
-            public int MinMales = 40;
-            public int MinFemales = 40;
+            public int MinMales = WorkflowInfoConstants.minSampleForRefCreation_Male;
+            public int MinFemales = WorkflowInfoConstants.minSampleForRefCreation_Female;
             public string Message { get; set; }
         }
 
@@ -1079,7 +1079,7 @@ namespace DataAccess
         /// <param name="file">Reference model file path</param>
         /// <param name="info">Information about message, male,female, unknown and blank (if exists) only if minimum requirement is not satisfied</param>
         /// <returns></returns>
-        public static bool ReferenceModelGenderCheck(string file, out ReferenceModelGenderInfo info, int minMale = 40, int minFemale = 40)
+        public static bool ReferenceModelGenderCheck(string file, out ReferenceModelGenderInfo info, int minMale = WorkflowInfoConstants.minSampleForRefCreation_Male, int minFemale = WorkflowInfoConstants.minSampleForRefCreation_Female)
         {
             // Header parameters are read and the reader is closed before any of them is parsed.
             var reader = new Hdf5RefModelReader();
