@@ -247,7 +247,7 @@ namespace AGATHA_ResultViews.BoxPlot
             var tickInterval = range.Length / (ticksCount - 1);
             for (int i = 1; i < ticksCount - 1; i++)
             {
-                numbers[i] = Utils.RoundDouble(range.Max - i * tickInterval, 3);
+                numbers[i] = Utils.RoundDouble(range.Max - i * tickInterval, Utils.PRECISION);
             }
             numbers[ticksCount - 1] = range.Min;
             return numbers;

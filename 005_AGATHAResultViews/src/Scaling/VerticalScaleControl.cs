@@ -70,7 +70,7 @@ namespace AGATHA_ResultViews.Scaling
                 {
                     // The label value is rounded before positioning, so the tick sits where the
                     // printed number belongs rather than the exact step.
-                    var axeValue = Utils.RoundDouble(range.Max - tick * i, 3);
+                    var axeValue = Utils.RoundDouble(range.Max - tick * i, Utils.PRECISION);
                     var screenY = Math.Round((range.Max - axeValue) * pixelPerYPoint);
                     // The top tick shifts up and the others down by half a pixel, which keeps the
                     // top line inside the control.
