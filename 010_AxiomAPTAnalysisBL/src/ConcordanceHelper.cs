@@ -300,7 +300,7 @@ namespace AxiomAPTAnalysisBL
                             //count for each sample
                             for (int j = 0; j < sampleIds.Length; j++)
                             {
-                                int sampleCall = int.Parse(((object[])line.ColumnValues)[j] as string);
+                                int sampleCall = int.Parse(line.ColumnValues[j] as string);
 
                                 // A sample call of -1 is a no-call and is left out of the
                                 // comparison count. Otherwise the numeric call is compared

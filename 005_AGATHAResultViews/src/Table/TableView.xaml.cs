@@ -25,7 +25,7 @@ namespace AGATHA_ResultViews.Table
         public static readonly DependencyProperty ToolbarContentProperty = DependencyProperty.Register("ToolbarContent", typeof(object), typeof(TableView));
         public object ToolbarContent
         {
-            get { return (object)GetValue(ToolbarContentProperty); }
+            get { return GetValue(ToolbarContentProperty); }
             set { SetValue(ToolbarContentProperty, value); }
         }
 

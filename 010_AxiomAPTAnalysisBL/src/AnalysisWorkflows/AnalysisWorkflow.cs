@@ -314,7 +314,7 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows
                 addStatusMessage(originalCelsListFile);
                 JobOrderHelper.LogToFile(originalCelsListFile);
                 workflow.Message = originalCelsListFile;
-                ((IDisposable)analysisResult).Dispose();
+                analysisResult.Dispose();
                 return false;
             }
 
@@ -363,7 +363,7 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows
                     addStatusMessage(apt2RunMsg.ToString());
                     JobOrderHelper.LogToFile(apt2RunMsg.ToString());
                     workflow.Message = apt2RunMsg.ToString();
-                    ((IDisposable)analysisResult).Dispose();
+                    analysisResult.Dispose();
 
                     // File.Move throws if the destination already exists or the source is gone.
                     // The error is swallowed so that moving the log never changes the result.

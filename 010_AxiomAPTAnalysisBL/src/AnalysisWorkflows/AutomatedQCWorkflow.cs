@@ -1861,7 +1861,7 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows
                 {
                     if (reader != null)
                     {
-                        ((IDisposable)reader).Dispose();
+                        reader.Dispose();
                     }
                 }
 

@@ -53,9 +53,9 @@ namespace AGATHA.Tests.AGATHAResultViews
             // The matrix view: the pair's percentage both ways, 100 on the diagonal.
             var matrix = new ConcordanceMatrixReader();
             matrix.Initialize(set, samples.Take(3).ToList());
-            Assert.Equal(100f, (float)((object[])matrix.Rows[1].ColumnValues)[1]);
-            Assert.Equal(set[0].ConcordancePercent, (float)((object[])matrix.Rows[1].ColumnValues)[0]);
-            Assert.Equal(set[0].ConcordancePercent, (float)((object[])matrix.Rows[0].ColumnValues)[1]);
+            Assert.Equal(100f, (float)matrix.Rows[1].ColumnValues[1]);
+            Assert.Equal(set[0].ConcordancePercent, (float)matrix.Rows[1].ColumnValues[0]);
+            Assert.Equal(set[0].ConcordancePercent, (float)matrix.Rows[0].ColumnValues[1]);
         }
 
         [Fact]

@@ -145,7 +145,7 @@ namespace AGATHA.Tests.DataAccessTests
             var output = new CustomTableReader("cel_files", new[] { "CN_Region", "CN_State" }, null);
             output.Initialize();
             foreach (var row in calls.Rows)
-                output.CreateRow(row.ID + ".CEL", (object[])row.ColumnValues);
+                output.CreateRow(row.ID + ".CEL", row.ColumnValues);
             output.DeleteRow("S1.CEL");
 
             var stream = new MemoryStream();

@@ -70,7 +70,7 @@ namespace AGATHA_ResultViews.Table.CNDiscoveryLohSegments
 
                     for (int j = 0; j < originalColumnCount; j++)
                     {
-                        values[j + 1] = ((object[])row.ColumnValues)[j];
+                        values[j + 1] = row.ColumnValues[j];
                     }
                     // Row IDs are one-based strings while row indexes stay zero-based, e.g. the
                     // first kept row is "1" with index 0.

@@ -40,7 +40,7 @@ namespace AGATHA_ResultViews.Table.TempAttribute
 
                 // Builds a new row on every access, e.g. "C:\data\s1.CEL" becomes "s1.CEL"; values
                 // and row index are passed on.
-                TableRow row = new TableRow(Path.GetFileName(InnerReader.Current.ID), (object[])InnerReader.Current.ColumnValues, InnerReader.Current.RowIndex);
+                TableRow row = new TableRow(Path.GetFileName(InnerReader.Current.ID), InnerReader.Current.ColumnValues, InnerReader.Current.RowIndex);
                 return row;
             }
         }

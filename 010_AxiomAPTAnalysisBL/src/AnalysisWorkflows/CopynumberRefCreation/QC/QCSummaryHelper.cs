@@ -25,7 +25,7 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.QC
                 using (TextWriter tw = new StreamWriter(new FileStream(Path.Combine(qcSummaryDirectory, "QC\\Sample_QCSummary.txt"), FileMode.Create)))
                 {
                     int passingDQCcount = results.PassedDishQCFiles.Count();
-                    int passingDQCandQCCRcount = (int)results.PassedQCCallRateFiles.Count();
+                    int passingDQCandQCCRcount = results.PassedQCCallRateFiles.Count();
                     // Samples on failed plates are subtracted from the call-rate passes. This
                     // assumes every FailedAvgQCCallRateFiles key is also in PassedQCCallRateFiles.
                     // PlateQCSubStep adds only samples that failed neither DQC nor call rate.
@@ -134,7 +134,7 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.QC
                 using (StreamWriter tw = new StreamWriter(Path.Combine(qcSummaryDirectory, JobOrderHelper.GetWorkflowLogFileName()), true))
                 {
                     int passingDQCcount = results.PassedDishQCFiles.Count();
-                    int passingDQCandQCCRcount = (int)results.PassedQCCallRateFiles.Count();
+                    int passingDQCandQCCRcount = results.PassedQCCallRateFiles.Count();
                     int oKPlatesInputCount = passingDQCandQCCRcount - results.FailedAvgQCCallRateFiles.Count;
                     float percentOKSamplesForPlate = 0;
                     if ((celToBarcodeMap.Count) != 0)

@@ -212,7 +212,7 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.SampleAndPl
                     // A row is kept only when its region is in the model template and its sample
                     // still has CEL files; it is then copied once per CEL, e.g. a sample with two
                     // CELs gives two rows.
-                    if (headers.Contains(((object[])row.ColumnValues)[cnRegionColumn.ColumnIndex].ToString())
+                    if (headers.Contains(row.ColumnValues[cnRegionColumn.ColumnIndex].ToString())
                         && sampleLookup.ContainsKey(row.ID))
                     {
                         foreach (var fName in sampleLookup[row.ID])
@@ -220,7 +220,7 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.SampleAndPl
                             // Output rows are keyed by CEL file name, rebuilt from the name
                             // without extension plus ".CEL".
                             outputFixedCNsReader.CreateRow(fName + ".CEL",
-                                                          (object[])row.ColumnValues);
+                                                          row.ColumnValues);
                         }
                     }
                 }
@@ -255,7 +255,7 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.SampleAndPl
 
                 var idColInd = cnModelSTable.Columns.IndexOf("ID");
 
-                return new HashSet<string>(cnModelSTable.Rows.Select(r => ((object[]) r)[idColInd].ToString()));
+                return new HashSet<string>(cnModelSTable.Rows.Select(r => r[idColInd].ToString()));
             }
             catch(Exception e)
             {
@@ -390,7 +390,7 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.SampleAndPl
             }
 
             //build celFileName->well lookup
-            var allWells = celReader.Rows.ToDictionary(r => r.ID, r => (string)((object[]) r.ColumnValues)[celWellCol.ColumnIndex]);
+            var allWells = celReader.Rows.ToDictionary(r => r.ID, r => (string)r.ColumnValues[celWellCol.ColumnIndex]);
 
             //convert celFileName->well to CEL->well lookup
             var celWells = new Dictionary<string, string>();
@@ -464,7 +464,7 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.SampleAndPl
                     lookup.Add(row.ID, new List<string>(1));
                 }
 
-                lookup[row.ID].Add((string)((object[]) row.ColumnValues)[wellInd]);
+                lookup[row.ID].Add((string)row.ColumnValues[wellInd]);
             }
             return lookup;
         }

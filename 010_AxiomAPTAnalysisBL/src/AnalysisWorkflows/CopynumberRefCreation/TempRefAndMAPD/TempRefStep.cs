@@ -90,8 +90,8 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows.CopynumberRefCreation.TempRefAndM
 
                     // If either column header is absent its index stays -1 and this indexing
                     // throws, which ends the step.
-                    var passesMapd = (string) ((object[]) reader.Current.ColumnValues)[passesMapdCol];
-                    var passesWavinessSd = (string) ((object[]) reader.Current.ColumnValues)[passesWavinessSdCol];
+                    var passesMapd = (string) reader.Current.ColumnValues[passesMapdCol];
+                    var passesWavinessSd = (string) reader.Current.ColumnValues[passesWavinessSdCol];
                     // A sample is kept only when both MAPD and waviness report "yes", compared
                     // case-insensitively; any other value, including empty, drops it.
                     if (string.Equals(passesMapd.ToLower(), "yes") && string.Equals(passesWavinessSd.ToLower(), "yes"))
