@@ -761,8 +761,7 @@ namespace AGATHA_Services
             {
                 // A corrupt file makes deserialization throw, and that exception reaches callers
                 // of every temp-setting method.
-                var tempSettings = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(jsonFilename));
-                return tempSettings;
+                return JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(jsonFilename));
             }
 
             return null;

@@ -583,8 +583,7 @@ namespace AxiomAPTAnalysisBL
       var navigator = document.CreateNavigator();
       var paramNode = navigator.SelectSingleNode("WorkflowStepParameters/ParameterFile/ParameterSet/@executableName");
 
-      string strExecutableName = paramNode?.Value;
-      return strExecutableName;
+      return paramNode?.Value;
     }
 
     /// <summary>

@@ -33,26 +33,22 @@ namespace AGATHA_ResultViews.ClusterGraph
 
 		public IEnumerable<ClusterModel> GetHaploidModels(string snp, Alleles alleles)
 		{
-			var models = _probabilitiesFileReader.GetModelsBySnp(snp, alleles, ClusterType.Haploid);
-			return models;
+			return _probabilitiesFileReader.GetModelsBySnp(snp, alleles, ClusterType.Haploid);
 		}
 
 		public IEnumerable<ClusterModel> GetDiploidModels(string snp, Alleles alleles)
 		{
-			var models = _probabilitiesFileReader.GetModelsBySnp(snp, alleles, ClusterType.Diploid);
-			return models;
+			return _probabilitiesFileReader.GetModelsBySnp(snp, alleles, ClusterType.Diploid);
 		}
 
 		public IEnumerable<ClusterModel> GetGenericHaploidModels(Alleles alleles)
 		{
-			var models = _probabilitiesFileReader.GetGenericModels(alleles, ClusterType.Haploid);
-			return models;
+			return _probabilitiesFileReader.GetGenericModels(alleles, ClusterType.Haploid);
 		}
 
 		public IEnumerable<ClusterModel> GetGenericDiploidModels(Alleles alleles)
 		{
-			var models = _probabilitiesFileReader.GetGenericModels(alleles, ClusterType.Diploid);
-			return models;
+			return _probabilitiesFileReader.GetGenericModels(alleles, ClusterType.Diploid);
 		}
 
 		public IEnumerable<ClusterModel> GetOtvModels(string snp, Alleles alleles)
@@ -63,8 +59,7 @@ namespace AGATHA_ResultViews.ClusterGraph
 				return Enumerable.Empty<ClusterModel>();
 			}
 
-			var models = _probabilitiesFileReader.GetModelsBySnp(snp, alleles, ClusterType.OTV);
-			return models;
+			return _probabilitiesFileReader.GetModelsBySnp(snp, alleles, ClusterType.OTV);
 		}
 	}
 }

@@ -205,8 +205,7 @@ namespace DataAccess.Binary
         {
             get
             {
-                ITableColumn[] arr = _columns.ToArray();
-                return arr;
+                return _columns.ToArray();
             }
         }
 

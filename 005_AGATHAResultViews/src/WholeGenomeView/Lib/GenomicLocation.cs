@@ -29,8 +29,7 @@ namespace AGATHA_ResultViews.WholeGenomeView.Lib
         {
             var s = Math.Max(start, this.Start);
             var e = Math.Min(stop, this.Stop);
-            var location = new GenomicLocation(s, e);
-            return location;
+            return new GenomicLocation(s, e);
         }
 
         public int CompareTo(GenomicLocation other)

@@ -43,8 +43,7 @@ namespace AGATHA_ResultViews.WholeGenomeView.Lib.Table
 		protected override IList<string> GetAdditionalColumnNames()
 		{
 			// Adds one extra "Segment Type" column after the base columns.
-			IList<string> results = new List<string>() { "Segment Type" };
-			return results;
+			return new List<string>() { "Segment Type" };
 		}
 	}
 }

@@ -21,8 +21,7 @@ namespace AGATHA_ResultViews.WholeGenomeView.Lib.Table
 
 		protected override IList<string> GetAdditionalColumnNames()
 		{
-			IList<string> results = new List<string>() { "Segment Type" };
-			return results;
+			return new List<string>() { "Segment Type" };
 		}
 
 		/// <summary>
