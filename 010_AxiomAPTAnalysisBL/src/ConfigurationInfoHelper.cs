@@ -1303,10 +1303,10 @@ namespace AxiomAPTAnalysisBL
             // Fix up order of any parameters that must be set before *.arg files.
             FixParameterOrder(analysisConfiguratioParametersList);
 
-            // AXAS-338 -> Resin is always present if these files are present
+            // Resin is always present if these files are present
             AddIfFileExists("remote-calls-file", Path.Combine(workflow.OutputPath, @"CNData\AxiomCN.remotecnpscalls.txt"), analysisConfiguratioParametersList);
 
-            // AXM-16141 -> CNV Mix is always present if these files are present
+            // CNV Mix is always present if these files are present
             AddIfFileExists("remote-calls-file", Path.Combine(workflow.OutputPath, @"CNData\AxiomCNVMix.remotecnpscalls.txt"), analysisConfiguratioParametersList);
 
             return analysisConfiguratioParametersList;
@@ -1321,7 +1321,7 @@ namespace AxiomAPTAnalysisBL
         {
             var version = defaultVersion;
 
-            // AGAT-7056 Defect: AxiomAnalysis in GCAT uses the extended blob but will not work if the environment variable is set to compact blob OR the Blob version is set to compact blob in the application.settings file.
+            // AxiomAnalysis in GCAT uses the extended blob but will not work if the environment variable is set to compact blob OR the Blob version is set to compact blob in the application.settings file.
             // This is because the extended blob cannot fit into the compact blob structure.
             try
             {
@@ -1409,7 +1409,7 @@ namespace AxiomAPTAnalysisBL
         /// </summary>
         private static void FixParameterOrder(List<KeyValuePair<string, string>> analysisConfiguratioParametersList)
         {
-            // AXAS-265 Need to add the override parameters before the *.arg file, otherwise APT will ignore the change.
+            // Need to add the override parameters before the *.arg file, otherwise APT will ignore the change.
             // Note that some of these keys have hyphens and some have underscore at end of names. Please use the exact key name.
             // Don't use Contains, in case of contained substrings
             MoveParametersAfterByKey(_rvcParameterNames, "arg-file", analysisConfiguratioParametersList);

@@ -424,7 +424,7 @@ namespace AxiomAPTAnalysisBL.AnalysisWorkflows
 
         public bool RunCopynumberBestPracticesWorkflow()
         {
-            // US15331: Workflow-Etest_BP3_MouseAncestry
+            // Workflow-Etest_BP3_MouseAncestry
             // Calling workflow will set the Best practice override flags to true,
             // which will tell APT not to require min sample number to be met
             // to generate region report.
