@@ -40,7 +40,7 @@ namespace AGATHA.Tests.AGATHAMainTests
         }
 
         /// <summary>
-        /// M1: the viewer's CN-reference step 2 saves a workflow and starts the program with
+        /// The viewer's CN-reference step 2 saves a workflow and starts the program with
         /// --profile/--batchName; at the start the dashboard lists the profile's workflows
         /// (DashboardVM.Load) and MainViewVM starts the one of that name.
         /// </summary>
@@ -69,7 +69,7 @@ namespace AGATHA.Tests.AGATHAMainTests
         }
 
         /// <summary>
-        /// M8: a created workflow is announced to the dashboard (OnWorkflowCreated) and is of the
+        /// A created workflow is announced to the dashboard (OnWorkflowCreated) and is of the
         /// current profile; Start (WorkflowVM.OnStartCommand) is offered for a new (Stopped) or
         /// failed one; removal deletes its file and is announced by its GUID (OnWorkflowRemoved).
         /// </summary>
@@ -101,7 +101,7 @@ namespace AGATHA.Tests.AGATHAMainTests
         }
 
         /// <summary>
-        /// M10 (DashboardVM.OnRerunWorkflow): the saved workflow's attributes and ARR zip go to
+        /// DashboardVM.OnRerunWorkflow: the saved workflow's attributes and ARR zip go to
         /// temp files, an empty one is passed on as null, and a new batch is made from the same
         /// CELs, configurations and array package.
         /// </summary>
@@ -144,7 +144,7 @@ namespace AGATHA.Tests.AGATHAMainTests
         }
 
         /// <summary>
-        /// M14: the output options that PreferencesVM stores in the profile are the ones that a
+        /// The output options that PreferencesVM stores in the profile are the ones that a
         /// workflow takes when it is made; unset, both are on.
         /// </summary>
         [Fact]
@@ -164,7 +164,7 @@ namespace AGATHA.Tests.AGATHAMainTests
         }
 
         /// <summary>
-        /// M9 (DashboardVM.OpenResult): a folder is handed to the viewer only when it holds the
+        /// DashboardVM.OpenResult: a folder is handed to the viewer only when it holds the
         /// batch files that AbstractAnalysisWorkflow.ValidateFolder asks for; the missing ones are
         /// listed.
         /// </summary>
@@ -193,7 +193,7 @@ namespace AGATHA.Tests.AGATHAMainTests
     }
 
     /// <summary>
-    /// M11 (PreferencesVM.OnBrowse and LibraryPath): a root folder or one that can't be written
+    /// PreferencesVM.OnBrowse and LibraryPath: a root folder or one that can't be written
     /// is refused; a chosen folder is stored in the profile and announced (the New Analysis tab
     /// then reloads its array types).
     /// </summary>

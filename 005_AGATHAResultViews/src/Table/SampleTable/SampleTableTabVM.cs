@@ -73,7 +73,7 @@ namespace AGATHA_ResultViews.Table.SampleTable
         public ICommand SampleRescueCommand { get; }
 
         /// <summary>
-        /// No job of the first commit's code is behind it, so it stays unassigned.
+        /// Nothing assigns it and no view binds it, so it stays null.
         /// </summary>
         public ICommand SelectReportCommand { get; }
 
