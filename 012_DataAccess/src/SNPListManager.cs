@@ -198,14 +198,10 @@ namespace DataAccess
 
       var snpList = MemoryCache.Default.Get(SnpListName) as SNPList;
 
-      if (snpList == null || snpList.LoadFailed)
+      if (snpList == null)
         return;
 
-      using (var fileStream = File.Open(SnpListFilePath, FileMode.Create))
-      {
-        snpList.WriteToStream(fileStream, snpList.Values);
-        snpList.IsDirty = false;
-      }
+      SaveSnpList(snpList);
     }
 
     public static void CheckSnpListFolder(String folder)
