@@ -230,7 +230,7 @@ namespace AGATHA_ResultViews.Summary
             if (refValues.Length > 0)
             {
                 if ((!_analysisResult.WorkflowMode.HasWorkflowKeys) ||
-                       (refStep?.WorkflowKeys.Contains(workflowName) == true))
+                       (refStep?.WorkflowKeys?.Contains(workflowName) == true))
                 {
                     _documentBuilder.AddSectionTitle("CN Reference QC Thresholds");
                     _documentBuilder.AddList(refValues);
@@ -685,7 +685,7 @@ namespace AGATHA_ResultViews.Summary
 
             var cnQcStep = threshold.Categories.FirstOrDefault(c => c.Name == "cn_sample_qc");
 
-            if (_sampleTableTab.Table?.FullCollection == null)
+            if (cnQcStep == null || _sampleTableTab.Table?.FullCollection == null)
                 return 0;
 
             foreach (var row in _sampleTableTab.Table.FullCollection)
@@ -754,7 +754,7 @@ namespace AGATHA_ResultViews.Summary
 
             // The MAPD and Waviness SD thresholds are looked up by display text, and each value
             // keeps its operand prefix, such as "≥ 0.35". If no match is found, null is passed on.
-            var cnQcStep = _thresholdConfig.Categories.FirstOrDefault(t => "cn_sample_qc".Equals(t.Name, StringComparison.OrdinalIgnoreCase));
+            var cnQcStep = _thresholdConfig?.Categories.FirstOrDefault(t => "cn_sample_qc".Equals(t.Name, StringComparison.OrdinalIgnoreCase));
             var sampleQCValues = ConvertThresholdValue(cnQcStep).ToArray();
             var mapdThreshold = sampleQCValues.FirstOrDefault(x => x.Item1 == "MAPD")?.Item2;
             var wavinessThreshold = sampleQCValues.FirstOrDefault(x => x.Item1 == "Waviness SD")?.Item2;
