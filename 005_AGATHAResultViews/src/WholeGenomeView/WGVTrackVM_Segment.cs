@@ -176,6 +176,7 @@ namespace AGATHA_ResultViews.WholeGenomeView
                         {
                             if (_loadRequest == null || _loadRequest.Obsoleted)
                             {
+                                IsLoading = false;
                                 RefreshFlag++;
                                 return;
                             }
@@ -284,16 +285,19 @@ namespace AGATHA_ResultViews.WholeGenomeView
                         {
                             // Incrementing RefreshFlag signals that a fresh image is ready to be
                             // fetched again.
+                            IsLoading = false;
                             RefreshFlag++;
                             break; //finish the thread routine
                         }
                     } //try to load the last request
                 } //loop to verify if the load request was replaced while this procedure was running, then try to load the last request
             }
-            finally
+            catch
             {
-                // Cleared even on exceptions, so later calls can start a new load.
+                // Cleared on exceptions too, so later calls can start a new load. Other exits
+                // clear it under the lock that found no newer request.
                 IsLoading = false;
+                throw;
             }
         }
         

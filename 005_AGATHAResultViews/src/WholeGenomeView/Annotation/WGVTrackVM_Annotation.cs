@@ -108,7 +108,8 @@ namespace AGATHA_ResultViews.WholeGenomeView.Annotation
         /// Render loop run either on a worker task or inline. After each pass it checks whether a
         /// newer request replaced this one and, if so, renders again with it instead of starting
         /// another task. IsLoading is always cleared on exit, including early returns on
-        /// obsolescence or cancellation.
+        /// obsolescence or cancellation, and under the lock that found no newer request, so a
+        /// request posted after that starts its own task.
         /// </summary>
         private void GetBitmapSource_Background(LoadTrackRequest loadRequest, object syncObj)
         {
@@ -122,6 +123,7 @@ namespace AGATHA_ResultViews.WholeGenomeView.Annotation
                         {
                             if (_loadRequest == null || _loadRequest.Obsoleted)
                             {
+                                IsLoading = false;
                                 RefreshFlag++;
                                 return;
                             }
@@ -149,6 +151,7 @@ namespace AGATHA_ResultViews.WholeGenomeView.Annotation
                             {
                                 // Cancelled load leaves _initialized false, so the next request
                                 // retries the load.
+                                IsLoading = false;
                                 return;
                             }
                             OnAnnotationsLoaded();
@@ -234,15 +237,17 @@ namespace AGATHA_ResultViews.WholeGenomeView.Annotation
                         {
                             // Only a finished, current render bumps RefreshFlag, so the view
                             // re-queries and hits the cache.
+                            IsLoading = false;
                             RefreshFlag++;
                             return;
                         }
                     }
                 }
             }
-            finally
+            catch
             {
                 IsLoading = false;
+                throw;
             }
         }
 
@@ -521,7 +526,8 @@ namespace AGATHA_ResultViews.WholeGenomeView.Annotation
 
         /// <summary>
         /// Lazy iterator: the list reference is taken under the lock when enumeration begins, not
-        /// when the method is called.
+        /// when the method is called. Before the first load there is no list, and nothing is
+        /// yielded.
         /// </summary>
         public IEnumerable<WGVAnnotation> GetSelectedEntries(GenomicLocation location)
         {
@@ -530,6 +536,8 @@ namespace AGATHA_ResultViews.WholeGenomeView.Annotation
             {
                 annotations = Annotations;
             }
+            if (annotations == null)
+                yield break;
             foreach(WGVAnnotation annotation in annotations)
             {
                 if (annotation.WGVLocation.Overlaps(location))

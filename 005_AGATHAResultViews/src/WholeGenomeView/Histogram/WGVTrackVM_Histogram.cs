@@ -131,6 +131,7 @@ namespace AGATHA_ResultViews.WholeGenomeView.Histogram
 						{
 							if (this._loadRequest == null)
 							{
+								this.IsLoading = false;
 								return;
 							}
 
@@ -142,6 +143,7 @@ namespace AGATHA_ResultViews.WholeGenomeView.Histogram
 					{
 						if (segmentRowsByChr == null)
 						{
+							this.IsLoading = false;
 							return;
 						}
 
@@ -222,17 +224,19 @@ namespace AGATHA_ResultViews.WholeGenomeView.Histogram
 						if(!isRegenerationNeeded)
 						{
 							//Made sure the WGVColumn get updated, since this is done in a background thread
+							this.IsLoading = false;
 							this.RefreshFlag++;
 							return;
 						}
 					}
 				}
 			}
-			finally
+			catch
 			{
-				// Runs on every exit, including early returns and exceptions, so a later call can
-				// start a new load.
+				// Runs on exceptions, so a later call can start a new load. Every return clears the
+				// flag itself, under the lock where it found no newer request.
 				this.IsLoading = false;
+				throw;
 			}
 		}
 
