@@ -1043,7 +1043,7 @@ namespace AGATHA_AnalysisSetup
                 }
             }
 
-            if (SamplesCollection.Count == 0) _reader?.Dispose();
+            if (SamplesCollection.Count == 0) { _reader?.Dispose(); _reader = null; }
         }
 
         private void OnRemoveFiles()
@@ -1062,7 +1062,7 @@ namespace AGATHA_AnalysisSetup
                 }
             }
 
-            if (SamplesCollection.Count == 0) _reader?.Dispose();
+            if (SamplesCollection.Count == 0) { _reader?.Dispose(); _reader = null; }
         }
 
         private void OnAddFiles(string[] filePaths)
@@ -1223,7 +1223,7 @@ namespace AGATHA_AnalysisSetup
                         });
                     }
 
-                    if (SamplesCollection.Count == 0) _reader?.Dispose();
+                    if (SamplesCollection.Count == 0) { _reader?.Dispose(); _reader = null; }
                 });
         }
 
