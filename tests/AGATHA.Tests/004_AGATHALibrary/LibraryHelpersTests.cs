@@ -129,6 +129,13 @@ namespace AGATHA.Tests.AGATHALibrary
             Assert.False(Check(BaseTable(), attributes, out var message, new PlateNameColumnAttributeCriteria()));
             Assert.Contains("same Plate Name for different barcodes", message);
             Assert.DoesNotContain("new.cel", message);
+
+            // a base table whose rows hold a front value before the declared columns
+            var withFrontValue = new Table(new[] { "zensaro-plate-barcode", "Plate Name" },
+                new[] { "a.CEL", "front", "B1", "P1" }, new[] { "c.CEL", "front", "B2", "P2" });
+            attributes = new Table(new[] { "Plate Name" }, new[] { "c.CEL", "P1" });
+            Assert.False(Check(withFrontValue, attributes, out message, new PlateNameColumnAttributeCriteria()));
+            Assert.Contains("c.cel\tb2\tp1", message);
         }
 
         [Fact]
