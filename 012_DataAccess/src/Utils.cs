@@ -330,12 +330,13 @@ namespace DataAccess
 
         /// <summary>
         /// Returns an empty string when the file could be opened for writing, otherwise an error
-        /// message. The probe file is then deleted whether or not it existed before the call, and
-        /// delete errors are ignored.
+        /// message. A probe file that did not exist before the call is then deleted, and delete
+        /// errors are ignored; an existing file is kept.
         /// </summary>
         public static string TryToWrite(string FilePath)
         {
             string message = string.Format("File '{0} cannot be created!'", FilePath);
+            bool existed = File.Exists(FilePath);
 
             FileStream output = null;
 
@@ -355,7 +356,7 @@ namespace DataAccess
                     if (output != null)
                         output.Close();
 
-                    if (!string.IsNullOrEmpty(FilePath))
+                    if (!existed && !string.IsNullOrEmpty(FilePath))
                         File.Delete(FilePath);
                 }
                 catch { }
