@@ -47,8 +47,10 @@ namespace AGATHA.Preferences
             // Watch for changes in network connectivity
             NetworkChange.NetworkAvailabilityChanged += NetworkDisconnectHandler;
 
-            // Touch the ProfilePath folder to ensure it has a password field
-            ADSFile.Write("", System.IO.Path.Combine(_configurationService.ProfilePath, _configurationService.CurrentProfile), "na_pwd");
+            // Touch the ProfilePath folder to ensure it has a password field; a stored password is kept
+            var profileFile = System.IO.Path.Combine(_configurationService.ProfilePath, _configurationService.CurrentProfile);
+            if (!ADSFile.Read(profileFile, "na_pwd", out _))
+                ADSFile.Write("", profileFile, "na_pwd");
             
             BrowseCommand = new GenericCommand(OnBrowse, true);
             JalbeLixCommand = new GenericCommand(OnJalbeLixUpdate, true);
