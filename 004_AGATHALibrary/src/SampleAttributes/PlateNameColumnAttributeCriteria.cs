@@ -34,13 +34,10 @@ namespace AGATHA_Library.SampleAttributes
                 .ToList()
                 .FindIndex(col =>
                 col.Name.Equals("zensaro-plate-barcode", System.StringComparison.InvariantCultureIgnoreCase));
-            // Rows may hold front values before the declared columns; the base class skips them
-            // for the plate name, and the barcode index skips them the same way.
-            baseTableReader.MoveNext();
-            int frontColumns = (baseTableReader.Current?.ColumnValues?.Count() ?? baseTableReader.Columns.Length) - baseTableReader.Columns.Length;
-            baseTableReader.Reset();
+            // Rows may hold front values before the declared columns; the base class counted
+            // them for the plate name, and the barcode index skips them the same way.
             if (_currentBarcodeColumnIndex >= 0)
-                _currentBarcodeColumnIndex += frontColumns;
+                _currentBarcodeColumnIndex += FrontColumnCount;
 
             return _currentBarcodeColumnIndex >= 0;
         }

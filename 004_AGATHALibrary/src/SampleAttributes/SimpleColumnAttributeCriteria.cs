@@ -15,6 +15,10 @@ namespace AGATHA_Library.SampleAttributes
         /// reader, and the reader initialized last decides the value.
         /// </summary>
         protected int CurrentColumnIndex = -1;
+        /// <summary>
+        /// Values that rows of the reader initialized last hold before its declared columns.
+        /// </summary>
+        protected int FrontColumnCount;
 
         public SimpleColumnAttributeCriteria(string columnName)
         {
@@ -71,6 +75,7 @@ namespace AGATHA_Library.SampleAttributes
                 ITableRow firstRow = tableReader.Current;
                 int? firstRowLength = firstRow?.ColumnValues?.Count();
                 tableReader.Reset();
+                FrontColumnCount = (firstRowLength ?? tableReader.Columns.Length) - tableReader.Columns.Length;
 
                 // Matches on DisplayName, not Name, and ignores case.
                 int columnIndex = tableReader.Columns.ToList().FindIndex(col =>
@@ -80,7 +85,7 @@ namespace AGATHA_Library.SampleAttributes
                 if (columnIndex < 0)
                     CurrentColumnIndex = columnIndex;
                 else
-                    CurrentColumnIndex = columnIndex + (firstRowLength ?? tableReader.Columns.Length) - tableReader.Columns.Length;
+                    CurrentColumnIndex = columnIndex + FrontColumnCount;
             }
 
             // When the reader or its columns are null, the index from any earlier initialization
