@@ -234,7 +234,7 @@ namespace AGATHA_ResultViews.WholeGenomeView.Histogram
 			catch
 			{
 				// Runs on exceptions, so a later call can start a new load. Every return clears the
-				// flag itself, under the lock where it found no newer request.
+				// flag itself; those that look for a newer request do it under that lock.
 				this.IsLoading = false;
 				throw;
 			}
